@@ -735,5 +735,54 @@ namespace SyreRo
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup grpSyncData;
         internal Microsoft.Office.Tools.Ribbon.RibbonSeparator separator1;
         internal Microsoft.Office.Tools.Ribbon.RibbonCheckBox cbShowHiddenColumns;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnAddConnection;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnAddToFavorites;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnClearAllFilters;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnConnect;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnContactSupport;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnDataForm;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnDelete;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnExportConnect;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnExportSettings;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnFilterBySelection;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnImportFromFile;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnImportSettings;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnInfo;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnLicenseKey;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnPreloadFilterRowCountThreshold;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnRefresh;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnRefreshValidationLists;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnRemoveConnections;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnRestoreToSelection;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSave;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSelectTable;
+        internal Microsoft.Office.Tools.Ribbon.RibbonSplitButton btnSyncConnect;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSyncConnectMenuItem;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSyncData;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSyncDetailBySelection;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSyncLoadStatistics;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSyncRestore;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSyncTableSelection;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnTablePropertiesDisplaySettings;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnTablePropertiesFilters;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnTablePropertiesSimpleListSettings;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnTablePropertiesSorting;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnTablePropertiesTableReferenceSettings;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnViewHistory;
+        internal Microsoft.Office.Tools.Ribbon.RibbonMenu menuAppFlags;
+        internal Microsoft.Office.Tools.Ribbon.RibbonMenu menuExportImportSettings;
+        internal Microsoft.Office.Tools.Ribbon.RibbonMenu menuReferencingForeignKeys;
+        internal Microsoft.Office.Tools.Ribbon.RibbonMenu menuTableProperties;
+        internal Microsoft.Office.Tools.Ribbon.RibbonMenu menuTablePropertiesDropdownListSettings;
+        internal Microsoft.Office.Tools.Ribbon.RibbonMenu menuTablePropertiesFreezePane;
+        internal Microsoft.Office.Tools.Ribbon.RibbonToggleButton tglDropdownHelper;
+    }
+
+    partial class ThisRibbonCollection
+    {
+        internal CustomRibbon CustomRibbon
+        {
+            get { return this.GetRibbon<CustomRibbon>(); }
+        }
     }
 }

@@ -155,4 +155,50 @@ namespace SyreRo
             base.OnShutdown();
         }
     }
+
+    public sealed partial class ThisAddIn
+    {
+        [System.Diagnostics.DebuggerNonUserCode]
+        [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "15.0.0.0")]
+        protected override Microsoft.Office.Core.IRibbonExtensibility CreateRibbonExtensibilityObject()
+        {
+            return Globals.Factory.GetRibbonFactory().CreateRibbonManager(new Microsoft.Office.Tools.Ribbon.IRibbonExtension[] { new CustomRibbon() });
+        }
+    }
+
+    [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "15.0.0.0")]
+    internal sealed partial class Globals
+    {
+        private Globals()
+        {
+        }
+
+        private static ThisRibbonCollection _ribbons;
+
+        internal static ThisAddIn ThisAddIn { get; set; }
+
+        internal static Microsoft.Office.Tools.Excel.ApplicationFactory Factory { get; set; }
+
+        internal static ThisRibbonCollection Ribbons
+        {
+            get
+            {
+                if (_ribbons == null || _ribbons.Factory != Factory.GetRibbonFactory())
+                    _ribbons = new ThisRibbonCollection(Factory.GetRibbonFactory());
+                return _ribbons;
+            }
+        }
+    }
+
+    [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "15.0.0.0")]
+    internal sealed partial class ThisRibbonCollection : Microsoft.Office.Tools.Ribbon.RibbonCollectionBase
+    {
+        internal ThisRibbonCollection(Microsoft.Office.Tools.Ribbon.RibbonFactory factory)
+            : base(factory)
+        {
+            Factory = factory;
+        }
+
+        internal Microsoft.Office.Tools.Ribbon.RibbonFactory Factory { get; }
+    }
 }

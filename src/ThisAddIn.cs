@@ -9,7 +9,6 @@ using SyreRo.Model;
 using SyreRo.Model.SheetSettings;
 using SyreRo.Controller;
 using SyreRo.Forms;
-using SyreRo.Persistence;
 using Sap.Data.Hana;
 #nullable enable
 
@@ -18,6 +17,27 @@ namespace SyreRo
     public sealed partial class ThisAddIn
     {
         private MdmUserSettings UserSettingsAtStartup { get; set; }
+
+        private void ThisAddIn_Startup(object sender, System.EventArgs e)
+        {
+            ApplicationConfig.RecoverAppSettingsAndConnectionStringFromPreviousVersionIfNeeded();
+            ApplicationConfig.LoadConfiguration();
+            UserSettingsAtStartup = ApplicationConfig.GetMdmUserSettings();
+
+            // Connect stays disabled until a valid license key is confirmed.
+            var isLicenseKeyValid = ApplicationConfig.CheckLicenseKey() == ApplicationConfig.CheckLicenseKeyResult.ValidLicenseKey;
+            Globals.Ribbons.CustomRibbon.InitializeRibbon(isLicenseKeyValid);
+
+            if (ApplicationState.IsNetworkDeployed())
+                ApplicationConfig.CheckForUpgrade();
+
+            Application.WorkbookBeforeClose += ApplicationOnWorkbookBeforeClose;
+            Application.SheetChange += Application_SheetChange;
+            Application.SheetActivate += ApplicationOnSheetActivate;
+            Application.SheetSelectionChange += ApplicationOnSheetSelectionChange;
+            Application.AfterCalculate += Application_AfterCalculate;
+            Application.SheetBeforeDelete += Application_SheetBeforeDelete;
+        }
         
         private void ThisAddIn_Shutdown(object sender, System.EventArgs e)
         {
@@ -268,6 +288,35 @@ namespace SyreRo
         {
             Startup += ThisAddIn_Startup;
             Shutdown += ThisAddIn_Shutdown;
+        }
+
+        /// <summary>
+        /// Records the edited cells of the input sheet in the entry's ChangeTracker. A row below the
+        /// table, with no internal key yet, is marked as a new row and gets its default values and
+        /// dropdowns. Header row and internal columns are not tracked.
+        /// </summary>
+        private void SheetChangeHelper(ManagedSheetEntry se, Excel.Range target)
+        {
+            var sheet = se.Sheet;
+            var tableWidth = se.SchemaInfo.Headers.Count + ApplicationState.ColumnOffsetForInternalColumns;
+
+            foreach (Excel.Range cell in target)
+            {
+                if (cell.Row <= 1 || cell.Column <= ApplicationState.ColumnOffsetForInternalColumns || cell.Column > tableWidth) continue;
+
+                var internalKeyCell = sheet.GetRange(cell.Row, ApplicationState.InternalKeyColumnNumber);
+                if (string.IsNullOrEmpty(internalKeyCell.Value2?.ToString()))
+                {
+                    internalKeyCell.Value2 = InternalFlags.NewRowAdded;
+                    se.ChangeTracker.NewRowsAdded.Add(cell.Row);
+                    CopyValidation(se, cell, sheet.GetRange(cell.Row, 1, 1, tableWidth), tableWidth);
+                }
+
+                if (!se.ChangeTracker.RowsWithChanges.ContainsKey(cell.Row))
+                    se.ChangeTracker.RowsWithChanges.Add(cell.Row, new List<int>());
+                if (!se.ChangeTracker.RowsWithChanges[cell.Row].Contains(cell.Column))
+                    se.ChangeTracker.RowsWithChanges[cell.Row].Add(cell.Column);
+            }
         }
 
         private static void CopyValidation(ManagedSheetEntry se, Excel.Range targetRng, Excel.Range newRowRng, int tableWidth)

@@ -110,7 +110,7 @@ namespace SyreRo.Controller
 
         // ######################### WORKSHEET EXTENSIONS ###########################
 
-        public static Range GetRange(this Worksheet sheet, int startRowNumber, int startColumnNumber, int height, int width)
+        public static Range GetRange(this Worksheet sheet, int startRowNumber, int startColumnNumber, int height = 1, int width = 1)
         {
             // A 1x1 request returns the cell itself instead of a two-corner range. Example: start
             // (2, 3), height 4, width 2 gives the range from (2, 3) to (5, 4).
@@ -230,7 +230,7 @@ namespace SyreRo.Controller
             return xlApplication.ActiveWorkbook.Name;
         }
 
-        public static void ToggleRibbon(this CustomRibbon cr, bool enableInterface)
+        public static void ToggleRibbon(this CustomRibbon cr, bool enableInterface = true)
         {
             // Each read of the CurrentManagedSheet property calls ManagedSheetManager.GetSettings
             // again, so every value here comes from a fresh lookup.
@@ -623,6 +623,22 @@ namespace SyreRo.Controller
             return result;
         }
 
+        /// <summary>
+        /// Topological sort: every item comes after the items it depends on, dependencies that are
+        /// not in the source included. A cycle (e.g. a table referencing itself) does not stop the
+        /// sort; an item already visited is not visited again.
+        /// </summary>
+        public static IEnumerable<T> TSort<T>(this IEnumerable<T> source, Func<T, IEnumerable<T>> dependencies)
+        {
+            var sorted = new List<T>();
+            var visited = new HashSet<T>();
+
+            foreach (T item in source)
+                Visit(item, dependencies, visited, sorted);
+
+            return sorted;
+        }
+
         // ############### ILIST EXTENSIONS ##################
 
         public static object[] ToArray(this IList list)
@@ -637,6 +653,16 @@ namespace SyreRo.Controller
             }
 
             return result;
+        }
+
+        // ############## OBJECT EXTENSION METHODS ##
+
+        /// <summary>
+        /// Converts a cell or database value for use in SQL text, see TypeInformation.ConvertIfNeeded.
+        /// </summary>
+        public static object ConvertIfNeeded(this object value, string type, bool replaceEmptyValueByNull, bool trimString, bool isPKPart = false)
+        {
+            return TypeInformation.ConvertIfNeeded(value, type, replaceEmptyValueByNull, trimString, isPKPart);
         }
 
         // ############## BOOL EXTENSION METHODS ##
@@ -693,6 +719,17 @@ namespace SyreRo.Controller
             }
 
             return input;
+        }
+
+        private static void Visit<T>(T item, Func<T, IEnumerable<T>> dependencies, HashSet<T> visited, List<T> sorted)
+        {
+            if (!visited.Add(item))
+                return;
+
+            foreach (T dependency in dependencies(item))
+                Visit(dependency, dependencies, visited, sorted);
+
+            sorted.Add(item);
         }
 
         private static bool IsEntireRowOrColumnSelection(this Range selectedRange)

@@ -16,6 +16,6 @@ namespace SyreRo.DataAccess
         /// column.
         /// </summary>
         object[,] GetListForDataValidation(string schema, string table, string column, string? displayColumn = null);
-        DataTable GetListForDataValidation(string schema, string table, IEnumerable<string> columns, IEnumerable<string> displayColumns, bool replaceListSeparatorChars = true);
+        DataTable GetListForDataValidation(string schema, string table, IEnumerable<string> columns, IEnumerable<string> displayColumns, bool returnDistinctResults = true);
     }
 }

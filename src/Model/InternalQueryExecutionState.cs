@@ -6,6 +6,11 @@ namespace SyreRo.Model
     public class InternalQueryExecutionState
     {
         /// <summary>
+        /// The state before any query ran.
+        /// </summary>
+        public static int Undefined { get { return 0; } }
+
+        /// <summary>
         /// Numeric result codes for query execution. The values are fixed integers, so callers may
         /// store or compare them directly.
         /// </summary>

@@ -1,7 +1,5 @@
 using SyreRo.Model;
-using SyreRo.LoggingHandlers;
 using System.Collections.Generic;
-using TalroZa.Helper_Classes;
 using SyreRo.DataAccess;
 using System.Data;
 using System;

@@ -146,7 +146,7 @@ namespace SyreRo.Controller.DataController
 
                 // Get primary key information
                 var tableDataProvider = ProviderInstanceCreator.CreateTableDataProvider(managedSheet.Connection, databaseName);
-                var primaryKeys = tableDataProvider.GetHistoryTablePrimaryKeys(managedSheet.TableName);
+                var primaryKeys = tableDataProvider.GetHistoryTablePrimaryKeys(managedSheet.TableName, managedSheet.IsAsOf);
 
                 managedSheet.SchemaInfo = new SchemaInformation(managedSheet.Connection, managedSheet.DatabaseName);
                 managedSheet.SchemaInfo.LoadSchemaFromDataTable(databaseName, managedSheet.TableName, dataTable, primaryKeys);
@@ -154,7 +154,7 @@ namespace SyreRo.Controller.DataController
                 // Fill managed sheets
                 ReloadDataController
                     reloadDataController = new ReloadDataController(managedSheet, null, null, null);
-                reloadDataController.FillSheet(dataTable, 1, 1, true);
+                reloadDataController.FillSheet(dataTable, 1, 1, true, false);
 
                 // Count nr of managed sheets
                 nrOfSheetsToExecute++;
@@ -422,7 +422,7 @@ namespace SyreRo.Controller.DataController
             var tableDataProvider = ProviderInstanceCreator.CreateTableDataProvider(connection, connection.Database);
 
             var selectClause = tableDataProvider.GetTableSelectClause(tableName, false, true, false);
-            var data = tableDataProvider.GetDataFromTable(tableName, false, selectClause, whereClause, whereClauseParameters);
+            var data = tableDataProvider.GetDataFromTable(tableName, false, selectClause, whereClause, whereClauseParameters, false, false);
 
             // Returns null instead of "null" text when the provider returns no table.
             return data == null ? null : JsonConvert.SerializeObject(data);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using SyreRo.Model;
-using SyreRo.Model.Config;
 using SyreRo.Model.SyncData;
 using Newtonsoft.Json;
 

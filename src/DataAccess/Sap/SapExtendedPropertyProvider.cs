@@ -1,5 +1,4 @@
 using SyreRo.Model;
-using SyreRo.Utility;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

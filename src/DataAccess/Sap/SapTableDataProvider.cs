@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using SyreRo.Model;
-using SyreRo.Utils;
 
 namespace SyreRo.DataAccess.Sap
 {

@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Windows.Forms;
-using SyreRo.Helpers;
 using SyreRo.Model;
 
 namespace SyreRo.DataAccess.SqlServer

@@ -318,7 +318,7 @@ namespace SyreRo.Forms.TableProperties
             {
                 ITableDataProvider tableDatAccess = ProviderInstanceCreator.CreateTableDataProvider(Connection, Database, false);
                 var dt = tableDatAccess.GetDistinctColumnValues(referenceTableName, referenceColumnName, null, null, displayColumnName, true);
-                var example = dt.ToStringList(referenceColumnName, appendKey: false, addIfMissingKey: true, appendDisplayName: false, displayColumnName: displayColumnName);
+                var example = dt.ToStringList(referenceColumnName, includeNullValues: false, prependEmpty: true, sorted: false, displayColumnName: displayColumnName);
                 var foreignKeyColumnNameCell = new DataGridViewComboBoxCell
                 {
                     DataSource = example

@@ -1,4 +1,3 @@
-using SyreRo.Adapter.OdbcWrapper;
 using SyreRo.Controller;
 using SyreRo.DataAccess;
 using SyreRo.Model.SyncData;
@@ -12,7 +11,6 @@ using System.Windows.Forms;
 using DataTable = System.Data.DataTable;
 using System.Text;
 using System.IO;
-using TextBoxDialog;
 
 namespace SyreRo.Model.SheetSettings
 {
@@ -236,7 +234,7 @@ namespace SyreRo.Model.SheetSettings
             finally
             {
                 // Reactivate the application state
-                XlApplication.SetApplicationState(state: true, context: ctx);
+                XlApplication.SetApplicationState(state: true, sheetEntry: ctx);
 
                 GC.Collect();
             }
@@ -327,7 +325,7 @@ namespace SyreRo.Model.SheetSettings
             foreach (var rowId in rowIds)
             {
                 object[,] values = Sheet
-                    .GetRange(rowId, offsetYcoordinates: 1, rowSpan: 1, columnSpan: SchemaInfo.Headers.Count + ApplicationState.ColumnOffsetForInternalColumns)
+                    .GetRange(rowId, 1, 1, SchemaInfo.Headers.Count + ApplicationState.ColumnOffsetForInternalColumns)
                     .ToObjectArray();
 
                 string internalKey = values[0, ApplicationState.InternalKeyColumnNumber - 1].ToString();
@@ -408,7 +406,7 @@ namespace SyreRo.Model.SheetSettings
             foreach (var rowId in rowIds)
             {
                 object[,] values = Sheet
-                    .GetRange(rowId, offsetYcoordinates: 1, rowSpan: 1, columnSpan: SchemaInfo.Headers.Count + ApplicationState.ColumnOffsetForInternalColumns)
+                    .GetRange(rowId, 1, 1, SchemaInfo.Headers.Count + ApplicationState.ColumnOffsetForInternalColumns)
                     .ToObjectArray();
 
                 string internalKey = values[0, ApplicationState.InternalKeyColumnNumber - 1].ToString();
@@ -464,7 +462,7 @@ namespace SyreRo.Model.SheetSettings
             foreach (var rowId in rowIds)
             {
                 object[,] values = Sheet
-                    .GetRange(rowId, offsetYcoordinates: 1, rowSpan: 1, columnSpan: SchemaInfo.Headers.Count + ApplicationState.ColumnOffsetForInternalColumns)
+                    .GetRange(rowId, 1, 1, SchemaInfo.Headers.Count + ApplicationState.ColumnOffsetForInternalColumns)
                     .ToObjectArray();
 
                 string internalKey = values[0, ApplicationState.InternalKeyColumnNumber - 1].ToString();
@@ -589,7 +587,7 @@ namespace SyreRo.Model.SheetSettings
                 // rowSpan : The height range.
                 // columnSpan : The width range.
 
-                var range = sheet.GetRange(offsetXcoordinates: rowsOffset, offsetYcoordinates: columnIndex, rowSpan: rows, columnSpan: 1);
+                var range = sheet.GetRange(rowsOffset, columnIndex, rows, 1);
 
                 // Delete the previous validation
                 range.Validation.Delete();
@@ -866,6 +864,40 @@ namespace SyreRo.Model.SheetSettings
             }
 
             return showErrorMessage;
+        }
+
+        /// <summary>
+        /// "Filter by Selection": each column touched by the selection is filtered to the distinct
+        /// values selected in it; filters on the other columns stay as they are.
+        /// </summary>
+        public void ApplyFiltersBySelection()
+        {
+            var selectedValuesByHeader = GetSelectedCellValuesByHeader();
+            if (selectedValuesByHeader.Count == 0)
+                return;
+
+            ManagedSheetEntry ctx = null;
+
+            try
+            {
+                ctx = XlApplication.SetApplicationState(false, this);
+                Sheet.Unlock();
+
+                // The used range starts at column A, so the field number is the sheet column.
+                foreach (var selectedValues in selectedValuesByHeader)
+                {
+                    int column = SchemaInfo.Headers.IndexOf(selectedValues.Key) + 1 + ApplicationState.ColumnOffsetForInternalColumns;
+                    Sheet.UsedRange.AutoFilter(column, selectedValues.Value.ToArray(), Excel.XlAutoFilterOperator.xlFilterValues);
+                }
+
+                Sheet.Lock();
+            }
+            finally
+            {
+                XlApplication.SetApplicationState(true, ctx);
+            }
+
+            Globals.Ribbons.CustomRibbon.RefreshFilterButtonEnabledState(this);
         }
 
         private Dictionary<string, List<string>> GetSelectedCellValuesByHeader()

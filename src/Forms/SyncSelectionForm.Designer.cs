@@ -1,0 +1,160 @@
+namespace SyreRo.Forms
+{
+    partial class SyncSelectionForm
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.gbSourceDatabase = new System.Windows.Forms.GroupBox();
+            this.btnSelectSourceConnection = new System.Windows.Forms.Button();
+            this.tbSourceDatabase = new System.Windows.Forms.TextBox();
+            this.gbTargetDatabase = new System.Windows.Forms.GroupBox();
+            this.btnSelectTargetConnection = new System.Windows.Forms.Button();
+            this.tbTargetDatabase = new System.Windows.Forms.TextBox();
+            this.btnSync = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
+            this.gbSourceDatabase.SuspendLayout();
+            this.gbTargetDatabase.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // gbSourceDatabase
+            // 
+            this.gbSourceDatabase.Controls.Add(this.btnSelectSourceConnection);
+            this.gbSourceDatabase.Controls.Add(this.tbSourceDatabase);
+            this.gbSourceDatabase.Location = new System.Drawing.Point(12, 12);
+            this.gbSourceDatabase.Name = "gbSourceDatabase";
+            this.gbSourceDatabase.Size = new System.Drawing.Size(531, 93);
+            this.gbSourceDatabase.TabIndex = 0;
+            this.gbSourceDatabase.TabStop = false;
+            this.gbSourceDatabase.Text = "Source Database:";
+            // 
+            // btnSelectSourceConnection
+            // 
+            this.btnSelectSourceConnection.Location = new System.Drawing.Point(6, 49);
+            this.btnSelectSourceConnection.Name = "btnSelectSourceConnection";
+            this.btnSelectSourceConnection.Size = new System.Drawing.Size(188, 32);
+            this.btnSelectSourceConnection.TabIndex = 1;
+            this.btnSelectSourceConnection.Text = "Select Connection...";
+            this.btnSelectSourceConnection.UseVisualStyleBackColor = true;
+            this.btnSelectSourceConnection.Click += new System.EventHandler(this.btnSelectSourceConnection_Click);
+            // 
+            // tbSourceDatabase
+            // 
+            this.tbSourceDatabase.Enabled = false;
+            this.tbSourceDatabase.Location = new System.Drawing.Point(6, 21);
+            this.tbSourceDatabase.Name = "tbSourceDatabase";
+            this.tbSourceDatabase.Size = new System.Drawing.Size(519, 22);
+            this.tbSourceDatabase.TabIndex = 0;
+            // 
+            // gbTargetDatabase
+            // 
+            this.gbTargetDatabase.Controls.Add(this.btnSelectTargetConnection);
+            this.gbTargetDatabase.Controls.Add(this.tbTargetDatabase);
+            this.gbTargetDatabase.Location = new System.Drawing.Point(564, 12);
+            this.gbTargetDatabase.Name = "gbTargetDatabase";
+            this.gbTargetDatabase.Size = new System.Drawing.Size(531, 93);
+            this.gbTargetDatabase.TabIndex = 1;
+            this.gbTargetDatabase.TabStop = false;
+            this.gbTargetDatabase.Text = "Target Database:";
+            // 
+            // btnSelectTargetConnection
+            // 
+            this.btnSelectTargetConnection.Location = new System.Drawing.Point(6, 49);
+            this.btnSelectTargetConnection.Name = "btnSelectTargetConnection";
+            this.btnSelectTargetConnection.Size = new System.Drawing.Size(188, 32);
+            this.btnSelectTargetConnection.TabIndex = 1;
+            this.btnSelectTargetConnection.Text = "Select Connection...";
+            this.btnSelectTargetConnection.UseVisualStyleBackColor = true;
+            this.btnSelectTargetConnection.Click += new System.EventHandler(this.btnSelectTargetConnection_Click);
+            // 
+            // tbTargetDatabase
+            // 
+            this.tbTargetDatabase.Enabled = false;
+            this.tbTargetDatabase.Location = new System.Drawing.Point(6, 21);
+            this.tbTargetDatabase.Name = "tbTargetDatabase";
+            this.tbTargetDatabase.Size = new System.Drawing.Size(519, 22);
+            this.tbTargetDatabase.TabIndex = 0;
+            // 
+            // btnSync
+            // 
+            this.btnSync.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnSync.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.btnSync.Location = new System.Drawing.Point(873, 123);
+            this.btnSync.Name = "btnSync";
+            this.btnSync.Size = new System.Drawing.Size(108, 32);
+            this.btnSync.TabIndex = 2;
+            this.btnSync.Text = "Confirm";
+            this.btnSync.UseVisualStyleBackColor = true;
+            // 
+            // btnCancel
+            // 
+            this.btnCancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btnCancel.Location = new System.Drawing.Point(987, 123);
+            this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Size = new System.Drawing.Size(108, 32);
+            this.btnCancel.TabIndex = 3;
+            this.btnCancel.Text = "Cancel";
+            this.btnCancel.UseVisualStyleBackColor = true;
+            // 
+            // SyncSelectionForm
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 16F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.CancelButton = this.btnCancel;
+            this.ClientSize = new System.Drawing.Size(1107, 167);
+            this.Controls.Add(this.btnCancel);
+            this.Controls.Add(this.btnSync);
+            this.Controls.Add(this.gbTargetDatabase);
+            this.Controls.Add(this.gbSourceDatabase);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Name = "SyncSelectionForm";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "Sync by Selection";
+            this.Load += new System.EventHandler(this.SyncSelectionForm_Load);
+            this.gbSourceDatabase.ResumeLayout(false);
+            this.gbSourceDatabase.PerformLayout();
+            this.gbTargetDatabase.ResumeLayout(false);
+            this.gbTargetDatabase.PerformLayout();
+            this.ResumeLayout(false);
+            this.PerformLayout();
+
+        }
+
+        #endregion
+
+        private System.Windows.Forms.GroupBox gbSourceDatabase;
+        private System.Windows.Forms.Button btnSelectSourceConnection;
+        private System.Windows.Forms.TextBox tbSourceDatabase;
+        private System.Windows.Forms.GroupBox gbTargetDatabase;
+        private System.Windows.Forms.Button btnSelectTargetConnection;
+        private System.Windows.Forms.TextBox tbTargetDatabase;
+        private System.Windows.Forms.Button btnSync;
+        private System.Windows.Forms.Button btnCancel;
+    }
+}
