@@ -49,13 +49,14 @@ namespace SyreRo.Tests
     }
 
     /// <summary>
-    /// Answers the modal dialogs shown on this thread while it is alive: message boxes get the button the
-    /// answer names (OK when there is only one), other dialogs get the answer as their DialogResult.
+    /// Answers each modal dialog shown on this thread while it is alive, once: message boxes get the button
+    /// the answer names (the first one when none fits), other dialogs get the answer as their DialogResult.
     /// </summary>
     internal sealed class Dialogs : IDisposable
     {
         private readonly Timer _timer = new Timer { Interval = 50 };
         private readonly Func<Form, DialogResult> _answer;
+        private readonly HashSet<Form> _answered = new HashSet<Form>();
 
         public List<string> Seen { get; } = new List<string>();
 
@@ -76,12 +77,15 @@ namespace SyreRo.Tests
         {
             foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !(f is SyreRo.Forms.ProgressForm)).ToList())
             {
+                if (!_answered.Add(form)) continue;
                 var message = MessageOf(form);
                 Seen.Add(message == null ? form.Text : form.Text + ": " + message);
                 var answer = _answer(form);
                 if (message == null)
                 {
-                    form.DialogResult = answer;
+                    // None: the answer has filled in and pressed the dialog's own buttons itself
+                    if (answer != DialogResult.None)
+                        form.DialogResult = answer;
                     continue;
                 }
 
