@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Security.Cryptography;
+using System.Linq;
 using Newtonsoft.Json;
 using SyreRo.Controller;
 using SyreRo.Crypto;
@@ -77,7 +77,7 @@ namespace SyreRo.Tests
             var dataTable = new ImportFileInfo(path, true, null, GetTargetTable()).GetDataTable();
             File.Delete(path);
 
-            Assert.Equal(new[] { "Id", "Name", "Amount", "Created", "RowGuid" }, DataColumnNames(dataTable));
+            Assert.Equal(new[] { "Id", "Name", "Amount", "Created", "RowGuid" }, dataTable.Columns.Cast<DataColumn>().Select(x => x.ColumnName));
             Assert.Equal(2, dataTable.Rows.Count);
             Assert.Equal(1, dataTable.Rows[0]["Id"]);
             Assert.Equal("2020-01-02T00:00:00", dataTable.Rows[0]["Name"]);
@@ -107,14 +107,6 @@ namespace SyreRo.Tests
             Assert.Equal(DBNull.Value, byHeader.Rows[1]["Amount"]);
             Assert.Equal(9, byPosition.Rows[0]["Id"]);
             Assert.Equal("Tab", byPosition.Rows[0]["Name"]);
-        }
-
-        private static string[] DataColumnNames(DataTable dataTable)
-        {
-            var names = new string[dataTable.Columns.Count];
-            for (int i = 0; i < names.Length; i++)
-                names[i] = dataTable.Columns[i].ColumnName;
-            return names;
         }
 
         [Fact]
