@@ -655,16 +655,6 @@ namespace SyreRo.Controller
             return result;
         }
 
-        // ############## OBJECT EXTENSION METHODS ##
-
-        /// <summary>
-        /// Converts a cell or database value for use in SQL text, see TypeInformation.ConvertIfNeeded.
-        /// </summary>
-        public static object ConvertIfNeeded(this object value, string type, bool replaceEmptyValueByNull, bool trimString, bool isPKPart = false)
-        {
-            return TypeInformation.ConvertIfNeeded(value, type, replaceEmptyValueByNull, trimString, isPKPart);
-        }
-
         // ############## BOOL EXTENSION METHODS ##
 
         public static object ConvertToExcelObject(this bool value, string twoLetterISOLanguageName = "en")

@@ -56,7 +56,7 @@ namespace SyreRo.Model {
         /// Returns the null marker for the literal null text in any case, or for blank input when
         /// replaceEmptyValueByNull is set; input must not be null.
         /// </summary>
-        public static object ConvertIfNeeded(object input, string type, bool replaceEmptyValueByNull, bool trimString, bool isPKPart = false) {
+        public static object ConvertIfNeeded(this object input, string type, bool replaceEmptyValueByNull, bool trimString, bool isPKPart = false) {
             string inputString = input.ToString().Trim();
             if (inputString.ToLowerInvariant() == InternalFlags.Null)
                 return InternalFlags.Null;
