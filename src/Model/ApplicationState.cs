@@ -106,7 +106,10 @@ namespace SyreRo.Model
 
         public static class Options
         {
-            public static bool EnableDropdownHelper { get; set; }
+            /// <summary>
+            /// On at start, as the ribbon's toggle starts checked ("Disable Dropdowns").
+            /// </summary>
+            public static bool EnableDropdownHelper { get; set; } = true;
         }
 
         /// <summary>

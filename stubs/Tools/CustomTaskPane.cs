@@ -45,6 +45,11 @@ namespace Microsoft.Office.Tools
 
                 this.visible = value;
                 this.VisibleChanged?.Invoke(this, EventArgs.Empty);
+
+                // Shown for the first time, the pane creates its control, which raises its Load. (In
+                // the Excel window the control sits in the window, which creates it when it shows it.)
+                if (value && this.Control.Parent == null && !this.Control.Created)
+                    this.Control.CreateControl();
             }
         }
 

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Npgsql;
 using SyreRo.Forms;
+using SyreRo.Model;
 
 namespace SyreRo.Tests
 {
@@ -50,6 +51,20 @@ namespace SyreRo.Tests
             Control<ComboBox>(login, "cmbDatabase").Text = Database;
             Control<Button>(login, "btnConnect").PerformClick();
             return DialogResult.None;
+        }
+
+        /// <summary>
+        /// Loads "schema.table" of this database into a sheet as a double-click on its node in the table
+        /// selector pane does; <paramref name="answer"/> answers the dialogs the load opens (default OK).
+        /// </summary>
+        public void LoadTable(string schemaDotTable, Func<Form, DialogResult> answer = null)
+        {
+            var selector = (DatabaseTableSelector)ApplicationState.TaskPanes.TaskPaneDatabaseTableSelector.Control;
+            var tree = Control<TreeView>(selector, "treeItems");
+            tree.SelectedNode = tree.Nodes.Find(Database + "." + schemaDotTable, true)[0];
+            using (new Dialogs(answer ?? (form => DialogResult.OK)))
+                typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
         }
 
         /// <summary>A control field of a form or user control, as the designer declared it.</summary>

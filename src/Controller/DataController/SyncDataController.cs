@@ -52,6 +52,10 @@ namespace SyreRo.Controller.DataController
             var tableName = CurrentManagedSheet.TableName;
 
             var hasTableName = !string.IsNullOrEmpty(tableName);
+            // The table is named "schema.table", while the providers filter on the schema and the
+            // table name apart.
+            if (hasTableName)
+                MdmProviderBase.SplitTable(tableName, out optionalSchemaName, out tableName);
             // Source and target count as the same when their connection strings match; FillSheet
             // then defaults the action to Sync instead of None.
             var sameConnectionSourceTarget = sourceConnection.ToString() == targetConnection.ToString();
@@ -341,9 +345,13 @@ namespace SyreRo.Controller.DataController
             var hasTableName = false;
             var sameConnectionSourceTarget = false;
 
+            // The table is named "schema.table", while the provider filters on the schema and the
+            // table name apart.
+            MdmProviderBase.SplitTable(tableName, out var schemaName, out tableName);
+
             // Get target table indexes
             var targetTableProvider = ProviderInstanceCreator.CreateSyncDataProvider(targetConnection);
-            var targetTableIndexInfo = targetTableProvider.GetSyncTableIndexInfo(systemVersionedTablesOnly, tableName);
+            var targetTableIndexInfo = targetTableProvider.GetSyncTableIndexInfo(systemVersionedTablesOnly, tableName, schemaName);
 
             ManagedSheetEntry previousManagedSheet = null;
             try

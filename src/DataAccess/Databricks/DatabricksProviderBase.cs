@@ -77,6 +77,9 @@ namespace SyreRo.DataAccess.Databricks
             builder["AuthMech"] = "3";
             builder["UID"] = "token";
             builder["PWD"] = conn.Password;
+            // Databricks has no multi-statement transactions; without this the driver fails
+            // BeginTransaction (RunQueries) instead of running the statements one by one.
+            builder["IgnoreTransactions"] = "1";
 
             if (!string.IsNullOrEmpty(catalog))
                 builder["Catalog"] = catalog;
@@ -223,7 +226,8 @@ namespace SyreRo.DataAccess.Databricks
         }
 
         /// <summary>
-        /// Runs all queries in one transaction; the first failure rolls everything back.
+        /// Runs all queries in one transaction; the first failure stops the batch. The driver
+        /// ignores the transaction (IgnoreTransactions), so statements before a failure stay.
         /// </summary>
         /// <returns>A value of InternalQueryExecutionState.</returns>
         public override int RunQueries(List<string> queries)

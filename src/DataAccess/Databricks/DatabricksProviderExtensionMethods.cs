@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Data.Odbc;
 
 namespace SyreRo.DataAccess.Databricks
@@ -49,7 +50,8 @@ namespace SyreRo.DataAccess.Databricks
             var modifiedQuery = query;
             if (whereClauseParameters != null)
             {
-                foreach (var key in whereClauseParameters.Keys)
+                // Longer names first, so "@param1" does not replace the start of "@param10".
+                foreach (var key in whereClauseParameters.Keys.OrderByDescending(x => x.Length))
                 {
                     modifiedQuery = modifiedQuery.Replace(key, "?"); // replace @param_name with ?
                 }

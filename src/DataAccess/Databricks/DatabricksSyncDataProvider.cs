@@ -9,7 +9,7 @@ namespace SyreRo.DataAccess.Databricks
     internal class DatabricksSyncDataProvider : DatabricksProviderBase, ISyncDataProvider
     {
         public static string GetExportTableInformationQuery => "SELECT table_schema AS SchemaName, table_name AS TableName FROM information_schema.tables " +
-                                                                "WHERE table_type = 'MANAGED' AND table_schema <> 'system' ";
+                                                                "WHERE table_type = 'MANAGED' AND table_schema <> 'system' {0}{1}";
         
         internal DatabricksSyncDataProvider(MdmConnection connection, bool throwExceptionOnError = false) : base(connection, connection.Database, throwExceptionOnError)
         {
@@ -83,9 +83,8 @@ namespace SyreRo.DataAccess.Databricks
             var optionalSchemaClause = string.IsNullOrEmpty(optionalSchemaName) ? string.Empty : $"AND table_schema = '{optionalSchemaName}' ";
 
             var temporalSelect = string.Empty;
-            // The query string has no {0} or {1} placeholders, so the schema clause and temporal
-            // select are never added; every managed table outside 'system' is returned regardless
-            // of optionalSchemaName.
+            // The schema clause and the (always empty) temporal select go into the {0} and {1}
+            // placeholders at the end of the query.
             var ret = string.Format(GetExportTableInformationQuery, optionalSchemaClause, temporalSelect);
 
             var dt = RunSqlQuery(ret);

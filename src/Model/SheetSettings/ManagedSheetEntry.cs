@@ -438,7 +438,8 @@ namespace SyreRo.Model.SheetSettings
                         sb.Append(primaryKeyValue.Replace(ExcelLocalizedProperties.ThousandsSeparator, "")
                             .Replace(ExcelLocalizedProperties.DecimalSeparator, "."));
                     }
-                    else if (primaryKeyDataTypeName.StartsWith("DateTime"))
+                    // SAP HANA has no CONVERT(datetime2, ...): there the quoted key value is compared as a timestamp.
+                    else if (primaryKeyDataTypeName.StartsWith("DateTime") && Connection.SelectedAuthenticationType != AuthenticationType.AuthenticationTypeEnum.SapServerAuthentication)
                     {
                         sb.Append("CONVERT(datetime2, '" + primaryKeyValue + "')");
                     }
@@ -504,7 +505,8 @@ namespace SyreRo.Model.SheetSettings
                             sb.Append(primaryKeyValue.Replace(ExcelLocalizedProperties.ThousandsSeparator, "")
                                 .Replace(ExcelLocalizedProperties.DecimalSeparator, "."));
                         }
-                        else if (primaryKeyDataTypeName.StartsWith("DateTime"))
+                        // SAP HANA has no CONVERT(datetime2, ...): there the quoted key value is compared as a timestamp.
+                        else if (primaryKeyDataTypeName.StartsWith("DateTime") && Connection.SelectedAuthenticationType != AuthenticationType.AuthenticationTypeEnum.SapServerAuthentication)
                         {
                             sb.Append("CONVERT(datetime2, '" + primaryKeyValue + "')");
                         }
