@@ -44,8 +44,6 @@ namespace SyreRo.DataAccess.Sap
             : base(conn, database, sqlCommandTimeOut, throwExceptionOnError)
         {
             _mdmConnection = conn;
-            if (string.IsNullOrEmpty(database))
-                Database = conn.ConnectionDatabase;
 
             Connect(BuildConnectionString(conn, Database, IsEncrypt), sqlCommandTimeOut);
         }
