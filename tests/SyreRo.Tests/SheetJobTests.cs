@@ -104,7 +104,7 @@ namespace SyreRo.Tests
             {
                 var sheet = Load(pg, "customer").Sheet;
 
-                // a row selection filters each of its columns (country DK and status new)
+                // a row selection filters each of its columns (country DK, city Aarhus, status new)
                 sheet.Range["D2:F2"].Select();
                 Assert.True(pg.Ribbon.btnFilterBySelection.Enabled);
                 pg.Ribbon.btnFilterBySelection.PerformClick();
