@@ -68,7 +68,7 @@ namespace Microsoft.Office.Interop.Excel
             Area area = Area;
             List<Filter> active = _filters.Values.Where(x => x.On && x.Field <= area.ColumnCount).ToList();
             foreach (Filter filter in active)
-                filter.Prepare(area);
+                filter.Prepare();
             for (int row = area.Row1 + 1; row <= area.Row2; row++)
             {
                 bool visible = active.All(f => f.Matches(row, area.Col1 + f.Field - 1));
@@ -184,8 +184,6 @@ namespace Microsoft.Office.Interop.Excel
         private object _criteria1;
         private object _criteria2;
         private XlAutoFilterOperator _operator;
-        private double _average;
-        private double _threshold;
         private Criterion _first;
         private Criterion _second;
 
@@ -263,31 +261,11 @@ namespace Microsoft.Office.Interop.Excel
                 _operator = op;
         }
 
-        /// <summary>Works out column-wide figures (average, top/bottom threshold) before rows are matched.</summary>
-        internal void Prepare(Area area)
+        /// <summary>Reads the criteria once before rows are matched.</summary>
+        internal void Prepare()
         {
             _first = new Criterion(First(_criteria1));
             _second = _criteria2 == null ? null : new Criterion(First(_criteria2));
-            if (_operator != XlAutoFilterOperator.xlFilterDynamic && (_operator < XlAutoFilterOperator.xlTop10Items || _operator > XlAutoFilterOperator.xlBottom10Percent))
-                return;
-            int col = area.Col1 + Field - 1;
-            List<double> numbers = new List<double>();
-            for (int row = area.Row1 + 1; row <= area.Row2; row++)
-            {
-                if (_owner.Sheet.ValueAt(row, col) is double d)
-                    numbers.Add(d);
-            }
-
-            _average = numbers.Count == 0 ? 0 : numbers.Average();
-            if (_operator >= XlAutoFilterOperator.xlTop10Items && _operator <= XlAutoFilterOperator.xlBottom10Percent && numbers.Count > 0)
-            {
-                bool top = _operator == XlAutoFilterOperator.xlTop10Items || _operator == XlAutoFilterOperator.xlTop10Percent;
-                bool percent = _operator == XlAutoFilterOperator.xlTop10Percent || _operator == XlAutoFilterOperator.xlBottom10Percent;
-                double amount = Convert.ToDouble(First(_criteria1), CultureInfo.InvariantCulture);
-                int n = percent ? (int)Math.Max(1, Math.Floor(numbers.Count * amount / 100)) : (int)amount;
-                List<double> ordered = top ? numbers.OrderByDescending(x => x).ToList() : numbers.OrderBy(x => x).ToList();
-                _threshold = ordered[Math.Max(0, Math.Min(ordered.Count, n) - 1)];
-            }
         }
 
         internal bool Matches(int row, int col)
@@ -301,12 +279,6 @@ namespace Microsoft.Office.Interop.Excel
                     return ((object[])_criteria1).Any(x => ValueListMatch(text, value, x));
                 case XlAutoFilterOperator.xlFilterDynamic:
                     return DynamicMatch(value, (XlDynamicFilterCriteria)Convert.ToInt32(_criteria1));
-                case XlAutoFilterOperator.xlTop10Items:
-                case XlAutoFilterOperator.xlTop10Percent:
-                    return value is double top && top >= _threshold;
-                case XlAutoFilterOperator.xlBottom10Items:
-                case XlAutoFilterOperator.xlBottom10Percent:
-                    return value is double bottom && bottom <= _threshold;
                 case XlAutoFilterOperator.xlOr:
                     return CriterionMatch(sheet, row, col, _first, First(_criteria1)) || (_second != null && CriterionMatch(sheet, row, col, _second, First(_criteria2)));
                 case 0:
@@ -355,14 +327,11 @@ namespace Microsoft.Office.Interop.Excel
             return plainEquals && compiled.Matches(sheet.TextAt(row, col));
         }
 
-        private bool DynamicMatch(object value, XlDynamicFilterCriteria criteria)
+        /// <summary>The relative date periods of the add-in's date filters (FilterOperator.DateFilterCriteriaList).</summary>
+        private static bool DynamicMatch(object value, XlDynamicFilterCriteria criteria)
         {
             if (!(value is double number))
                 return false;
-            if (criteria == XlDynamicFilterCriteria.xlFilterAboveAverage)
-                return number > _average;
-            if (criteria == XlDynamicFilterCriteria.xlFilterBelowAverage)
-                return number < _average;
             if (number < -657434 || number > 2958465)
                 return false;
 

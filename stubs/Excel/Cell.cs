@@ -526,15 +526,6 @@ namespace Microsoft.Office.Interop.Excel
 
         // ------------------------------------------------------------------ criteria (COUNTIF, AutoFilter)
 
-        /// <summary>
-        /// Matches a cell against a COUNTIF-style criterion: a number, or text with an optional
-        /// comparison operator (=, &lt;&gt;, &lt;, &gt;, &lt;=, &gt;=) and * ? ~ wildcards, case-insensitive.
-        /// </summary>
-        public static bool MatchesCriterion(object cellValue, object criterion)
-        {
-            return new Criterion(criterion).Matches(cellValue);
-        }
-
         internal static bool EqualsNumber(object cellValue, double number)
         {
             double? cellNumber = AsNumber(cellValue);
@@ -597,8 +588,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public Criterion(object criterion)
         {
-            if (criterion is Range r)
-                criterion = r.Value2;
             if (CellValues.IsMissing(criterion))
                 criterion = "";
 

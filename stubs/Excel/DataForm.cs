@@ -61,9 +61,6 @@ namespace Microsoft.Office.Interop.Excel
             Load(Math.Max(_headerRow + 1, Math.Min(row, _lastRow)));
         }
 
-        /// <summary>The sheet row the form shows.</summary>
-        public int CurrentRow => _row;
-
         /// <summary>Shows the Data Form for the list around the active cell of the sheet (modal).</summary>
         internal static void ShowFor(Worksheet sheet)
         {

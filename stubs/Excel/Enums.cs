@@ -15,18 +15,8 @@ namespace Microsoft.Office.Interop.Excel
     {
         xlAnd = 1,
         xlOr = 2,
-        xlTop10Items = 3,
-        xlBottom10Items = 4,
-        xlTop10Percent = 5,
-        xlBottom10Percent = 6,
         xlFilterValues = 7,
-        xlFilterCellColor = 8,
-        xlFilterFontColor = 9,
-        xlFilterIcon = 10,
-        xlFilterDynamic = 11,
-        xlFilterNoFill = 12,
-        xlFilterAutomaticFontColor = 13,
-        xlFilterNoIcon = 14
+        xlFilterDynamic = 11
     }
 
     public enum XlDynamicFilterCriteria
@@ -62,9 +52,7 @@ namespace Microsoft.Office.Interop.Excel
         xlFilterAllDatesInPeriodSeptember = 29,
         xlFilterAllDatesInPeriodOctober = 30,
         xlFilterAllDatesInPeriodNovember = 31,
-        xlFilterAllDatesInPeriodDecember = 32,
-        xlFilterAboveAverage = 33,
-        xlFilterBelowAverage = 34
+        xlFilterAllDatesInPeriodDecember = 32
     }
 
     public enum XlCellType
@@ -74,33 +62,18 @@ namespace Microsoft.Office.Interop.Excel
 
     public enum XlDVAlertStyle
     {
-        xlValidAlertStop = 1,
-        xlValidAlertWarning = 2,
-        xlValidAlertInformation = 3
+        xlValidAlertStop = 1
     }
 
     public enum XlDVType
     {
-        xlValidateInputOnly = 0,
-        xlValidateWholeNumber = 1,
-        xlValidateDecimal = 2,
-        xlValidateList = 3,
-        xlValidateDate = 4,
-        xlValidateTime = 5,
-        xlValidateTextLength = 6,
-        xlValidateCustom = 7
+        xlValidateList = 3
     }
 
     public enum XlFormatConditionOperator
     {
         xlBetween = 1,
-        xlNotBetween = 2,
-        xlEqual = 3,
-        xlNotEqual = 4,
-        xlGreater = 5,
-        xlLess = 6,
-        xlGreaterEqual = 7,
-        xlLessEqual = 8
+        xlEqual = 3
     }
 
     public enum XlFormatConditionType
@@ -122,35 +95,28 @@ namespace Microsoft.Office.Interop.Excel
 
     public enum XlReferenceStyle
     {
-        xlR1C1 = -4150,
         xlA1 = 1
     }
 
     public enum XlSheetVisibility
     {
         xlSheetVisible = -1,
-        xlSheetHidden = 0,
         xlSheetVeryHidden = 2
     }
 
     public enum XlSortDataOption
     {
-        xlSortNormal = 0,
-        xlSortTextAsNumbers = 1
+        xlSortNormal = 0
     }
 
     public enum XlSortMethod
     {
-        xlPinYin = 1,
-        xlStroke = 2
+        xlPinYin = 1
     }
 
     public enum XlSortOn
     {
-        xlSortOnValues = 0,
-        xlSortOnCellColor = 1,
-        xlSortOnFontColor = 2,
-        xlSortOnIcon = 3
+        xlSortOnValues = 0
     }
 
     public enum XlSortOrder

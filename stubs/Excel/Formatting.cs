@@ -155,13 +155,13 @@ namespace Microsoft.Office.Interop.Excel
         private List<FormatCondition> Matching =>
             _range.Sheet.FormatConditionList.Where(x => x.Areas.Any(a => _range.Areas0.Any(b => a.Intersect(b) != null))).ToList();
 
-        /// <summary>Adds a rule for the range: xlCellValue compares the cell with Formula1 (and Formula2); xlExpression is true when Formula1 is.</summary>
+        /// <summary>Adds a rule for the range: xlCellValue compares the cell with Formula1; xlExpression is true when Formula1 is.</summary>
         public dynamic Add(XlFormatConditionType Type, object Operator = null, object Formula1 = null, object Formula2 = null,
             object String = null, object TextOperator = null, object DateOperator = null, object ScopeType = null)
         {
             var condition = new FormatCondition(_range.Sheet, _range.Areas0, Type,
                 CellValues.IsMissing(Operator) ? XlFormatConditionOperator.xlBetween : (XlFormatConditionOperator)Convert.ToInt32(Operator),
-                FormatCondition.ToFormula(Formula1), FormatCondition.ToFormula(Formula2));
+                FormatCondition.ToFormula(Formula1));
             _range.Sheet.FormatConditionList.Add(condition);
             _range.Application.OnChanged();
             return condition;
@@ -175,14 +175,13 @@ namespace Microsoft.Office.Interop.Excel
         private readonly Worksheet _sheet;
         private string _numberFormat;
 
-        internal FormatCondition(Worksheet sheet, IEnumerable<Area> areas, XlFormatConditionType type, XlFormatConditionOperator op, string formula1, string formula2)
+        internal FormatCondition(Worksheet sheet, IEnumerable<Area> areas, XlFormatConditionType type, XlFormatConditionOperator op, string formula1)
         {
             _sheet = sheet;
             Areas = areas.ToList();
             Type = (int)type;
             Operator = (int)op;
             Formula1 = formula1;
-            Formula2 = formula2;
             Interior = new Interior();
         }
 
@@ -195,8 +194,6 @@ namespace Microsoft.Office.Interop.Excel
         internal int Operator { get; }
 
         public string Formula1 { get; }
-
-        internal string Formula2 { get; }
 
         public Interior Interior { get; }
 
@@ -244,21 +241,9 @@ namespace Microsoft.Office.Interop.Excel
             if (Type == (int)XlFormatConditionType.xlExpression)
                 return Formulas.IsTrue(Formulas.Evaluate(_sheet, Formula1, 0));
 
+            // The add-in's cell-value rules all use xlEqual.
             object first = Formula1 == null ? null : Formulas.Evaluate(_sheet, Formula1, 0);
-            object second = Formula2 == null ? null : Formulas.Evaluate(_sheet, Formula2, 0);
-            int c1 = Formulas.Compare(value ?? (first is string ? (object)"" : 0d), first);
-            switch ((XlFormatConditionOperator)Operator)
-            {
-                case XlFormatConditionOperator.xlEqual: return c1 == 0;
-                case XlFormatConditionOperator.xlNotEqual: return c1 != 0;
-                case XlFormatConditionOperator.xlGreater: return c1 > 0;
-                case XlFormatConditionOperator.xlLess: return c1 < 0;
-                case XlFormatConditionOperator.xlGreaterEqual: return c1 >= 0;
-                case XlFormatConditionOperator.xlLessEqual: return c1 <= 0;
-                case XlFormatConditionOperator.xlBetween: return c1 >= 0 && Formulas.Compare(value, second) <= 0;
-                case XlFormatConditionOperator.xlNotBetween: return c1 < 0 || Formulas.Compare(value, second) > 0;
-                default: return false;
-            }
+            return Operator == (int)XlFormatConditionOperator.xlEqual && Formulas.Compare(value ?? (first is string ? (object)"" : 0d), first) == 0;
         }
 
         /// <summary>Takes the cleared area out of the rule's areas; the rule goes when nothing is left.</summary>
@@ -294,9 +279,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         public int Type;
         public int AlertStyle;
-        public int Operator;
         public string Formula1;
-        public string Formula2;
         public bool IgnoreBlank = true;
         public bool InCellDropdown = true;
 
@@ -349,9 +332,7 @@ namespace Microsoft.Office.Interop.Excel
             {
                 Type = (int)Type,
                 AlertStyle = CellValues.IsMissing(AlertStyle) ? (int)XlDVAlertStyle.xlValidAlertStop : Convert.ToInt32(AlertStyle),
-                Operator = CellValues.IsMissing(Operator) ? 0 : Convert.ToInt32(Operator),
-                Formula1 = CellValues.IsMissing(Formula1) ? null : Convert.ToString(Formula1, CultureInfo.CurrentCulture),
-                Formula2 = CellValues.IsMissing(Formula2) ? null : Convert.ToString(Formula2, CultureInfo.CurrentCulture)
+                Formula1 = CellValues.IsMissing(Formula1) ? null : Convert.ToString(Formula1, CultureInfo.CurrentCulture)
             };
 
             foreach (Area a in _range.Areas0)

@@ -1,6 +1,7 @@
 // Stand-in for the Excel object model (Microsoft.Office.Interop.Excel) on this machine, where Excel
-// does not exist: a small formula evaluator (constants, cell references, names, arithmetic, &,
-// comparisons) for formulas in cells and conditional formats. Other functions give #NAME?.
+// does not exist: a small formula evaluator (text and number constants, cell references, names,
+// comparisons) for the add-in's conditional formats (e.g. =$E$2="Upsert") and for formulas in
+// cells. Anything else (arithmetic, functions, ...) gives #NAME?.
 using System;
 using System.Globalization;
 using System.Text;
@@ -58,33 +59,6 @@ namespace Microsoft.Office.Interop.Excel
 
         private static bool IsError(object value) => value is string s && s.StartsWith("#") && (s.EndsWith("!") || s.EndsWith("?") || s == "#N/A");
 
-        private static object ToNumber(object value)
-        {
-            if (IsError(value))
-                return value;
-            switch (value)
-            {
-                case null: return 0d;
-                case double d: return d;
-                case bool b: return b ? 1d : 0d;
-                case string s when s.Length == 0: return 0d;
-                case string s:
-                    return double.TryParse(s, NumberStyles.Float, CultureInfo.CurrentCulture, out double n) ? (object)n : "#VALUE!";
-                default: return "#VALUE!";
-            }
-        }
-
-        private static string ToText(object value)
-        {
-            switch (value)
-            {
-                case null: return "";
-                case bool b: return b ? "TRUE" : "FALSE";
-                case double d: return CellValues.Display(d, "General");
-                default: return value.ToString();
-            }
-        }
-
         private sealed class Parser
         {
             private readonly Worksheet _sheet;
@@ -121,13 +95,13 @@ namespace Microsoft.Office.Interop.Excel
 
             public object ParseComparison()
             {
-                object left = ParseConcat();
+                object left = ParsePrimary();
                 while (true)
                 {
                     string op = Take("<>") ? "<>" : Take("<=") ? "<=" : Take(">=") ? ">=" : Take("=") ? "=" : Take("<") ? "<" : Take(">") ? ">" : null;
                     if (op == null)
                         return left;
-                    object right = ParseConcat();
+                    object right = ParsePrimary();
                     if (IsError(left)) return left;
                     if (IsError(right)) return right;
                     int c = Compare(left, right);
@@ -143,83 +117,12 @@ namespace Microsoft.Office.Interop.Excel
                 }
             }
 
-            private object ParseConcat()
-            {
-                object left = ParseAdditive();
-                while (Take("&"))
-                {
-                    object right = ParseAdditive();
-                    if (IsError(left)) return left;
-                    if (IsError(right)) return right;
-                    left = ToText(left) + ToText(right);
-                }
-
-                return left;
-            }
-
-            private object ParseAdditive()
-            {
-                object left = ParseMultiplicative();
-                while (true)
-                {
-                    bool plus = Take("+");
-                    if (!plus && !Take("-"))
-                        return left;
-                    object right = ParseMultiplicative();
-                    object a = ToNumber(left), b = ToNumber(right);
-                    if (IsError(a)) return a;
-                    if (IsError(b)) return b;
-                    left = plus ? (double)a + (double)b : (double)a - (double)b;
-                }
-            }
-
-            private object ParseMultiplicative()
-            {
-                object left = ParseUnary();
-                while (true)
-                {
-                    bool times = Take("*");
-                    if (!times && !Take("/"))
-                        return left;
-                    object right = ParseUnary();
-                    object a = ToNumber(left), b = ToNumber(right);
-                    if (IsError(a)) return a;
-                    if (IsError(b)) return b;
-                    if (!times && (double)b == 0)
-                        left = "#DIV/0!";
-                    else
-                        left = times ? (double)a * (double)b : (double)a / (double)b;
-                }
-            }
-
-            private object ParseUnary()
-            {
-                if (Take("-"))
-                {
-                    object value = ToNumber(ParseUnary());
-                    return IsError(value) ? value : -(double)value;
-                }
-
-                if (Take("+"))
-                    return ParseUnary();
-                return ParsePrimary();
-            }
-
             private object ParsePrimary()
             {
                 SkipSpaces();
                 if (AtEnd)
                     throw new FormatException();
                 char ch = _text[_pos];
-                if (ch == '(')
-                {
-                    _pos++;
-                    object inner = ParseComparison();
-                    if (!Take(")"))
-                        throw new FormatException();
-                    return inner;
-                }
-
                 if (ch == '"')
                 {
                     var sb = new StringBuilder();
@@ -254,7 +157,7 @@ namespace Microsoft.Office.Interop.Excel
                     return double.Parse(_text.Substring(start, _pos - start), CultureInfo.InvariantCulture);
                 }
 
-                // A reference (optionally with a sheet), a name or TRUE/FALSE.
+                // A reference (optionally with a sheet) or a name.
                 int begin = _pos;
                 if (ch == '\'')
                 {
@@ -269,14 +172,6 @@ namespace Microsoft.Office.Interop.Excel
                 string token = _text.Substring(begin, _pos - begin);
                 if (token.Length == 0)
                     throw new FormatException();
-                if (!AtEnd && _text[_pos] == '(')
-                    return "#NAME?";
-                if (string.Equals(token, "TRUE", StringComparison.OrdinalIgnoreCase))
-                    return true;
-                if (string.Equals(token, "FALSE", StringComparison.OrdinalIgnoreCase))
-                    return false;
-                if (token.StartsWith("#REF!"))
-                    return "#REF!";
 
                 Range range = Range.Parse(_sheet.Parent, token, _sheet);
                 if (range == null)

@@ -37,16 +37,15 @@ namespace Microsoft.Office.Interop.Excel
                 _items.Add(name);
             }
 
-            name.RefersTo = reference is Range range ? "=" + range.get_Address(External: false).Insert(0, A1.QuoteSheet(range.Sheet.Name) + "!") : reference.ToString();
+            name.RefersTo = reference.ToString();
             name.Visible = CellValues.IsMissing(Visible) || Convert.ToBoolean(Visible);
             return name;
         }
 
-        /// <summary>A name by its text or 1-based position; fails when there is none.</summary>
+        /// <summary>A name by its text; fails when there is none.</summary>
         public Name Item(object Index = null, object IndexLocal = null, object RefersTo = null)
         {
-            object key = !CellValues.IsMissing(Index) ? Index : IndexLocal;
-            ExcelName found = key is string text ? Find(text) : (key != null && Convert.ToInt32(key) >= 1 && Convert.ToInt32(key) <= _items.Count ? _items[Convert.ToInt32(key) - 1] : null);
+            ExcelName found = Index is string text ? Find(text) : null;
             if (found == null)
                 throw new COMException("Exception from HRESULT: 0x800A03EC", unchecked((int)0x800A03EC));
             return found;
@@ -73,8 +72,6 @@ namespace Microsoft.Office.Interop.Excel
 
         bool Visible { get; set; }
 
-        string RefersTo { get; set; }
-
         string RefersToLocal { get; set; }
 
         Range RefersToRange { get; }
@@ -100,7 +97,7 @@ namespace Microsoft.Office.Interop.Excel
         public bool Visible { get; set; } = true;
 
         /// <summary>The formula the name stands for, e.g. "=Sheet1!$A$2:$A$9".</summary>
-        public string RefersTo
+        internal string RefersTo
         {
             get { return _sheet != null ? "=" + A1.QuoteSheet(_sheet.Name) + "!" + _address : _refersTo; }
             set

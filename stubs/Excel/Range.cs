@@ -117,11 +117,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             bool rowAbs = CellValues.IsMissing(RowAbsolute) || Convert.ToBoolean(RowAbsolute);
             bool colAbs = CellValues.IsMissing(ColumnAbsolute) || Convert.ToBoolean(ColumnAbsolute);
-            bool external = !CellValues.IsMissing(External) && Convert.ToBoolean(External);
-            string address = string.Join(",", Areas0.Select(x => A1.Format(x, rowAbs, colAbs)));
-            if (external)
-                address = "[" + Sheet.Parent.Name + "]" + A1.QuoteSheet(Sheet.Name) + "!" + address;
-            return address;
+            return string.Join(",", Areas0.Select(x => A1.Format(x, rowAbs, colAbs)));
         }
 
         // ------------------------------------------------------------------ values

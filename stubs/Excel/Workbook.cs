@@ -198,15 +198,5 @@ namespace Microsoft.Office.Interop.Excel
                 _workbook.Application.OnChanged();
             }
         }
-
-        public int SplitRow
-        {
-            get { return _workbook.ActiveSheet.SplitRow; }
-            set
-            {
-                _workbook.ActiveSheet.SplitRow = Math.Max(0, value);
-                _workbook.Application.OnChanged();
-            }
-        }
     }
 }

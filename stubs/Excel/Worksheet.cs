@@ -114,26 +114,18 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Whether locked cells are protected (Protect with Contents true or missing).</summary>
         internal bool ProtectContents { get; private set; }
 
-        internal bool ProtectionMode { get; private set; }
-
         public void Protect(object Password = null, object DrawingObjects = null, object Contents = null, object Scenarios = null,
             object UserInterfaceOnly = null, object AllowFormattingCells = null, object AllowFormattingColumns = null,
             object AllowFormattingRows = null, object AllowInsertingColumns = null, object AllowInsertingRows = null,
             object AllowInsertingHyperlinks = null, object AllowDeletingColumns = null, object AllowDeletingRows = null,
             object AllowSorting = null, object AllowFiltering = null, object AllowUsingPivotTables = null)
         {
-            ProtectionMode = true;
             ProtectContents = CellValues.IsMissing(Contents) || Convert.ToBoolean(Contents);
-            ProtectionPassword = CellValues.IsMissing(Password) ? null : Password.ToString();
         }
 
         public void Unprotect(object Password = null)
         {
-            if (ProtectionPassword != null && (CellValues.IsMissing(Password) || Password.ToString() != ProtectionPassword))
-                throw new COMException("The password you supplied is not correct.", unchecked((int)0x800A03EC));
-            ProtectionMode = false;
             ProtectContents = false;
-            ProtectionPassword = null;
         }
 
         /// <summary>Makes this the active sheet of its workbook (and the workbook active); raises SheetActivate.</summary>
@@ -194,8 +186,6 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         // ------------------------------------------------------------------ model state
-
-        internal string ProtectionPassword { get; private set; }
 
         internal bool IsDeleted { get; private set; }
 

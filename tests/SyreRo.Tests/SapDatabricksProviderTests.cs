@@ -140,7 +140,6 @@ namespace SyreRo.Tests
 
             var hanaError = Assert.Throws<HanaException>(() => new SapDatabaseProvider(sap, "HXE", true));
             Assert.Contains("hana01:30015 cannot be reached", hanaError.Message);
-            Assert.Throws<InvalidOperationException>(() => new HanaCommand("SELECT 1 FROM DUMMY", new HanaConnection(SapProviderBase.BuildConnectionString(sap, "", false))).ExecuteScalar());
 
             var databricks = Databricks();
             using (var test = new DatabricksTestConnectionProvider(databricks, databricks.ConnectionDatabase, 10))

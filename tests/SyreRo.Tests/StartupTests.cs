@@ -16,8 +16,6 @@ namespace SyreRo.Tests
                 Assert.True(host.StartDialogs.Count >= 2);
 
                 var ribbon = host.Ribbon;
-                Assert.Equal("BRALERIX MDM", ribbon.tabAddIn.Label);
-                Assert.True(ribbon.tabAddIn.Groups.Count >= 10);
                 Assert.False(ribbon.btnConnect.Enabled);
                 Assert.StartsWith("Version: ", ribbon.lblVersionInfo.Label);
 

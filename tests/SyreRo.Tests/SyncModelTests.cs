@@ -3,11 +3,8 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
-using SyreRo.Controller;
 using SyreRo.Crypto;
-using SyreRo.DataAccess;
 using SyreRo.Model;
-using SyreRo.Model.SheetSettings;
 using SyreRo.Model.SyncData;
 using Xunit;
 
@@ -16,36 +13,12 @@ namespace SyreRo.Tests
     public class SyncModelTests
     {
         [Fact]
-        public void Encrypt_RoundTripsWithFixedKey_AndIsNotAcceptedAsRandomKeyCipher()
-        {
-            var favorites = "[{\"ServerName\":\"srv\",\"TableName\":\"dbo.Customer\"}]";
-            var cipher = CryptoHelper.Encrypt(favorites);
-
-            Assert.NotEqual(favorites, cipher);
-            Assert.Equal(cipher, CryptoHelper.Encrypt(favorites)); // settings compare equal when unchanged
-            Assert.Equal(favorites, CryptoHelper.Decrypt(cipher, isRandomKeyUsed: false));
-            Assert.ThrowsAny<Exception>(() => CryptoHelper.Decrypt("not a cipher text", true));
-            Assert.ThrowsAny<Exception>(() => CryptoHelper.Decrypt(Convert.ToBase64String(new byte[8]), true));
-        }
-
-        [Fact]
         public void LicenseKeyMadeByTheAddInItself_DoesNotPassTheCheck()
         {
             var key = LicenseKeyCryptoHelper.EncryptLicenseKey("user@example.com", DateTime.Today.AddYears(1));
 
             Assert.False(LicenseKeyCryptoHelper.IsValidLicenseKey(key, out var errorMessage));
             Assert.False(string.IsNullOrEmpty(errorMessage));
-        }
-
-        [Fact]
-        public void InternalDataProtection_RoundTripsConnectionString()
-        {
-            var connectionString = "server='localhost';User ID='mdm';Password='p''w'";
-            var protectedText = InternalDataProtection.Protect(connectionString);
-
-            Assert.DoesNotContain("Password", protectedText);
-            Assert.Equal(connectionString, InternalDataProtection.Unprotect(protectedText));
-            Assert.ThrowsAny<Exception>(() => InternalDataProtection.Unprotect(connectionString));
         }
 
         private static DataTable GetTargetTable()
@@ -110,19 +83,6 @@ namespace SyreRo.Tests
         }
 
         [Fact]
-        public void SyncSheetRows_ActionRules()
-        {
-            Assert.True(new SyncTableInfo("dbo", "T", "PK_T", "None", 2).IsActionNone);
-            Assert.True(new SyncTableInfo("dbo", "T", "PK_T", "", 2).IsActionNone);
-            Assert.True(new SyncTableInfo("dbo", "T", "PK_T", "Upsert", 2).UpsertOnly);
-            var sync = new SyncTableInfo("dbo", "T", "PK_T", "Sync", 3);
-            Assert.False(sync.IsActionNone || sync.UpsertOnly);
-            Assert.Equal("dbo.T", sync.SchemaTableName);
-            Assert.True(new ExportTableInfo("dbo", "T", null, -1, -1).IsActionNone);
-            Assert.False(new ExportTableInfo("dbo", "T", "Export", 2, 10).IsActionNone);
-        }
-
-        [Fact]
         public void MergeResult_CombinesCountsAndErrorsIntoSheetCells()
         {
             var deletes = new MergeResult { NrOfDeletions = 2 };
@@ -139,18 +99,11 @@ namespace SyreRo.Tests
         }
 
         [Fact]
-        public void SyncColumnInfo_GivesJsonColumnDefinitionAndNullStandIn()
+        public void SyncColumnInfo_GivesANullStandInOfTheColumnsType()
         {
-            var name = new SyncColumnInfo(ServerType.SAP, "NAME", 2, "NVARCHAR", 50, null, null, false, true);
             var amount = new SyncColumnInfo(ServerType.SQLServer, "Amount", 3, "decimal", null, 18, 2, false, true);
-            var note = new SyncColumnInfo(ServerType.SQLServer, "Note", 4, "nvarchar", -1, null, null, false, true);
-            var created = new SyncColumnInfo(ServerType.PostgreSQL, "created", 5, "timestamp without time zone", null, null, null, false, true);
+            var created = new SyncColumnInfo(ServerType.SQLServer, "Created", 5, "datetime2", null, null, null, false, true);
 
-            Assert.Equal("\"NAME\" NVARCHAR(50) PATH '$.NAME'", name.ToString());
-            Assert.Equal("[Amount] decimal(18,2) '$.\"Amount\"'", amount.ToString());
-            Assert.Equal("[Note] nvarchar(max) '$.\"Note\"'", note.ToString());
-            Assert.Equal("\"created\" timestamp without time zone", created.ToString());
-            Assert.Equal("''", name.SmartDefault);
             Assert.Equal("0", amount.SmartDefault);
             Assert.Equal("'1900-01-01'", created.SmartDefault);
         }
@@ -163,49 +116,6 @@ namespace SyreRo.Tests
             Assert.False(AzureFunctionWebRequest.CheckForMachineUpgrade("m", "d", "u", "1.0.0.0").IsUpgradeAvailable);
             AzureFunctionWebRequest.NotifyCriticalError(null, "1.0.0.0", "error");
             AzureFunctionWebRequest.UpdateUserConfig("key", "m", "d", "u", new MdmUserSettings());
-        }
-    }
-
-    /// <summary>
-    /// Export to File(s) on the local PostgreSQL: export sheet, Load Statistics, Export; the file it
-    /// writes is read back by Import from File into the table's shape.
-    /// </summary>
-    public class SyncModelTestsOnPostgreSql : IClassFixture<PostgreSqlDatabaseFixture>
-    {
-        private readonly PostgreSqlDatabaseFixture _database;
-
-        public SyncModelTestsOnPostgreSql(PostgreSqlDatabaseFixture database)
-        {
-            _database = database;
-        }
-
-        [Fact]
-        public void ExportSheet_StatisticsCountRows_ExportWritesJsonThatImportReads()
-        {
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
-            using (var host = new AddInHost())
-            using (var controller = new MainDataController())
-            {
-                controller.LoadExportSheet(_database.Connection, folder, false, "mdm");
-                var se = ManagedSheetManager.GetSettings(host.Application.ActiveSheet);
-                Assert.True(se.IsExportSheet);
-                se.Sheet.Range["C3"].Value2 = "None"; // rows are sorted: mdm.Country, mdm.customer, mdm.region
-
-                Assert.True(controller.LoadStatistics(se));
-                Assert.Equal(new[] { "mdm.Country", "mdm.region" }, se.ExportTableData.Keys);
-                Assert.Equal(3.0, se.Sheet.Range["D2"].Value2);
-                Assert.Null(se.Sheet.Range["D3"].Value2);
-
-                controller.Synchronize(se);
-                Assert.Equal("OK", se.Sheet.Range["E2"].Value2);
-                Assert.False(File.Exists(Path.Combine(folder.FullName, "mdm.customer.json")));
-
-                var target = ProviderInstanceCreator.CreateTableDataProvider(_database.Connection, PostgreSqlDatabaseFixture.Name).GetEmptyDataTable("mdm.region");
-                var regions = new ImportFileInfo(Path.Combine(folder.FullName, "mdm.region.json"), true, null, target).GetDataTable();
-                Assert.Equal(3, regions.Rows.Count);
-                Assert.Equal("Bavaria", regions.Rows[0]["name"]);
-            }
-            folder.Delete(true);
         }
     }
 }

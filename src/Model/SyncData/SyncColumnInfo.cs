@@ -5,8 +5,7 @@ namespace SyreRo.Model.SyncData
     /// <summary>
     /// A column that takes part in a sync, as read from the target database. Its string form is the
     /// column's entry in the JSON column list of the sync statements (JSON_TABLE on SAP, OPENJSON
-    /// WITH on SQL Server, a record definition on PostgreSQL), so the JSON property of the same name
-    /// is read with the column's own type.
+    /// WITH on SQL Server), so the JSON property of the same name is read with the column's own type.
     /// </summary>
     public class SyncColumnInfo
     {
@@ -59,17 +58,9 @@ namespace SyreRo.Model.SyncData
                     return "'1900-01-01'";
                 if (dataType.StartsWith("time"))
                     return "'00:00:00'";
-                if (dataType.Contains("binary") || dataType == "bytea" || dataType == "image" || dataType.Contains("blob"))
+                if (dataType.Contains("binary") || dataType == "image" || dataType.Contains("blob"))
                 {
-                    switch (ServerType)
-                    {
-                        case Model.ServerType.SAP:
-                            return "X''";
-                        case Model.ServerType.PostgreSQL:
-                            return "''";
-                        default:
-                            return "0x";
-                    }
+                    return ServerType == Model.ServerType.SAP ? "X''" : "0x";
                 }
                 if (dataType == "boolean" || dataType == "bool")
                     return "FALSE";
@@ -101,7 +92,7 @@ namespace SyreRo.Model.SyncData
 
         /// <summary>
         /// Column definition for the JSON column list, e.g. "NAME" NVARCHAR(50) PATH '$.NAME' (SAP),
-        /// [Name] nvarchar(50) '$."Name"' (SQL Server) or "name" character varying(50) (PostgreSQL).
+        /// or [Name] nvarchar(50) '$."Name"' (SQL Server).
         /// </summary>
         public override string ToString()
         {
@@ -112,8 +103,6 @@ namespace SyreRo.Model.SyncData
             {
                 case Model.ServerType.SAP:
                     return column + " " + DataTypeDefinition + " PATH '$." + jsonName + "'";
-                case Model.ServerType.PostgreSQL:
-                    return column + " " + DataTypeDefinition;
                 default:
                     return column + " " + DataTypeDefinition + " '$.\"" + jsonName + "\"'";
             }
