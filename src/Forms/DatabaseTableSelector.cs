@@ -353,7 +353,7 @@ namespace SyreRo.Forms
 
         public void RefreshDatabaseTableSelector(string serverKey, bool refreshMyFavorites = true)
         {
-            if (!ApplicationState.AvailableConnections.ContainsKey(serverKey)) return;
+            if (serverKey == null || !ApplicationState.AvailableConnections.ContainsKey(serverKey)) return;
 
             // The cache entry is rebuilt from the server before either tree is updated.
             RefreshDatabaseTableCacheForKey(serverKey);

@@ -95,6 +95,10 @@ namespace SyreRo.Tests
                     PgJobHost.Control<ToolStripMenuItem>(Selector, "connectToolStripMenuItem").PerformClick();
                 Assert.Equal(2, Tree.Nodes.Count);
                 Assert.Equal(new[] { PgJobHost.Server + "#6", OtherServer + "#6" }, ApplicationState.OpenConnections);
+                // cancelled: nothing changes
+                using (new Dialogs(form => DialogResult.Cancel))
+                    PgJobHost.Control<ToolStripMenuItem>(Selector, "connectToolStripMenuItem").PerformClick();
+                Assert.Equal(2, Tree.Nodes.Count);
 
                 // ribbon
                 selector = Selector;
