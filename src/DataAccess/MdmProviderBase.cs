@@ -133,6 +133,14 @@ namespace SyreRo.DataAccess
         }
 
         /// <summary>
+        /// Shows the message of an error that is not thrown on to the caller.
+        /// </summary>
+        protected static void ShowError(Exception ex)
+        {
+            System.Windows.Forms.MessageBox.Show(ex.Message, "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+        }
+
+        /// <summary>
         /// Parses the column name for a SQL query.
         /// </summary>
         /// <param name="connection">The MDM Connection.</param>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Odbc;
-using System.Windows.Forms;
 using SyreRo.Model;
 
 namespace SyreRo.DataAccess.Databricks
@@ -277,14 +276,6 @@ namespace SyreRo.DataAccess.Databricks
             };
             command.AddWhereClauseParameters(whereClauseParameters);
             return command;
-        }
-
-        /// <summary>
-        /// Shows the message of an error that is not thrown on to the caller.
-        /// </summary>
-        private static void ShowError(Exception ex)
-        {
-            MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         #endregion Queries

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Windows.Forms;
 using Npgsql;
 using SyreRo.Model;
 
@@ -310,14 +309,6 @@ namespace SyreRo.DataAccess.PostgreSql
             }
 
             return command;
-        }
-
-        /// <summary>
-        /// Shows the message of an error that is not thrown on to the caller.
-        /// </summary>
-        private static void ShowError(Exception ex)
-        {
-            MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         #endregion Queries

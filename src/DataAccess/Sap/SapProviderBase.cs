@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
 using Sap.Data.Hana;
 using SyreRo.Model;
 
@@ -360,14 +359,6 @@ namespace SyreRo.DataAccess.Sap
             }
 
             return command;
-        }
-
-        /// <summary>
-        /// Shows the message of an error that is not thrown on to the caller.
-        /// </summary>
-        private static void ShowError(Exception ex)
-        {
-            MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         #endregion Queries
