@@ -153,6 +153,8 @@ namespace SyreRo.Forms
 
         private void LoginForm_Load(object sender, EventArgs e)
         {
+            // Only a successful test in this dialog counts as a valid login.
+            ConnectionSettings.ValidServerCredentials = false;
             cmbServerType.Items.AddRange(ServerTypes);
             // With no saved connections, SQL Server is preselected. On a drop-down list, setting
             // Text selects the item and fires cmbServerType_SelectedIndexChanged.

@@ -247,7 +247,7 @@ namespace Microsoft.Office.Interop.Excel
 
             foreach (var added in panes.Where(x => !this.paneViews.ContainsKey(x)))
             {
-                var view = new Panel { Dock = DockStyle.Right };
+                var view = new Panel { Dock = DockStyle.Right, Visible = false };
                 added.Control.Dock = DockStyle.Fill;
                 view.Controls.Add(added.Control);
                 view.Controls.Add(new Label { Text = added.Title, Dock = DockStyle.Top, Font = new System.Drawing.Font(this.Font, FontStyle.Bold) });
@@ -259,18 +259,21 @@ namespace Microsoft.Office.Interop.Excel
             this.LayoutTaskPanes();
         }
 
-        /// <summary>Shows the visible panes side by side at their widths; hides the side panel when none is visible.</summary>
+        /// <summary>
+        /// Shows the visible panes side by side at their widths; hides the side panel when none is visible.
+        /// The side panel is shown first, so that a pane's control is visible when it is created and its Load runs.
+        /// </summary>
         private void LayoutTaskPanes()
         {
+            var width = this.paneViews.Keys.Where(x => x.Visible).Sum(x => x.Width);
+            this.sidePanel.Width = width;
+            this.sidePanel.Visible = width > 0;
+
             foreach (var pair in this.paneViews)
             {
                 pair.Value.Width = pair.Key.Width;
                 pair.Value.Visible = pair.Key.Visible;
             }
-
-            var width = this.paneViews.Keys.Where(x => x.Visible).Sum(x => x.Width);
-            this.sidePanel.Width = width;
-            this.sidePanel.Visible = width > 0;
         }
 
         #endregion

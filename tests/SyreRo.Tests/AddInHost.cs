@@ -17,6 +17,7 @@ namespace SyreRo.Tests
     {
         public Excel.Application Application { get; }
         public ThisAddIn AddIn { get; }
+        public ApplicationFactory Factory { get; }
         public CustomRibbon Ribbon => Globals.Ribbons.CustomRibbon;
 
         /// <summary>Texts ("caption: message") of the message boxes and captions of the dialogs met at start.</summary>
@@ -31,8 +32,8 @@ namespace SyreRo.Tests
         {
             Application = new Excel.Application();
             Application.Workbooks.Add();
-            var factory = new ApplicationFactory(Application);
-            AddIn = new ThisAddIn(factory, null);
+            Factory = new ApplicationFactory(Application);
+            AddIn = new ThisAddIn(Factory, null);
             IAddInExtension lifecycle = AddIn;
             lifecycle.Initialize();
             lifecycle.CreateRibbonExtensibilityObject().GetCustomUI("Microsoft.Excel.Workbook");

@@ -26,11 +26,13 @@ namespace SyreRo.Tests
             using (var pg = new PgJobHost("syrero_job_jconnect", Schema, connect: false))
             {
                 List<string> listed = null;
+                string error = null;
                 bool openAfterFailedTest = false;
                 using (new Dialogs(form =>
                 {
                     if (!(form is LoginForm login)) return DialogResult.OK;
-                    // a failed connection test leaves the dialog open for another try
+                    // a failed connection test shows the server's message (from the test's thread) and
+                    // leaves the dialog open for another try
                     PgJobHost.Control<ComboBox>(login, "cmbServerType").Text = "PostgreSQL";
                     PgJobHost.Control<ComboBox>(login, "cmbServer").Text = PgJobHost.Server;
                     PgJobHost.Control<TextBox>(login, "txtUsername").Text = "no_such_role";
@@ -38,12 +40,19 @@ namespace SyreRo.Tests
                     PgJobHost.Control<Button>(login, "btnConnect").PerformClick();
                     var watch = Stopwatch.StartNew();
                     while (PgJobHost.Control<ProgressBar>(login, "LoginProgressBar").Visible && watch.ElapsedMilliseconds < 10000)
+                    {
+                        var box = Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f.Text == "Error");
+                        error = error ?? (box == null ? null : Dialogs.MessageOf(box));
+                        box?.Controls.OfType<Button>().First().PerformClick();
                         Application.DoEvents();
+                    }
+
                     openAfterFailedTest = login.Visible && !ConnectionSettings.ValidServerCredentials;
                     return Login(login, PgJobHost.Server, pg.Database, l => listed = l);
                 }))
                     pg.Ribbon.btnConnect.PerformClick();
 
+                Assert.Contains("\"no_such_role\"", error);
                 Assert.True(openAfterFailedTest);
 
                 Assert.Contains(pg.Database, listed);
@@ -52,6 +61,7 @@ namespace SyreRo.Tests
                 Assert.Equal("Disconnect", pg.Ribbon.btnConnect.Label);
                 var key = PgJobHost.Server + "#6";
                 Assert.Equal(new[] { "public.item", "public.stock" }, Tree.Nodes[key].Nodes[pg.Database].Nodes.Cast<TreeNode>().Select(x => x.Text));
+                Assert.StartsWith($"{PgJobHost.Server} ({pg.Scalar("SHOW server_version")} - ", Tree.Nodes[key].Text);
 
                 // saved in the config's connectionStrings, protected, and read back at the next start
                 var saved = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).ConnectionStrings.ConnectionStrings[key].ConnectionString;
@@ -77,8 +87,14 @@ namespace SyreRo.Tests
         [Fact]
         public void DisconnectFromThePaneAndTheRibbonAndRemoveASavedConnection()
         {
-            using (var pg = new PgJobHost("syrero_job_jconnect", Schema))
+            using (var pg = new PgJobHost("syrero_job_jconnect", Schema, connect: false))
+            using (var window = new Microsoft.Office.Interop.Excel.ExcelWindow(pg.Host.Application, pg.Host.Factory))
             {
+                // in the Excel window, as the start shows it
+                window.Show();
+                pg.Connect();
+                Assert.Single(Tree.Nodes);
+
                 // pane: the last server disconnected disconnects the ribbon and closes the panes
                 var selector = Selector;
                 Tree.SelectedNode = Tree.Nodes[0];
@@ -106,6 +122,12 @@ namespace SyreRo.Tests
                 Assert.False(ConnectionSettings.Connected);
                 Assert.True(selector.IsDisposed);
                 Assert.Empty(ApplicationState.OpenConnections);
+
+                // the dialog closed by its close box after an earlier good login: not connected
+                using (new Dialogs(form => { form.Close(); return DialogResult.None; }))
+                    pg.Ribbon.btnConnect.PerformClick();
+                Assert.False(ConnectionSettings.Connected);
+                Assert.Equal("Connect", pg.Ribbon.btnConnect.Label);
 
                 RemoveSavedConnection(pg, OtherServer);
                 Assert.Null(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).ConnectionStrings.ConnectionStrings[OtherServer + "#6"]);

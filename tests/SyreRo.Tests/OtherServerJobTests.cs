@@ -196,7 +196,14 @@ namespace SyreRo.Tests
             var target = new DataTable("CUSTOMER");
             target.Columns.Add("ID", typeof(int));
             target.Columns.Add("NAME", typeof(string));
-            var json = new SyncDataController(null, null).ExportData(new ImportFileInfo(path, true, ";", target), Server(Auth.SapServerAuthentication), "MDM.CUSTOMER");
+            string json;
+            SapSyncDataProvider sapSync;
+            using (new Dialogs(f => DialogResult.OK))
+            {
+                json = new SyncDataController(null, null).ExportData(new ImportFileInfo(path, true, ";", target), Server(Auth.SapServerAuthentication), "MDM.CUSTOMER");
+                sapSync = new SapSyncDataProvider(Server(Auth.SapServerAuthentication));
+            }
+
             File.Delete(path);
             Assert.Equal("[{\"ID\":7,\"NAME\":\"Smith\"}]", json);
 
@@ -206,7 +213,7 @@ namespace SyreRo.Tests
                 new SyncColumnInfo(ServerType.SAP, "NAME", 2, "NVARCHAR", 50, null, null, false, true)
             };
             var key = new List<string> { "ID" };
-            using (var sap = new SapSyncDataProvider(Server(Auth.SapServerAuthentication)))
+            using (var sap = sapSync)
             {
                 var import = sap.BuildImportStatement("MDM.CUSTOMER", columns, key, false).Split(new[] { Environment.NewLine }, StringSplitOptions.None);
                 Assert.Contains("MERGE INTO \"MDM\".\"CUSTOMER\" AS T", import);

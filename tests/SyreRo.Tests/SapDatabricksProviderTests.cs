@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Linq;
+using System.Windows.Forms;
 using Sap.Data.Hana;
 using SyreRo.DataAccess;
 using SyreRo.DataAccess.Databricks;
@@ -103,7 +104,10 @@ namespace SyreRo.Tests
                 new TemporalTableColumnInfo { ColumnName = "NAME" },
                 new TemporalTableColumnInfo { ColumnName = "MODIFIEDBY", PersistDefault = true, DefaultDefinition = "CURRENT_USER" }
             };
-            using (var provider = new SapRestoreTableDataProvider(Sap(), ""))
+            SapRestoreTableDataProvider sapRestore;
+            using (new Dialogs(f => DialogResult.OK))
+                sapRestore = new SapRestoreTableDataProvider(Sap(), "");
+            using (var provider = sapRestore)
             {
                 var restoreTime = new DateTime(2024, 5, 1, 10, 20, 30).AddTicks(1234567);
                 var statement = provider.BuildMergeStatement("MDM.CUSTOMER", " WHERE \"ID\" = 7", restoreTime, columns, false);
@@ -131,6 +135,7 @@ namespace SyreRo.Tests
         public void Connect_WithoutServer_LeavesNoConnectionOrThrowsWhenAsked()
         {
             var sap = Sap("HXE");
+            var dialogs = new Dialogs(f => DialogResult.OK);
             using (var test = new SapTestConnectionProvider(sap, sap.ConnectionDatabase, 10))
             {
                 Assert.False(test.ValidateConnection());
@@ -147,6 +152,12 @@ namespace SyreRo.Tests
                 Assert.False(test.ValidateConnection());
                 Assert.Null(databricks.DbConnection);
             }
+
+            // each failure is shown with the client's own message
+            dialogs.Dispose();
+            Assert.Equal(2, dialogs.Seen.Count);
+            Assert.Contains("hana01:30015 cannot be reached", dialogs.Seen[0]);
+            Assert.StartsWith("Error: ERROR [", dialogs.Seen[1]);
 
             // No Simba Spark driver here: unixODBC reports it, as on a machine without the driver.
             Assert.Throws<OdbcException>(() => new DatabricksDatabaseProvider(databricks, "main", true));

@@ -117,11 +117,12 @@ namespace SyreRo.DataAccess.Databricks
                 Connection = connection;
                 _mdmConnection.DbConnection = connection;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 Connection = null;
                 if (ThrowExceptionOnError)
                     throw;
+                ShowError(ex);
             }
         }
 

@@ -33,7 +33,7 @@ namespace SyreRo.DataAccess.PostgreSql {
         }
 
         public string GetServerProductVersion() {
-            return "todo";
+            return RunScalarSqlQuery<string>("SHOW server_version");
         }
     }
 }

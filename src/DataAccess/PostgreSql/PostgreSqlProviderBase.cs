@@ -112,11 +112,12 @@ namespace SyreRo.DataAccess.PostgreSql
                 ServerVersion = connection.PostgreSqlVersion.Major;
                 _mdmConnection.DbConnection = connection;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 Connection = null;
                 if (ThrowExceptionOnError)
                     throw;
+                ShowError(ex);
             }
         }
 

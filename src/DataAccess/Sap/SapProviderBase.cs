@@ -106,11 +106,12 @@ namespace SyreRo.DataAccess.Sap
                 Connection = connection;
                 _mdmConnection.DbConnection = connection;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 Connection = null;
                 if (ThrowExceptionOnError)
                     throw;
+                ShowError(ex);
             }
         }
 

@@ -155,11 +155,12 @@ namespace SyreRo.DataAccess.SqlServer
                 ServerVersion = GetMajorVersion(connection.ServerVersion);
                 _mdmConnection.DbConnection = connection;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 Connection = null;
                 if (ThrowExceptionOnError)
                     throw;
+                ShowError(ex);
             }
         }
 
