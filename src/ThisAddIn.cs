@@ -304,11 +304,15 @@ namespace SyreRo
             {
                 if (cell.Row <= 1 || cell.Column <= ApplicationState.ColumnOffsetForInternalColumns || cell.Column > tableWidth) continue;
 
+                // A row keeps its new-row flag after a refused save, and is still new.
                 var internalKeyCell = sheet.GetRange(cell.Row, ApplicationState.InternalKeyColumnNumber);
-                if (string.IsNullOrEmpty(internalKeyCell.Value2?.ToString()))
+                var internalKey = internalKeyCell.Value2?.ToString();
+                if ((string.IsNullOrEmpty(internalKey) || internalKey == InternalFlags.NewRowAdded) && !se.ChangeTracker.NewRowsAdded.Contains(cell.Row))
+                    se.ChangeTracker.NewRowsAdded.Add(cell.Row);
+
+                if (string.IsNullOrEmpty(internalKey))
                 {
                     internalKeyCell.Value2 = InternalFlags.NewRowAdded;
-                    se.ChangeTracker.NewRowsAdded.Add(cell.Row);
                     CopyValidation(se, cell, sheet.GetRange(cell.Row, 1, 1, tableWidth), tableWidth);
                 }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using SyreRo.Forms;
@@ -141,15 +142,22 @@ namespace SyreRo.Tests
             using (var pg = new PgJobHost("syrero_job_jdata_save", Schema))
             {
                 pg.LoadTable("public.item");
-                Cell(2, 4).Value2 = "uno";
                 Cell(5, 2).Value2 = 4;
                 Cell(5, 3).Value2 = "S4";
                 Assert.Equal("new", Text(5, 4));
                 Assert.Equal("<NEW>", Text(5, 1));
                 Assert.StartsWith("=", Cell(5, 5).Validation.Formula1);
                 Cell(5, 5).Value2 = "B";
-                Cell(5, 6).Value2 = 4.25;
 
+                // the empty price is refused by the database; the row, mended, is still new
+                var seen = new List<string>();
+                using (new Dialogs(f => { seen.Add(Dialogs.MessageOf(f)); return Answer(f); }))
+                    pg.Ribbon.btnSave.PerformClick();
+                Assert.Contains(seen, x => x != null && x.Contains("numeric"));
+                Assert.Equal(3L, pg.Scalar("SELECT count(*) FROM item"));
+
+                Cell(2, 4).Value2 = "uno";
+                Cell(5, 6).Value2 = 4.25;
                 using (new Dialogs(f => Answer(f)))
                     pg.Ribbon.btnSave.PerformClick();
 
