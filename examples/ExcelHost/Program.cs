@@ -14,6 +14,9 @@ namespace ExcelHost
         [STAThread]
         private static void Main()
         {
+            // as .NET Framework does, a refreshed section of the add-in's .config is read anew (Mono keeps the first read)
+            System.Configuration.RefreshingConfigSystem.Install();
+
             var application = new Excel.Application();
             application.Workbooks.Add();
 

@@ -25,7 +25,7 @@ namespace SyreRo.Tests
 
         static AddInHost()
         {
-            RefreshingConfigSystem.Install();
+            System.Configuration.RefreshingConfigSystem.Install();
         }
 
         public AddInHost(bool confirmLicense = true)
@@ -109,43 +109,6 @@ namespace SyreRo.Tests
         {
             _timer.Stop();
             _timer.Dispose();
-        }
-    }
-
-    /// <summary>
-    /// Mono's ConfigurationManager.RefreshSection does nothing (its client configuration system keeps the
-    /// .config as first read), so what the add-in saves to its .config and reloads would read back stale.
-    /// Wrapped once, a refresh rereads the file as on .NET Framework (where the fields are not found and
-    /// nothing is wrapped).
-    /// </summary>
-    internal sealed class RefreshingConfigSystem : System.Configuration.Internal.IInternalConfigSystem
-    {
-        private static readonly FieldInfo SystemField = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-        private readonly System.Configuration.Internal.IInternalConfigSystem inner;
-        private readonly FieldInfo cached;
-
-        private RefreshingConfigSystem(System.Configuration.Internal.IInternalConfigSystem inner, FieldInfo cached)
-        {
-            this.inner = inner;
-            this.cached = cached;
-        }
-
-        public static void Install()
-        {
-            var current = SystemField?.GetValue(null) as System.Configuration.Internal.IInternalConfigSystem;
-            var cached = current?.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (cached != null)
-                SystemField.SetValue(null, new RefreshingConfigSystem(current, cached));
-        }
-
-        public bool SupportsUserConfig => inner.SupportsUserConfig;
-
-        public object GetSection(string configKey) => inner.GetSection(configKey);
-
-        public void RefreshConfig(string sectionName)
-        {
-            inner.RefreshConfig(sectionName);
-            cached.SetValue(inner, null);
         }
     }
 }
