@@ -72,10 +72,13 @@ namespace Microsoft.Office.Interop.Excel
             for (int row = area.Row1 + 1; row <= area.Row2; row++)
             {
                 bool visible = active.All(f => f.Matches(row, area.Col1 + f.Field - 1));
-                if (visible)
-                    _sheet.HiddenRows.Remove(row);
-                else
-                    _sheet.HiddenRows.Add(row);
+                lock (_sheet.StateLock)
+                {
+                    if (visible)
+                        _sheet.HiddenRows.Remove(row);
+                    else
+                        _sheet.HiddenRows.Add(row);
+                }
             }
 
             _sheet.Application.OnChanged();

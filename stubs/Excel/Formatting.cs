@@ -162,7 +162,8 @@ namespace Microsoft.Office.Interop.Excel
             var condition = new FormatCondition(_range.Sheet, _range.Areas0, Type,
                 CellValues.IsMissing(Operator) ? XlFormatConditionOperator.xlBetween : (XlFormatConditionOperator)Convert.ToInt32(Operator),
                 FormatCondition.ToFormula(Formula1));
-            _range.Sheet.FormatConditionList.Add(condition);
+            lock (_range.Sheet.StateLock)
+                _range.Sheet.FormatConditionList.Add(condition);
             _range.Application.OnChanged();
             return condition;
         }
@@ -209,7 +210,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Delete()
         {
-            _sheet.FormatConditionList.Remove(this);
+            lock (_sheet.StateLock)
+                _sheet.FormatConditionList.Remove(this);
             _sheet.Application.OnChanged();
         }
 

@@ -257,62 +257,65 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Removes the cells' own formats (and conditional formats) so they show as unformatted.</summary>
         public dynamic ClearFormats()
         {
-            foreach (Area a in Areas0)
+            lock (Sheet.StateLock)
             {
-                if (a.IsEntireColumns || a.IsEntireRows)
+                foreach (Area a in Areas0)
                 {
-                    if (a.IsEntireColumns && a.IsEntireRows)
+                    if (a.IsEntireColumns || a.IsEntireRows)
                     {
-                        Sheet.RowStyles.Clear();
-                        Sheet.ColumnStyles.Clear();
-                        ClearStyle(Sheet.SheetStyle);
-                    }
-                    else if (a.IsEntireColumns)
-                    {
-                        for (int c = a.Col1; c <= a.Col2; c++)
-                            Sheet.ColumnStyles.Remove(c);
+                        if (a.IsEntireColumns && a.IsEntireRows)
+                        {
+                            Sheet.RowStyles.Clear();
+                            Sheet.ColumnStyles.Clear();
+                            ClearStyle(Sheet.SheetStyle);
+                        }
+                        else if (a.IsEntireColumns)
+                        {
+                            for (int c = a.Col1; c <= a.Col2; c++)
+                                Sheet.ColumnStyles.Remove(c);
+                        }
+                        else
+                        {
+                            for (int r = a.Row1; r <= a.Row2; r++)
+                                Sheet.RowStyles.Remove(r);
+                        }
+
+                        foreach (var pair in Sheet.ExistingCells(a).ToList())
+                        {
+                            ClearStyle(pair.Value);
+                            Sheet.RemoveIfEmpty(pair.Key.Row, pair.Key.Col);
+                        }
                     }
                     else
                     {
                         for (int r = a.Row1; r <= a.Row2; r++)
-                            Sheet.RowStyles.Remove(r);
-                    }
-
-                    foreach (var pair in Sheet.ExistingCells(a).ToList())
-                    {
-                        ClearStyle(pair.Value);
-                        Sheet.RemoveIfEmpty(pair.Key.Row, pair.Key.Col);
-                    }
-                }
-                else
-                {
-                    for (int r = a.Row1; r <= a.Row2; r++)
-                    {
-                        for (int c = a.Col1; c <= a.Col2; c++)
                         {
-                            bool styledAround = Sheet.RowStyles.ContainsKey(r) || Sheet.ColumnStyles.ContainsKey(c) || Sheet.SheetStyle.HasStyle;
-                            Cell cell = styledAround ? Sheet.GetOrCreateCell(r, c) : Sheet.GetCell(r, c);
-                            if (cell == null)
-                                continue;
-                            if (styledAround)
+                            for (int c = a.Col1; c <= a.Col2; c++)
                             {
-                                cell.NumberFormat = "General";
-                                cell.InteriorColor = CellStyle.NoFill;
-                                cell.FontColor = 0;
-                                cell.Locked = true;
-                            }
-                            else
-                            {
-                                ClearStyle(cell);
-                            }
+                                bool styledAround = Sheet.RowStyles.ContainsKey(r) || Sheet.ColumnStyles.ContainsKey(c) || Sheet.SheetStyle.HasStyle;
+                                Cell cell = styledAround ? Sheet.GetOrCreateCell(r, c) : Sheet.GetCell(r, c);
+                                if (cell == null)
+                                    continue;
+                                if (styledAround)
+                                {
+                                    cell.NumberFormat = "General";
+                                    cell.InteriorColor = CellStyle.NoFill;
+                                    cell.FontColor = 0;
+                                    cell.Locked = true;
+                                }
+                                else
+                                {
+                                    ClearStyle(cell);
+                                }
 
-                            Sheet.RemoveIfEmpty(r, c);
+                                Sheet.RemoveIfEmpty(r, c);
+                            }
                         }
                     }
-                }
 
-                foreach (FormatCondition condition in Sheet.FormatConditionList.ToList())
-                    condition.RemoveArea(a);
+                    foreach (FormatCondition condition in Sheet.FormatConditionList.ToList())
+                        condition.RemoveArea(a);
+                }
             }
 
             Application.OnChanged();
@@ -333,53 +336,56 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         internal void SetStyle(Action<CellStyle> set, Action<CellStyle> clear)
         {
-            foreach (Area a in Areas0)
+            lock (Sheet.StateLock)
             {
-                if (a.IsEntireColumns && a.IsEntireRows)
+                foreach (Area a in Areas0)
                 {
-                    set(Sheet.SheetStyle);
-                    foreach (CellStyle style in Sheet.RowStyles.Values.Concat(Sheet.ColumnStyles.Values))
-                        clear(style);
-                    foreach (var pair in Sheet.AllCells.ToList())
-                        clear(pair.Value);
-                }
-                else if (a.IsEntireColumns)
-                {
-                    for (int c = a.Col1; c <= a.Col2; c++)
+                    if (a.IsEntireColumns && a.IsEntireRows)
                     {
-                        if (!Sheet.ColumnStyles.TryGetValue(c, out CellStyle style))
-                            Sheet.ColumnStyles[c] = style = new CellStyle();
-                        set(style);
+                        set(Sheet.SheetStyle);
+                        foreach (CellStyle style in Sheet.RowStyles.Values.Concat(Sheet.ColumnStyles.Values))
+                            clear(style);
+                        foreach (var pair in Sheet.AllCells.ToList())
+                            clear(pair.Value);
                     }
-
-                    foreach (var pair in Sheet.ExistingCells(a).ToList())
-                        clear(pair.Value);
-
-                    // Rows with their own format keep it only outside these columns.
-                    foreach (int r in Sheet.RowStyles.Where(x => x.Value.HasStyle).Select(x => x.Key).ToList())
+                    else if (a.IsEntireColumns)
                     {
                         for (int c = a.Col1; c <= a.Col2; c++)
-                            set(Sheet.GetOrCreateCell(r, c));
-                    }
-                }
-                else if (a.IsEntireRows)
-                {
-                    for (int r = a.Row1; r <= a.Row2; r++)
-                    {
-                        if (!Sheet.RowStyles.TryGetValue(r, out CellStyle style))
-                            Sheet.RowStyles[r] = style = new CellStyle();
-                        set(style);
-                    }
+                        {
+                            if (!Sheet.ColumnStyles.TryGetValue(c, out CellStyle style))
+                                Sheet.ColumnStyles[c] = style = new CellStyle();
+                            set(style);
+                        }
 
-                    foreach (var pair in Sheet.ExistingCells(a).ToList())
-                        clear(pair.Value);
-                }
-                else
-                {
-                    for (int r = a.Row1; r <= a.Row2; r++)
+                        foreach (var pair in Sheet.ExistingCells(a).ToList())
+                            clear(pair.Value);
+
+                        // Rows with their own format keep it only outside these columns.
+                        foreach (int r in Sheet.RowStyles.Where(x => x.Value.HasStyle).Select(x => x.Key).ToList())
+                        {
+                            for (int c = a.Col1; c <= a.Col2; c++)
+                                set(Sheet.GetOrCreateCell(r, c));
+                        }
+                    }
+                    else if (a.IsEntireRows)
                     {
-                        for (int c = a.Col1; c <= a.Col2; c++)
-                            set(Sheet.GetOrCreateCell(r, c));
+                        for (int r = a.Row1; r <= a.Row2; r++)
+                        {
+                            if (!Sheet.RowStyles.TryGetValue(r, out CellStyle style))
+                                Sheet.RowStyles[r] = style = new CellStyle();
+                            set(style);
+                        }
+
+                        foreach (var pair in Sheet.ExistingCells(a).ToList())
+                            clear(pair.Value);
+                    }
+                    else
+                    {
+                        for (int r = a.Row1; r <= a.Row2; r++)
+                        {
+                            for (int c = a.Col1; c <= a.Col2; c++)
+                                set(Sheet.GetOrCreateCell(r, c));
+                        }
                     }
                 }
             }
@@ -457,16 +463,19 @@ namespace Microsoft.Office.Interop.Excel
                 bool columns = AffectsColumns();
                 if (!columns && Kind != RangeKind.Rows && !Areas0.All(x => x.IsEntireRows))
                     throw new COMException("Unable to set the Hidden property of the Range class", unchecked((int)0x800A03EC));
-                foreach (Area a in Areas0)
+                lock (Sheet.StateLock)
                 {
-                    HashSet<int> set = columns ? Sheet.HiddenColumns : Sheet.HiddenRows;
-                    int from = columns ? a.Col1 : a.Row1, to = columns ? a.Col2 : a.Row2;
-                    for (int i = from; i <= to; i++)
+                    foreach (Area a in Areas0)
                     {
-                        if (hidden)
-                            set.Add(i);
-                        else
-                            set.Remove(i);
+                        HashSet<int> set = columns ? Sheet.HiddenColumns : Sheet.HiddenRows;
+                        int from = columns ? a.Col1 : a.Row1, to = columns ? a.Col2 : a.Row2;
+                        for (int i = from; i <= to; i++)
+                        {
+                            if (hidden)
+                                set.Add(i);
+                            else
+                                set.Remove(i);
+                        }
                     }
                 }
 
@@ -509,10 +518,13 @@ namespace Microsoft.Office.Interop.Excel
             set
             {
                 double width = Math.Min(255, Math.Max(0, Convert.ToDouble(value)));
-                foreach (Area a in Areas0)
+                lock (Sheet.StateLock)
                 {
-                    for (int c = a.Col1; c <= a.Col2; c++)
-                        Sheet.ColumnWidths[c] = width;
+                    foreach (Area a in Areas0)
+                    {
+                        for (int c = a.Col1; c <= a.Col2; c++)
+                            Sheet.ColumnWidths[c] = width;
+                    }
                 }
 
                 Application.OnChanged();
@@ -546,7 +558,8 @@ namespace Microsoft.Office.Interop.Excel
                         longest = Math.Max(longest, text.Split('\n').Max(x => x.Length));
                     }
 
-                    Sheet.ColumnWidths[c] = longest == 0 ? Worksheet.DefaultColumnWidth : Math.Min(255, longest + 1.29);
+                    lock (Sheet.StateLock)
+                        Sheet.ColumnWidths[c] = longest == 0 ? Worksheet.DefaultColumnWidth : Math.Min(255, longest + 1.29);
                 }
             }
 

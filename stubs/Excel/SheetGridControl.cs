@@ -123,8 +123,15 @@ namespace Microsoft.Office.Interop.Excel
                 }
 
                 var used = sheet.UsedBounds;
-                int columns = Math.Max(MinimumColumns, Math.Max(used.Col2, sheet.HiddenColumns.DefaultIfEmpty(0).Max()) + 5);
-                int rows = Math.Max(used.Row2, sheet.HiddenRows.DefaultIfEmpty(0).Max()) + ExtraRows;
+                int columns, rows;
+                List<int> hiddenRows;
+                lock (sheet.StateLock)
+                {
+                    columns = Math.Max(MinimumColumns, Math.Max(used.Col2, sheet.HiddenColumns.DefaultIfEmpty(0).Max()) + 5);
+                    rows = Math.Max(used.Row2, sheet.HiddenRows.DefaultIfEmpty(0).Max()) + ExtraRows;
+                    hiddenRows = sheet.HiddenRows.ToList();
+                }
+
                 if (_grid.ColumnCount != columns)
                     _grid.ColumnCount = columns;
                 if (_grid.RowCount != rows)
@@ -145,7 +152,7 @@ namespace Microsoft.Office.Interop.Excel
                     _hiddenRowsShown.Remove(row);
                 }
 
-                foreach (int row in sheet.HiddenRows.Where(r => r <= rows && !_hiddenRowsShown.Contains(r)).ToList())
+                foreach (int row in hiddenRows.Where(r => r <= rows && !_hiddenRowsShown.Contains(r)).ToList())
                 {
                     SetRowVisible(row, false);
                     _hiddenRowsShown.Add(row);
@@ -538,7 +545,8 @@ namespace Microsoft.Office.Interop.Excel
             Worksheet sheet = Sheet;
             if (_syncing || sheet == null)
                 return;
-            sheet.ColumnWidths[e.Column.Index + 1] = Math.Max(0, (e.Column.Width - 5) / 7.0);
+            lock (sheet.StateLock)
+                sheet.ColumnWidths[e.Column.Index + 1] = Math.Max(0, (e.Column.Width - 5) / 7.0);
         }
     }
 }

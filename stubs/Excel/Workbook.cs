@@ -66,6 +66,13 @@ namespace Microsoft.Office.Interop.Excel
         private int _sheetCounter;
         private int _tableCounter;
 
+        /// <summary>
+        /// Serialises access to the sheets' stores, as Excel runs every call on its own thread: the add-in
+        /// works on them off the UI thread while the window paints them. Held for store accesses only, never
+        /// across an event or a UI call.
+        /// </summary>
+        internal object StateLock { get; } = new object();
+
         internal Workbook(Application application, string name)
         {
             Application = application;

@@ -219,6 +219,8 @@ namespace Microsoft.Office.Interop.Excel
 
         internal int CellCount => _cells.Count;
 
+        internal object StateLock => Parent.StateLock;
+
         internal Range Selection
         {
             get { return _selection ?? (_selection = new Range(this, new Area(1, 1, 1, 1), RangeKind.Cells)); }
@@ -236,52 +238,64 @@ namespace Microsoft.Office.Interop.Excel
 
         internal Cell GetCell(int row, int col)
         {
-            _cells.TryGetValue((row, col), out Cell cell);
-            return cell;
+            lock (StateLock)
+            {
+                _cells.TryGetValue((row, col), out Cell cell);
+                return cell;
+            }
         }
 
         internal Cell GetOrCreateCell(int row, int col)
         {
-            if (!_cells.TryGetValue((row, col), out Cell cell))
+            lock (StateLock)
             {
-                cell = new Cell();
-                _cells[(row, col)] = cell;
-                if (!_boundsDirty)
+                if (!_cells.TryGetValue((row, col), out Cell cell))
                 {
-                    if (_maxRow == 0)
+                    cell = new Cell();
+                    _cells[(row, col)] = cell;
+                    if (!_boundsDirty)
                     {
-                        _minRow = _maxRow = row;
-                        _minCol = _maxCol = col;
-                    }
-                    else
-                    {
-                        _minRow = Math.Min(_minRow, row);
-                        _maxRow = Math.Max(_maxRow, row);
-                        _minCol = Math.Min(_minCol, col);
-                        _maxCol = Math.Max(_maxCol, col);
+                        if (_maxRow == 0)
+                        {
+                            _minRow = _maxRow = row;
+                            _minCol = _maxCol = col;
+                        }
+                        else
+                        {
+                            _minRow = Math.Min(_minRow, row);
+                            _maxRow = Math.Max(_maxRow, row);
+                            _minCol = Math.Min(_minCol, col);
+                            _maxCol = Math.Max(_maxCol, col);
+                        }
                     }
                 }
-            }
 
-            return cell;
+                return cell;
+            }
         }
 
         internal void RemoveIfEmpty(int row, int col)
         {
-            if (_cells.TryGetValue((row, col), out Cell cell) && cell.IsEmpty)
+            lock (StateLock)
             {
-                _cells.Remove((row, col));
-                _boundsDirty = true;
+                if (_cells.TryGetValue((row, col), out Cell cell) && cell.IsEmpty)
+                {
+                    _cells.Remove((row, col));
+                    _boundsDirty = true;
+                }
             }
         }
 
         internal void ReplaceCells(IEnumerable<(int Row, int Col)> removed, IEnumerable<KeyValuePair<(int Row, int Col), Cell>> added)
         {
-            foreach (var key in removed)
-                _cells.Remove(key);
-            foreach (var pair in added)
-                _cells[pair.Key] = pair.Value;
-            _boundsDirty = true;
+            lock (StateLock)
+            {
+                foreach (var key in removed)
+                    _cells.Remove(key);
+                foreach (var pair in added)
+                    _cells[pair.Key] = pair.Value;
+                _boundsDirty = true;
+            }
         }
 
         /// <summary>The used rectangle (Row1 = 0 when the sheet is empty).</summary>
@@ -296,21 +310,24 @@ namespace Microsoft.Office.Interop.Excel
 
         private void RecomputeBounds()
         {
-            if (!_boundsDirty)
-                return;
-            _minRow = _minCol = int.MaxValue;
-            _maxRow = _maxCol = 0;
-            foreach (var key in _cells.Keys)
+            lock (StateLock)
             {
-                _minRow = Math.Min(_minRow, key.Row);
-                _maxRow = Math.Max(_maxRow, key.Row);
-                _minCol = Math.Min(_minCol, key.Col);
-                _maxCol = Math.Max(_maxCol, key.Col);
-            }
+                if (!_boundsDirty)
+                    return;
+                _minRow = _minCol = int.MaxValue;
+                _maxRow = _maxCol = 0;
+                foreach (var key in _cells.Keys)
+                {
+                    _minRow = Math.Min(_minRow, key.Row);
+                    _maxRow = Math.Max(_maxRow, key.Row);
+                    _minCol = Math.Min(_minCol, key.Col);
+                    _maxCol = Math.Max(_maxCol, key.Col);
+                }
 
-            if (_maxRow == 0)
-                _minRow = _minCol = 0;
-            _boundsDirty = false;
+                if (_maxRow == 0)
+                    _minRow = _minCol = 0;
+                _boundsDirty = false;
+            }
         }
 
         /// <summary>The stored cells inside the area, found the cheaper way (by coordinates or by scanning the store).</summary>
@@ -357,20 +374,32 @@ namespace Microsoft.Office.Interop.Excel
             return GetCell(row, col)?.Locked ?? Style(RowStyles, row)?.Locked ?? Style(ColumnStyles, col)?.Locked ?? SheetStyle.Locked ?? true;
         }
 
-        private static CellStyle Style(Dictionary<int, CellStyle> styles, int key)
+        private CellStyle Style(Dictionary<int, CellStyle> styles, int key)
         {
-            styles.TryGetValue(key, out CellStyle style);
-            return style;
+            lock (StateLock)
+            {
+                styles.TryGetValue(key, out CellStyle style);
+                return style;
+            }
         }
 
         internal double ColumnWidthAt(int col)
         {
-            return ColumnWidths.TryGetValue(col, out double width) ? width : DefaultColumnWidth;
+            lock (StateLock)
+                return ColumnWidths.TryGetValue(col, out double width) ? width : DefaultColumnWidth;
         }
 
-        internal bool IsRowHidden(int row) => HiddenRows.Contains(row);
+        internal bool IsRowHidden(int row)
+        {
+            lock (StateLock)
+                return HiddenRows.Contains(row);
+        }
 
-        internal bool IsColumnHidden(int col) => HiddenColumns.Contains(col);
+        internal bool IsColumnHidden(int col)
+        {
+            lock (StateLock)
+                return HiddenColumns.Contains(col);
+        }
 
         // ------------------------------------------------------------------ values
 
@@ -394,10 +423,13 @@ namespace Microsoft.Office.Interop.Excel
 
         private string FormatConditionNumberFormat(int row, int col, object value)
         {
-            foreach (FormatCondition condition in FormatConditionList)
+            lock (StateLock)
             {
-                if (condition.NumberFormatValue != null && condition.Covers(row, col) && condition.IsMet(row, col, value))
-                    return condition.NumberFormatValue;
+                foreach (FormatCondition condition in FormatConditionList)
+                {
+                    if (condition.NumberFormatValue != null && condition.Covers(row, col) && condition.IsMet(row, col, value))
+                        return condition.NumberFormatValue;
+                }
             }
 
             return null;
@@ -406,10 +438,13 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>The fill shown in a cell: a met conditional format wins over the cell's own fill.</summary>
         internal int? DisplayInteriorColorAt(int row, int col)
         {
-            foreach (FormatCondition condition in FormatConditionList)
+            lock (StateLock)
             {
-                if (condition.Interior.ColorValue != null && condition.Covers(row, col) && condition.IsMet(row, col, ValueAt(row, col)))
-                    return condition.Interior.ColorValue;
+                foreach (FormatCondition condition in FormatConditionList)
+                {
+                    if (condition.Interior.ColorValue != null && condition.Covers(row, col) && condition.IsMet(row, col, ValueAt(row, col)))
+                        return condition.Interior.ColorValue;
+                }
             }
 
             return InteriorColorAt(row, col);
