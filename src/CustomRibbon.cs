@@ -283,7 +283,15 @@ namespace SyreRo
             {
                 var msgResult = MessageBox.Show(DialogMessages.SaveDialogDeleteWarning, "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation);
                 if (msgResult == DialogResult.Yes)
+                {
+                    // The save reloads the sheet, which can move records to other rows: the selected records
+                    // are found again by their internal keys, and nothing is deleted when the save fails.
+                    var keysToDelete = rowsToDelete.Select(row => CurrentManagedSheet.Sheet.GetRange(row, ApplicationState.InternalKeyColumnNumber).Value2?.ToString()).ToList();
                     btnSave_Click(sender, e);
+                    if (CurrentManagedSheet.ChangeTracker.DataChanged()) return;
+                    rowsToDelete = Enumerable.Range(2, CurrentManagedSheet.Sheet.UsedRange.Rows.Count - 1)
+                        .Where(row => keysToDelete.Contains(CurrentManagedSheet.Sheet.GetRange(row, ApplicationState.InternalKeyColumnNumber).Value2?.ToString())).ToList();
+                }
                 else
                     return;
             }
@@ -1502,6 +1510,7 @@ namespace SyreRo
             btnAddConnection.Visible = false;
 
             _dataController.Dispose();
+            _dataController = null;
 
             // Clears cached connections and table metadata so a later connect starts from fresh
             // server data.

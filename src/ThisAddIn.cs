@@ -277,10 +277,8 @@ namespace SyreRo
 
         private void Application_SheetBeforeDelete(object Sh)
         {
-            ManagedSheetEntry? currentSheetSettings = ManagedSheetManager.GetSettings();
+            ManagedSheetEntry? currentSheetSettings = ManagedSheetManager.GetSettings(Sh as Excel.Worksheet);
             if (currentSheetSettings == null || currentSheetSettings.IsDummy) return;
-            // Settings are looked up from the active sheet, not from the Sh argument, before the
-            // entry is removed.
             ManagedSheetManager.RemoveSettings(currentSheetSettings);
         }
 

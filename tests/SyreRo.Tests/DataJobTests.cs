@@ -200,11 +200,18 @@ namespace SyreRo.Tests
             using (var pg = new PgJobHost("syrero_job_jdata_delete", Schema))
             {
                 pg.LoadTable("public.item");
-                Sheet.Range["B3:C4"].Select();
+                Sheet.Range["B3"].Select();
+                using (new Dialogs(f => Answer(f, DialogResult.Yes)))
+                    pg.Ribbon.btnDelete.PerformClick();
+                Assert.Equal(2L, pg.Scalar("SELECT count(*) FROM item"));
+
+                // an edit is saved first; the reload moves the updated record 1 below record 3
+                Cell(2, 4).Value2 = "uno";
+                Sheet.Range["B3"].Select();
                 using (new Dialogs(f => Answer(f, DialogResult.Yes)))
                     pg.Ribbon.btnDelete.PerformClick();
 
-                Assert.Equal(1L, pg.Scalar("SELECT count(*) FROM item"));
+                Assert.Equal("1|uno", pg.Scalar("SELECT string_agg(id || '|' || name, ',') FROM item"));
                 Assert.Equal(new[] { "1", "1", "S1" }, Row(2).Take(3));
                 Assert.Null(Cell(3, 2).Value2);
             }

@@ -205,6 +205,8 @@ namespace SyreRo.Tests
                     Assert.Single(dialogs.Seen);
                 }
 
+                // the deleted sheet's entry goes, though another sheet is active
+                ((Excel.Worksheet)workbook.Worksheets["Sheet1"]).Activate();
                 sheet.Delete();
                 Assert.True(ManagedSheetManager.GetSettings(sheet).IsDummy);
                 Assert.False(ManagedSheetManager.UnsavedChangesPresent());
