@@ -22,7 +22,8 @@ namespace SyreRo.Tests
             "COMMENT ON COLUMN item.name IS '[{\"Key\":\"MDM_Description\",\"Value\":\"Item name\"}]';" +
             "COMMENT ON COLUMN item.note IS '[{\"Key\":\"MDM_IsHidden\",\"Value\":\"1\"}]';" +
             "COMMENT ON COLUMN item.size IS '[{\"Key\":\"MDM_SimpleValidationList\",\"Value\":\"S;M;L\"}]';" +
-            "INSERT INTO item VALUES (1, 'S1', 'one', 'A', 1.5, 'x', 'M'), (2, 'S2', 'two', 'B', 2, NULL, NULL), (3, 'S3', 'three', NULL, NULL, NULL, NULL);";
+            "INSERT INTO item VALUES (1, 'S1', 'one', 'A', 1.5, 'x', 'M'), (2, 'S2', 'two', 'B', 2, NULL, NULL), (3, 'S3', 'three', NULL, NULL, NULL, NULL);" +
+            "CREATE TABLE lot (qty int, code varchar(10) PRIMARY KEY, ready timetz); INSERT INTO lot VALUES (5, '07', '10:00+00'), (6, '08', '10:00+00');";
 
         private readonly ITestOutputHelper _out;
         public DataJobTests(ITestOutputHelper output) { _out = output; }
@@ -207,6 +208,25 @@ namespace SyreRo.Tests
                 Assert.Equal(1L, pg.Scalar("SELECT count(*) FROM item"));
                 Assert.Equal(new[] { "1", "1", "S1" }, Row(2).Take(3));
                 Assert.Null(Cell(3, 2).Value2);
+            }
+        }
+
+        [Fact]
+        public void SaveAndDeleteFindTheRowByAKeyThatIsNotTheFirstColumn()
+        {
+            using (var pg = new PgJobHost("syrero_job_jdata_keylast", Schema))
+            {
+                pg.LoadTable("public.lot");
+                Cell(2, 2).Value2 = 9;
+                Cell(2, 4).Value2 = 0.5;
+                using (new Dialogs(f => Answer(f)))
+                    pg.Ribbon.btnSave.PerformClick();
+                Assert.Equal("9|12:00:00+00", pg.Scalar("SELECT concat_ws('|', qty, ready) FROM lot WHERE code = '07'"));
+
+                Sheet.Range["B" + Enumerable.Range(2, 2).First(r => Text(r, 3) == "08")].Select();
+                using (new Dialogs(f => Answer(f, DialogResult.Yes)))
+                    pg.Ribbon.btnDelete.PerformClick();
+                Assert.Equal("07", pg.Scalar("SELECT string_agg(code, ',') FROM lot"));
             }
         }
 

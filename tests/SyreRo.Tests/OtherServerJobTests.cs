@@ -33,7 +33,8 @@ namespace SyreRo.Tests
             "CREATE TABLE price (valid_from timestamp, id int, day timestamp, amount numeric(8,2), PRIMARY KEY (valid_from, id, day));" +
             "INSERT INTO price VALUES ('2024-05-01 10:20:30.123456', 7, '2024-01-31', 1.5);" +
             "CREATE TABLE item (id int PRIMARY KEY, name varchar(20) NOT NULL, price numeric(8,2), note text);" +
-            "INSERT INTO item VALUES (1, 'one', 1.5, 'a'), (2, 'two', NULL, NULL);";
+            "INSERT INTO item VALUES (1, 'one', 1.5, 'a'), (2, 'two', NULL, NULL);" +
+            "CREATE TABLE lot (qty int, code varchar(10) PRIMARY KEY); INSERT INTO lot VALUES (5, '07');";
 
         private static Excel.Worksheet Sheet => (Excel.Worksheet)Globals.ThisAddIn.Application.ActiveSheet;
         private static Excel.Range Cell(int row, int column) => (Excel.Range)Sheet.Cells[row, column];
@@ -138,6 +139,18 @@ namespace SyreRo.Tests
                 Assert.Contains(seen, x => x.Contains(DialogMessages.SaveDialogError));
                 Assert.Equal("one", pg.Scalar("SELECT name FROM item WHERE id = 1"));
                 Assert.Equal(2L, pg.Scalar("SELECT count(*) FROM item"));
+
+                // a key that is not the first column is written in its own type
+                pg.LoadTable("public.lot");
+                Cell(2, 2).Value2 = 9;
+                se = ManagedSheetManager.GetSettings(null);
+                foreach (var server in new Dictionary<Auth, string> { [Auth.SqlServerAuthentication] = "[code] = '07'", [Auth.SapServerAuthentication] = "\"code\" = '07'", [Auth.DatabricksPatAuthentication] = "`code` = '07'" })
+                {
+                    se.Connection = Server(server.Key);
+                    var controller = ControllerInstanceCreator.CreateDataQueryController(se);
+                    Assert.EndsWith(" WHERE " + server.Value, controller.GenerateUpdateStatement(2, RowData(se, 2)));
+                    Assert.EndsWith(" WHERE " + server.Value, controller.GenerateDeleteStatement(2));
+                }
             }
         }
 

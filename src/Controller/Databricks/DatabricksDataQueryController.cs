@@ -267,9 +267,8 @@ namespace SyreRo.Controller.Databricks
 
             for (int i = 0; i < pks.Length; i++)
             {
-                // The type is looked up by the key's position, not by the key column's header, so
-                // it only matches when the key columns lead the headers.
-                string columnType = SchemaInfo.DataTypesName[i];
+                // The type is looked up by the key column's header, wherever it stands.
+                string columnType = SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(pks[i])];
                 if (TypeInformation.IsUnSupportedType(columnType))
                     continue;
 

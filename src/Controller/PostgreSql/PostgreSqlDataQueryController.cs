@@ -186,8 +186,8 @@ namespace SyreRo.Controller.PostgreSql
             // Iterate and add information to the where query
             for (int i = 0; i < columnNames.Length; i++)
             {
-                // Get the type
-                string type = SchemaInfo.DataTypesName[i];
+                // Get the type of the key column
+                string type = SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(columnNames[i])];
 
                 // Check usupported types (in database level, like data set containing XML in a SQLite database)
                 if (TypeInformation.IsUnSupportedType(type))
@@ -241,7 +241,7 @@ namespace SyreRo.Controller.PostgreSql
             }
             else if (type == TypeInformation.DataTimeOffsetType)
             {
-                output = (isWhere ? "= " : "") + "CAST('" + strInput + "' AS timestamp)";
+                output = (isWhere ? "= " : "") + "CAST('" + strInput + "' AS timestamptz)";
             }
             // Datetime values are cast to timestamp, everything else is quoted as text
             else

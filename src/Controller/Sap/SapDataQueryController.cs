@@ -166,7 +166,7 @@ namespace SyreRo.Controller.Sap
 
             for (var j = 0; j < columns.Length; j++)
             {
-                var dataType = SchemaInfo.DataTypesName[j];
+                var dataType = SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(columns[j])];
 
                 if (TypeInformation.IsUnSupportedType(dataType))
                     continue;

@@ -158,7 +158,7 @@ namespace SyreRo.Controller.SqlServer
 
             for (var j = 0; j < columns.Length; j++)
             {
-                var dataType = SchemaInfo.DataTypesName[j];
+                var dataType = SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(columns[j])];
 
                 if (TypeInformation.IsUnSupportedType(dataType))
                     continue;
