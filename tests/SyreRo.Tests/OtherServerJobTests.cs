@@ -222,19 +222,23 @@ namespace SyreRo.Tests
                 Assert.Contains("\"NAME\" NVARCHAR(50) PATH '$.NAME'", import);
                 Assert.Contains("ON T.\"ID\" = S.\"ID\"", import);
                 Assert.Contains("T.\"NAME\" = S.\"NAME\"", import);
+                Assert.Contains("SELECT Count(1) - :CurrentTableCount INTO InsertCount FROM \"MDM\".\"CUSTOMER\";", import);
                 Assert.Contains("SELECT :InsertCount AS NrOfNew, :MergeCount - :InsertCount AS NrOfChangingUpdates, 0 AS NrOfDeletions FROM DUMMY;", import);
 
                 var delete = sap.BuildDeleteStatement("MDM.CUSTOMER", columns, key);
                 Assert.StartsWith("DELETE FROM \"MDM\".\"CUSTOMER\"" + Environment.NewLine + "WHERE \"$rowid$\" IN (", delete);
+                Assert.Contains("SELECT" + Environment.NewLine + "\"ID\"" + Environment.NewLine + "FROM JSON_TABLE", delete);
                 Assert.Contains("WHERE S.\"ID\" IS NULL", delete);
 
                 var upsertCounts = sap.BuildRowCountStatement("MDM.CUSTOMER", columns, key, true);
                 Assert.Contains("SELECT 'DELETE' AS mergeAction, 0 AS rowCounter FROM DUMMY", upsertCounts);
                 Assert.Contains("SUM(CASE WHEN mergeAction = 'UPDATE' THEN rowCounter ELSE 0 END) AS NrOfChangingUpdates,", upsertCounts);
 
-                // a nullable key column is compared through its stand-in for NULL
-                var delta = sap.BuildDeltaStatement("MDM.CUSTOMER", columns, new List<string> { "ID", "NAME" }, false);
+                // a nullable key column is compared through its stand-in for NULL, so a NULL in it does not mean "no match"
+                var delta = sap.BuildDeltaStatement("MDM.CUSTOMER", columns, new List<string> { "NAME", "ID" }, false);
                 Assert.Contains("COALESCE(T.\"NAME\",'') = COALESCE(S.\"NAME\",'')", delta);
+                Assert.Contains("WHERE S.\"NAME\" IS NULL AND S.\"ID\" IS NULL" + Environment.NewLine, delta);
+                Assert.EndsWith("WHERE T.\"NAME\" IS NULL AND T.\"ID\" IS NULL;", delta);
                 Assert.Contains("SELECT 'DELETE' AS MergeAction,", delta);
                 Assert.DoesNotContain("'BEFORE'", delta); // every column is part of the key
             }

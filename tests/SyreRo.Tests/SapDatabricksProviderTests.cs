@@ -131,6 +131,39 @@ namespace SyreRo.Tests
             }
         }
 
+        /// <summary>SAP's table data provider answered from a catalog of MDM.ITEM whose NOTE column is hidden by the add-in.</summary>
+        private class SapItemCatalog : SapTableDataProvider
+        {
+            public SapItemCatalog() : base(Sap(), "") { }
+
+            protected override System.Data.DataTable RunSqlQuery(string query, bool includePrimaryKeyInfo = false, IDictionary<string, object> whereClauseParameters = null)
+            {
+                var table = new System.Data.DataTable();
+                table.Columns.Add("COLUMN_NAME");
+                table.Columns.Add("COMMENTS");
+                if (query.EndsWith("ORDER BY POSITION"))
+                    foreach (var column in new[] { "ID", "NAME", "NOTE", "MODIFIEDBY" })
+                        table.Rows.Add(column, null);
+                else if (query.Contains(InternalExtendedProperties.IsHiddenFlag.Name))
+                    table.Rows.Add("NOTE", "[{\"Key\":\"MDM_IsHidden\",\"Value\":\"1\"}]");
+                return table;
+            }
+        }
+
+        [Fact]
+        public void SapSelectClause_LoadKeepsTheColumnsHiddenByTheAddIn_ExportLeavesThemOut()
+        {
+            SapItemCatalog catalog;
+            using (new Dialogs(f => DialogResult.OK))
+                catalog = new SapItemCatalog();
+            using (var sap = catalog)
+            {
+                Assert.Equal("\"ID\", \"NAME\", \"NOTE\", \"MODIFIEDBY\"", sap.GetTableSelectClause("MDM.ITEM", false));
+                Assert.Equal("\"ID\", \"NAME\", \"NOTE\", \"MODIFIEDBY\"", sap.GetTableSelectClause("MDM.ITEM", false, isSync: true));
+                Assert.Equal("\"ID\", \"NAME\"", sap.GetTableSelectClause("MDM.ITEM", false, isExport: true));
+            }
+        }
+
         [Fact]
         public void Connect_WithoutServer_LeavesNoConnectionOrThrowsWhenAsked()
         {

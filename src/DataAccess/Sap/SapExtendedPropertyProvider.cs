@@ -95,9 +95,9 @@ namespace SyreRo.DataAccess.Sap
             var comments = existingExtendedProperties.Select(x => new KeyValuePair<string, string>(x.PropertyName, x.PropertyValue));
 
             // The JSON is escaped because it is embedded in a single-quoted SQL literal; a value
-            // containing an apostrophe would otherwise end the literal early. Schema and column
-            // names are inserted unquoted, so they must already be valid identifiers.
-            var query = string.Format(SetColumnCommentQuery, schemaTable, columnHeader, EscapeSqlLiteral(JsonConvert.SerializeObject(comments)));
+            // containing an apostrophe would otherwise end the literal early. Schema, table and
+            // column names are quoted, so their case and special characters are kept.
+            var query = string.Format(SetColumnCommentQuery, ParseTable(schemaTable), ParseColumn(columnHeader), EscapeSqlLiteral(JsonConvert.SerializeObject(comments)));
 
             RunSqlQueryWithoutResult(query);
         }
@@ -129,7 +129,7 @@ namespace SyreRo.DataAccess.Sap
 
             var comments = existingExtendedProperties.Select(x => new KeyValuePair<string, string>(x.PropertyName, x.PropertyValue));
 
-            var query = string.Format(SetTableCommentQuery, schemaTable, EscapeSqlLiteral(JsonConvert.SerializeObject(comments)));
+            var query = string.Format(SetTableCommentQuery, ParseTable(schemaTable), EscapeSqlLiteral(JsonConvert.SerializeObject(comments)));
 
             RunSqlQueryWithoutResult(query);
         }
@@ -210,8 +210,9 @@ namespace SyreRo.DataAccess.Sap
                 catch
                 {
                     // Non-JSON comments are kept as a single description entry so hand-written
-                    // comments still show up instead of being lost.
-                    extendedProperties.Add(new ExtendedProperty(columnName, "MS_Description", dt.Rows[i][1].ToString()));
+                    // comments still show up instead of being lost; a lookup of another key skips them.
+                    if (key == null || key == "MS_Description")
+                        extendedProperties.Add(new ExtendedProperty(columnName, "MS_Description", dt.Rows[i][1].ToString()));
                 }
             }
 

@@ -212,7 +212,7 @@ namespace SyreRo.DataAccess.Sap
             string uniqueKeyJoinClause = GetUniqueKeyJoinClause(uniqueKeyColumnNames, columnInfo);
 
             var sb = new StringBuilder();
-            // The LEFT JOIN keeps all target rows; a NULL in the payload's first key column means
+            // The LEFT JOIN keeps all target rows; NULL in all of the payload's key columns means
             // no payload row matched, so that target row is deleted.
             sb.Append(@"DELETE FROM ").Append(ParseTable(table)).AppendLine()
                 .Append(@"WHERE ""$rowid$"" IN (").AppendLine()
@@ -281,7 +281,7 @@ namespace SyreRo.DataAccess.Sap
                     .Append(@"UNION ALL").AppendLine();
             }
 
-            // Payload rows whose first key column finds no target row are reported as inserts.
+            // Payload rows whose key finds no target row are reported as inserts.
             sb.Append(@"SELECT 'INSERT' AS MergeAction,").AppendLine()
                     .Append(GetColumnNames(columnInfo, "S.")).AppendLine()
                     .Append(@"FROM S").AppendLine()
@@ -342,7 +342,7 @@ namespace SyreRo.DataAccess.Sap
             // growth of the table. Example: 100 rows before, MERGE affects 7 and 103 rows after,
             // which gives NrOfNew 3 and NrOfChangingUpdates 4. NrOfDeletions is always 0 here.
             sb.Append(@"SELECT ::rowcount INTO MergeCount FROM DUMMY;").AppendLine()
-                .Append(@"SELECT Count(1) - CurrentTableCount INTO InsertCount FROM ").Append(ParseTable(table)).Append(";").AppendLine()
+                .Append(@"SELECT Count(1) - :CurrentTableCount INTO InsertCount FROM ").Append(ParseTable(table)).Append(";").AppendLine()
                 .Append(@"SELECT :InsertCount AS NrOfNew, :MergeCount - :InsertCount AS NrOfChangingUpdates, 0 AS NrOfDeletions FROM DUMMY;").AppendLine()
                 .Append(@"END").AppendLine();
 
@@ -433,7 +433,7 @@ namespace SyreRo.DataAccess.Sap
 
         private string GetColumnNames(List<string> columnNames)
         {
-            return string.Join("," + Environment.NewLine, columnNames);
+            return string.Join("," + Environment.NewLine, columnNames.Select(ParseColumn));
         }
 
         private string GetColumnNamesWithDataType(List<SyncColumnInfo> columnInfo)
@@ -454,9 +454,10 @@ namespace SyreRo.DataAccess.Sap
 
         private string GetWhereClauseNullCheck(List<string> uniqueKeyColumnNames, bool isOnTarget)
         {
-            // Only the first key column is tested after an outer join; a NULL there is taken to
-            // mean that no row matched. The list must not be empty, or First throws.
-            return isOnTarget ? "T." + ParseColumn(uniqueKeyColumnNames.First()) + " IS NULL" : "S." + ParseColumn(uniqueKeyColumnNames.First()) + " IS NULL";
+            // After an outer join every key column of the missing side is NULL. All of them are
+            // tested, because a nullable key column also holds NULL in a row matched through
+            // COALESCE.
+            return string.Join(" AND ", uniqueKeyColumnNames.Select(x => (isOnTarget ? "T." : "S.") + ParseColumn(x) + " IS NULL"));
         }
 
         private string GetUpdateWhereClauseColumnNamesWithoutPK(List<SyncColumnInfo> columnInfo, List<string> uniqueKeyColumnNames)

@@ -377,9 +377,10 @@ namespace SyreRo.DataAccess.Sap
             List<string> hiddenSqlColumns = GetHiddenSqlColumnsFor(table);
             List<string> temporalColumns = GetHiddenTemporalColumnsFor(table);
 
-            // An export also drops MODIFIEDBY and MODIFIEDON; the match is exact and
-            // case-sensitive against the trimmed catalog name.
-            IEnumerable<string> entirelyHiddenColumns = isExport ? hiddenSqlColumns.Concat(temporalColumns).Concat(new List<string>() { "MODIFIEDBY", "MODIFIEDON" }) : hiddenSqlColumns.Concat(temporalColumns);
+            // An export also drops the columns hidden by the add-in, and MODIFIEDBY and MODIFIEDON;
+            // the match is exact and case-sensitive against the trimmed catalog name. A load or a
+            // sync keeps the columns hidden by the add-in (the sheet hides them).
+            IEnumerable<string> entirelyHiddenColumns = isExport ? hiddenSqlColumns.Concat(temporalColumns).Concat(hiddenMdmColumns).Concat(new List<string>() { "MODIFIEDBY", "MODIFIEDON" }) : hiddenSqlColumns.Concat(temporalColumns);
 
             List<string> allowedColumnNames = new List<string>();
             // History views begin with the row start and end columns; a null from ParseColumn

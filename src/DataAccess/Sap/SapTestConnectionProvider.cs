@@ -13,7 +13,7 @@ namespace SyreRo.DataAccess.Sap {
 
 		public DateTime GetUtcDateFromDb() {
 			// DUMMY is HANA's one-row table, so this returns a single timestamp.
-			return RunScalarSqlQuery<DateTime>("SELECT CURRENT_TIMESTAMP FROM DUMMY");
+			return RunScalarSqlQuery<DateTime>("SELECT CURRENT_UTCTIMESTAMP FROM DUMMY");
 		}
 	}
 }
