@@ -60,15 +60,19 @@ namespace SyreRo.DataAccess
              This technique is enough for client apps, which usually use a single account at a time. 
              For production multi-account apps and web apps you’ll need to design the key carefully or use one of the secure cache serialization extensions. 
              For example, one way to optimize your token cache is to make sure you have one token cache instance per account used in your application.*/
-            if (!ClientAppCache.ContainsKey(tenantId))
+            IPublicClientApplication currentClientApp;
+            lock (ClientAppCache)
             {
-                IPublicClientApplication newClientApp = PublicClientApplicationBuilder.Create(clientId)
-                    .WithAuthority(AzureCloudInstance.AzurePublic, tenantId)
-                    .WithRedirectUri(GetRedirectUri(clientId))
-                    .Build();
-                ClientAppCache.Add(tenantId, newClientApp);
+                if (!ClientAppCache.ContainsKey(tenantId))
+                {
+                    IPublicClientApplication newClientApp = PublicClientApplicationBuilder.Create(clientId)
+                        .WithAuthority(AzureCloudInstance.AzurePublic, tenantId)
+                        .WithRedirectUri(GetRedirectUri(clientId))
+                        .Build();
+                    ClientAppCache.Add(tenantId, newClientApp);
+                }
+                currentClientApp = ClientAppCache[tenantId];
             }
-            var currentClientApp = ClientAppCache[tenantId];
 
             switch (parameters.AuthenticationMethod)
             {
@@ -93,9 +97,10 @@ namespace SyreRo.DataAccess
                     {         
                         result = await currentClientApp.AcquireTokenInteractive(scopes).ExecuteAsync();
                     }
-                    catch (MsalServiceException e)
+                    catch (MsalServiceException e) when (e.InnerException != null)
                     {
                         // See https://github.com/AzureAD/microsoft-authentication-library-for-dotnet/wiki/Exceptions
+                        // A service error with no inner exception travels on as it is.
                         throw e.InnerException;
                     }
                     break;

@@ -14,7 +14,7 @@ namespace SyreRo.Tests
         private const string Schema =
             "CREATE TABLE category (code varchar(10) PRIMARY KEY, label text);" +
             "INSERT INTO category VALUES ('A', 'Alpha'), ('B', 'Beta');" +
-            "CREATE TABLE item (id int PRIMARY KEY, name varchar(20) NOT NULL DEFAULT 'new', category varchar(10) REFERENCES category(code));" +
+            "CREATE TABLE item (id int PRIMARY KEY, name varchar(20) NOT NULL DEFAULT 'new', category varchar(10) REFERENCES category(code), ModifiedBy text DEFAULT 'mdm');" +
             "INSERT INTO item VALUES (1, 'one', 'A'), (2, 'two', 'B'), (3, 'three', NULL);";
 
         private readonly DirectoryInfo _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "syrero_job_jprops_export_" + Guid.NewGuid().ToString("N")));

@@ -46,6 +46,26 @@ INSERT INTO mdm.customer (name, country_code, amount) VALUES ('Anna', 'DE', 10),
         }
 
         [Fact]
+        public void ColumnPrivilegesLimitTheWritableColumns_AndAViewKeepsItsTableProperties()
+        {
+            using (var pg = new PgJobHost("syrero_pg_provider", Schema + "CREATE VIEW mdm.big_customer AS SELECT * FROM mdm.customer WHERE amount > 15;" +
+                "REVOKE UPDATE ON mdm.customer FROM syrero_pg_provider; GRANT UPDATE (name, amount) ON mdm.customer TO syrero_pg_provider;"))
+            {
+                var provider = ProviderInstanceCreator.CreateTableDataProvider(Connection, pg.Database);
+                Assert.Equal(new[] { "name", "amount" }, provider.GetWritableColumnsFor("mdm.customer"));
+                Assert.Equal(5, provider.GetColumnNames("mdm.customer").Count);
+
+                var properties = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, pg.Database);
+                using (var dialogs = new Dialogs(form => DialogResult.OK))
+                {
+                    properties.CrudExtendedProperty("mdm", "big_customer", "table", InternalExtendedProperties.DisplayName.Name, "Big customers", false);
+                    Assert.Empty(dialogs.Seen);
+                }
+                Assert.Equal("Big customers", properties.GetTableDisplayName("mdm", "big_customer"));
+            }
+        }
+
+        [Fact]
         public void RunQueries_CommitsAllOrRollsBackAll()
         {
             using (var pg = new PgJobHost("syrero_pg_provider", Schema))

@@ -64,7 +64,8 @@ namespace SyreRo.Tests
         public void HanaCommand_BindsParametersToPositionalMarkersInOrderOfUse()
         {
             var parameters = new Dictionary<string, object> { { "@param10", 5 }, { "@param1", "x" }, { "@paramAsOf", "@Today" } };
-            var command = SapProviderBase.CreateCommand(null, "SELECT * FROM T FOR SYSTEM_TIME AS OF @paramAsOf WHERE (A = @param1) AND (B = @param10 OR C = @param1) AND D = '@other'", parameters, 30);
+            const string hanaQuery = "SELECT * FROM T FOR SYSTEM_TIME AS OF @paramAsOf WHERE (A = @param1) AND (B = @param10 OR C = @param1) AND D = '@other'";
+            var command = SapProviderBase.CreateCommand(null, hanaQuery, parameters, 30);
 
             Assert.Equal("SELECT * FROM T FOR SYSTEM_TIME AS OF ? WHERE (A = ?) AND (B = ? OR C = ?) AND D = '@other'", command.CommandText);
             Assert.Equal(new object[] { DateTime.Today, "x", 5, "x" }, command.Parameters.Cast<HanaParameter>().Select(x => x.Value));
@@ -72,7 +73,11 @@ namespace SyreRo.Tests
             Assert.Equal(30, command.CommandTimeout);
             Assert.Equal("SELECT 1 FROM DUMMY", SapProviderBase.CreateCommand(null, "SELECT 1 FROM DUMMY", null, 0).CommandText);
 
-            // Databricks (ODBC) binds in the order of the dictionary, so its queries name the schema first.
+            // Databricks (ODBC) binds as HANA does: in the order the names appear in the query.
+            var odbc = new OdbcCommand(hanaQuery.GetQuery(parameters));
+            odbc.AddWhereClauseParameters(hanaQuery, parameters);
+            Assert.Equal(command.CommandText, odbc.CommandText);
+            Assert.Equal(new object[] { DateTime.Today, "x", 5, "x" }, odbc.Parameters.Cast<OdbcParameter>().Select(x => x.Value));
             var tableParameters = new Dictionary<string, object> { { "@schemaName", "sales" }, { "@tableName", "customer" } };
             Assert.EndsWith("WHERE fk.table_schema = ? AND fk.table_name = ? ORDER BY rc.constraint_name, fk.ordinal_position",
                 (DatabricksForeignKeyProvider.GetForeignKeysQuery + DatabricksForeignKeyProvider.ForeignKeyTableCondition).GetQuery(tableParameters));

@@ -100,7 +100,7 @@ namespace SyreRo.DataAccess.Databricks
             if (!SplitTable(table, out string schemaName, out string tableName))
                 return null;
 
-            // ODBC binds in the order of the dictionary, which is the order of the markers.
+            // ODBC binds each marker in the order the names appear in the query.
             var parameters = new Dictionary<string, object> { { "@schemaName", schemaName }, { "@tableName", tableName } };
             return RunSqlQuery(GetForeignKeysQuery + condition, false, parameters);
         }

@@ -267,7 +267,7 @@ namespace SyreRo.DataAccess.Databricks
 
         /// <summary>
         /// ODBC binds values to the positional marker "?": the "@name" parameters are replaced
-        /// and bound in the order of the dictionary (see DatabricksProviderExtensionMethods).
+        /// and bound in the order they appear in the query (see DatabricksProviderExtensionMethods).
         /// </summary>
         private OdbcCommand CreateCommand(string query, IDictionary<string, object> whereClauseParameters)
         {
@@ -275,7 +275,7 @@ namespace SyreRo.DataAccess.Databricks
             {
                 CommandTimeout = SqlCommandTimeOut
             };
-            command.AddWhereClauseParameters(whereClauseParameters);
+            command.AddWhereClauseParameters(query, whereClauseParameters);
             return command;
         }
 

@@ -76,18 +76,18 @@ namespace SyreRo.DataAccess.Databricks
         }
 
         /// <summary>
-        /// The schema name is placed straight into the SQL text rather than bound as a parameter.
+        /// The schema name is bound as a parameter.
         /// </summary>
         public List<ExportTableInfo> GetExportTableInfo(bool temporalTablesOnly, string optionalSchemaName = null)
         {
-            var optionalSchemaClause = string.IsNullOrEmpty(optionalSchemaName) ? string.Empty : $"AND table_schema = '{optionalSchemaName}' ";
+            var optionalSchemaClause = string.IsNullOrEmpty(optionalSchemaName) ? string.Empty : "AND table_schema = @schemaName ";
 
             var temporalSelect = string.Empty;
             // The schema clause and the (always empty) temporal select go into the {0} and {1}
             // placeholders at the end of the query.
             var ret = string.Format(GetExportTableInformationQuery, optionalSchemaClause, temporalSelect);
 
-            var dt = RunSqlQuery(ret);
+            var dt = RunSqlQuery(ret, false, new Dictionary<string, object> { { "@schemaName", optionalSchemaName } });
 
             var tableInfo = new List<ExportTableInfo>();
             foreach (DataRow row in dt.Rows)

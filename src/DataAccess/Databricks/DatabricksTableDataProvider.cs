@@ -329,8 +329,7 @@ namespace SyreRo.DataAccess.Databricks
         }
 
         /// <summary>
-        /// ODBC binds in the order of the dictionary, so the schema comes before the table, as in
-        /// the queries.
+        /// The schema and table parameters of the table queries.
         /// </summary>
         private static Dictionary<string, object> GetTableParameters(string schemaName, string tableName)
         {

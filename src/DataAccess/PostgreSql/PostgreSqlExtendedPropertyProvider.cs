@@ -87,12 +87,27 @@ namespace SyreRo.DataAccess.PostgreSql
             }
         }
 
+        /// <summary>
+        /// {0} is TABLE or VIEW (see GetObjectKindQuery), as a view refuses COMMENT ON TABLE.
+        /// </summary>
         public static string SetTableCommentQuery
         {
             get
             {
                 return
-                    "COMMENT ON TABLE {0} IS '{1}'";
+                    "COMMENT ON {0} {1} IS '{2}'";
+            }
+        }
+
+        /// <summary>
+        /// VIEW for a view, else TABLE; @table is the quoted "schema"."table" name.
+        /// </summary>
+        public static string GetObjectKindQuery
+        {
+            get
+            {
+                return
+                    "SELECT CASE (SELECT c.relkind FROM pg_catalog.pg_class c WHERE c.oid = to_regclass(@table)) WHEN 'v' THEN 'VIEW' ELSE 'TABLE' END";
             }
         }
 
@@ -211,7 +226,8 @@ namespace SyreRo.DataAccess.PostgreSql
                 }
             }
             var comments = commentsList.Select(x => new KeyValuePair<string, string>(x.PropertyName, x.PropertyValue));
-            var query = string.Format(SetTableCommentQuery, QuoteTable(dbTable), EscapeLiteral(Newtonsoft.Json.JsonConvert.SerializeObject(comments)));
+            var objectKind = RunScalarSqlQuery<string>(GetObjectKindQuery, new Dictionary<string, object> { { "@table", QuoteTable(dbTable) } });
+            var query = string.Format(SetTableCommentQuery, objectKind, QuoteTable(dbTable), EscapeLiteral(Newtonsoft.Json.JsonConvert.SerializeObject(comments)));
             RunSqlQueryWithoutResult(query);
         }
 
@@ -286,8 +302,10 @@ namespace SyreRo.DataAccess.PostgreSql
                 catch
                 {
                     // A comment that is not such JSON, such as plain text written by other tools,
-                    // is treated as a single description property so it is still shown.
-                    propertiesList.Add(new ExtendedProperty(columnName, "MS_Description", dt.Rows[i][1].ToString()));
+                    // is treated as a single description property so it is still shown, unless
+                    // another property is asked for.
+                    if (key == null || key == "MS_Description")
+                        propertiesList.Add(new ExtendedProperty(columnName, "MS_Description", dt.Rows[i][1].ToString()));
                 }
             }
             return propertiesList;

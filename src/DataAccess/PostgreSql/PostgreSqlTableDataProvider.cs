@@ -30,11 +30,13 @@ namespace SyreRo.DataAccess.PostgreSql
 
         /// <summary>
         /// The {0} and {1} placeholders are filled with values passed through EscapeLiteral, so a
-        /// quote in a name is doubled rather than ending the literal.
+        /// quote in a name is doubled rather than ending the literal. Only the columns on which the
+        /// current user holds @permission (e.g. SELECT, UPDATE), on the table or the column, come back.
         /// </summary>
         public static string GetAllowedColumnsForQuery => "SELECT column_name " +
             "FROM information_schema.columns " +
             "WHERE table_schema = '{0}' AND table_name = '{1}' " +
+            "AND has_column_privilege(quote_ident(table_schema) || '.' || quote_ident(table_name), column_name, @permission) " +
             "ORDER BY ordinal_position";
 
         public static string GetTablePermissionsQuery => "SELECT privilege_type " +
@@ -326,12 +328,12 @@ namespace SyreRo.DataAccess.PostgreSql
                 return new List<string>();
 
             string query = string.Format(GetAllowedColumnsForQuery, EscapeLiteral(schemaName), EscapeLiteral(tableName));
-            DataTable columns = RunSqlQuery(query, false, null);
+            DataTable columns = RunSqlQuery(query, false, new Dictionary<string, object> { { "@permission", permission } });
 
             var hiddenMdmColumns = GetHiddenMdmColumnsFor(table);
             var hiddenTemporalColumns = GetHiddenTemporalColumnsFor(table);
-            // Exporting also leaves out ModifiedBy and ModifiedOn. The match is exact and
-            // case-sensitive against the names in the catalog.
+            // Exporting also leaves out ModifiedBy and ModifiedOn, in any case, as a name created
+            // unquoted is stored in lower case.
             IEnumerable<string> hiddenColumns = isExport
                 ? hiddenTemporalColumns.Concat(new List<string> { "ModifiedBy", "ModifiedOn" })
                 : hiddenTemporalColumns;
@@ -347,7 +349,7 @@ namespace SyreRo.DataAccess.PostgreSql
                 string columnName = columns.Rows[i][0].ToString().Trim();
 
                 // if allowed and we do not wish to hide this column
-                if (!hiddenColumns.Contains(columnName))
+                if (!hiddenColumns.Contains(columnName, StringComparer.OrdinalIgnoreCase))
                 {
                     // An empty name after trimming becomes "*".
                     string columnToAdd = columnName == "" ? "*" : (parseColumn ? ParseColumn(columnName) : columnName);

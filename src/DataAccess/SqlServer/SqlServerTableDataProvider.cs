@@ -52,7 +52,7 @@ namespace SyreRo.DataAccess.SqlServer
         /// on SQL Server versions older than 2008, which don't support the regular query.
         /// </summary>
         public static string GetTableListQueryLegacy =>
-        "SELECT TABLE_SCHEMA + '.' + TABLE_NAME AS T FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE = 'BASE TABLE' ORDER BY T";
+        "SELECT TABLE_SCHEMA + '.' + TABLE_NAME AS T, 'table' AS ObjectType FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE = 'BASE TABLE' ORDER BY T";
 
         public static string GetTemporalColumnsForTableQuery =>
                                     "SELECT c.name AS ColumnName " +
@@ -427,8 +427,8 @@ namespace SyreRo.DataAccess.SqlServer
             List<string> hiddenMdmColumns = GetHiddenMdmColumnsFor(table);
             List<string> hiddenSqlColumns = GetHiddenSqlColumnsFor(table);
             List<string> hiddenTemporalColumns = GetHiddenTemporalColumnsFor(table);
-            //During export, also leave out the ModifiedBy and ModifiedOn columns.
-            IEnumerable<string> columnsToRemove = isExport? hiddenSqlColumns.Concat(hiddenTemporalColumns).Concat(new List<string>() { "ModifiedBy", 
+            //During export, also leave out the hidden MDM columns and the ModifiedBy and ModifiedOn columns.
+            IEnumerable<string> columnsToRemove = isExport? hiddenSqlColumns.Concat(hiddenTemporalColumns).Concat(hiddenMdmColumns).Concat(new List<string>() { "ModifiedBy", 
                 "ModifiedOn" }) :
                 hiddenSqlColumns.Concat(hiddenTemporalColumns);
             List<string> columns = new List<string>();
