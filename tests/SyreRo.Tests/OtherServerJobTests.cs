@@ -57,12 +57,13 @@ namespace SyreRo.Tests
 
                 // View History / Sync by Selection: the key filter of the selected rows
                 se.Connection = Server(Auth.SqlServerAuthentication);
-                Assert.Equal(" WHERE ([valid_from] = CONVERT(datetime2, '2024-05-01 10:20:30.1234560') AND [id] = 7 AND [day] = CONVERT(datetime2, '2024-01-31 00:00:00.0000000'))",
+                Assert.Equal(" WHERE ([valid_from] = CONVERT(datetime2, @param0) AND [id] = @param1 AND [day] = CONVERT(datetime2, @param2))",
                     se.GetCurrentTableWhereClause(new List<int> { 2 }, out var parameters));
-                Assert.Null(parameters);
+                Assert.Equal(new object[] { "2024-05-01 10:20:30.1234560", 7m, "2024-01-31 00:00:00.0000000" }, parameters.Values);
                 se.Connection = Server(Auth.SapServerAuthentication);
-                Assert.Equal(" WHERE (\"valid_from\" = '2024-05-01 10:20:30.1234560' AND \"id\" = 7 AND \"day\" = '2024-01-31 00:00:00.0000000')",
-                    se.GetCurrentTableWhereClause(new List<int> { 2 }, out _));
+                Assert.Equal(" WHERE (\"valid_from\" = @param0 AND \"id\" = @param1 AND \"day\" = @param2)",
+                    se.GetCurrentTableWhereClause(new List<int> { 2 }, out parameters));
+                Assert.Equal(new object[] { "2024-05-01 10:20:30.1234560", 7m, "2024-01-31 00:00:00.0000000" }, parameters.Values);
 
                 // Restore to Selection: the first key of a history row is its start, the others filter the record
                 var sapRestore = se.GetCurrentTableRestoreInfo(new List<int> { 2 }).Single();

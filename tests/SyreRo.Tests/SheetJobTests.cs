@@ -166,7 +166,8 @@ namespace SyreRo.Tests
                 country.Sheet.Range["C2:C3"].Select();
                 using (new Dialogs(Answer))
                     ((RibbonButton)menu.Items.Single()).PerformClick();
-                Assert.Equal(" WHERE (\"country\" = 'DK') OR (\"country\" = 'NO')", ManagedSheetManager.GetSettings().WhereClause);
+                Assert.Equal(" WHERE (\"country\" = @param0) OR (\"country\" = @param1)", ManagedSheetManager.GetSettings().WhereClause);
+                Assert.Equal(new object[] { "DK", "NO" }, ManagedSheetManager.GetSettings().WhereClauseParameters.Values);
                 Assert.Empty(_dialogs);
 
                 // a new, unsaved row has no key to navigate by
@@ -177,6 +178,42 @@ namespace SyreRo.Tests
                     ((RibbonButton)menu.Items.Single()).PerformClick();
                 Assert.Equal("Navigation issue: Not able to define the current selection to navigate to a reference.", _dialogs.Single());
                 Assert.Same(country, ManagedSheetManager.GetSettings());
+            }
+        }
+
+        [Fact]
+        public void NavigatingByAColumnThatIsNoKeyFiltersByItsValueAsTyped()
+        {
+            // team.name and team.club are unique, no key; club.code is shown with its city
+            const string teams =
+                "CREATE TABLE club (code varchar(10) PRIMARY KEY, city varchar(20));" +
+                "COMMENT ON COLUMN club.code IS '[{\"Key\":\"MDM_FK_DISPLAY\",\"Value\":\"city\"}]';" +
+                "CREATE TABLE team (id int PRIMARY KEY, name varchar(20) UNIQUE, club varchar(10) UNIQUE REFERENCES club(code));" +
+                "CREATE TABLE player (id int PRIMARY KEY, team varchar(20) REFERENCES team(name));" +
+                "CREATE TABLE fan (id int PRIMARY KEY, club varchar(10) REFERENCES team(club));" +
+                "INSERT INTO club VALUES ('C1','Chicago'); INSERT INTO team VALUES (1,'O''Hare Owls','C1');" +
+                "INSERT INTO player VALUES (7,'O''Hare Owls'); INSERT INTO fan VALUES (9,'C1');";
+            using (var pg = new PgJobHost("syrero_job_jsheet", teams))
+            {
+                var team = Load(pg, "team");
+                void Navigate(int column, string table)
+                {
+                    team.Sheet.Activate();
+                    team.Sheet.Cells[2, column].Select();
+                    using (new Dialogs(Answer))
+                        ((RibbonButton)pg.Ribbon.menuReferencingForeignKeys.Items.Single(x => x.Label == "\u2193 public." + table)).PerformClick();
+                    Assert.Equal(table, ManagedSheetManager.GetSettings().Name);
+                }
+
+                // a name with a quote
+                Navigate(3, "player");
+                Assert.Equal(new[] { "7", "" }, Enumerable.Range(2, 2).Select(r => $"{ManagedSheetManager.GetSettings().Sheet.Cells[r, 2].Value2}"));
+
+                // a club typed as its code, not as "{C1} Chicago" from the list
+                team.Sheet.Cells[2, 4].Value2 = "C1";
+                Navigate(4, "fan");
+                Assert.Equal(new[] { "9", "" }, Enumerable.Range(2, 2).Select(r => $"{ManagedSheetManager.GetSettings().Sheet.Cells[r, 2].Value2}"));
+                Assert.Empty(_dialogs);
             }
         }
 

@@ -6,6 +6,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using DataTable = System.Data.DataTable;
@@ -313,8 +314,9 @@ namespace SyreRo.Model.SheetSettings
             StringBuilder sb = new StringBuilder();
 
             // Construct WHERE clause, e.g.
-            // WHERE (PartyID = 1000152) OR (PartyID = 1000025)
+            // WHERE (PartyID = @param0) OR (PartyID = @param1), the key values in whereClauseParameters
             List<string> rowWhereClauses = new List<string>();
+            whereClauseParameters = new Dictionary<string, object>();
 
             // Check whether the selected columns match the NK without any aliased column
             var fkInfo = SchemaInfo.ReferencingForeignKeyConstraintInfoByDisplayName[referencingTableDisplayName];
@@ -359,38 +361,43 @@ namespace SyreRo.Model.SheetSettings
                         {
                             var displayMapping = SchemaInfo.ForeignKeyMetaData[sourceHeaderName].DisplayMapping;
 
-                            keyValue = displayMapping.FirstOrDefault(x => x.Key == keyValue.Replace("''", "'")).Value?.Replace("'", "''");
+                            // A value that is not a display string is taken as the key itself, as Save does.
+                            keyValue = displayMapping.FirstOrDefault(x => x.Key == keyValue).Value ?? keyValue;
                         }
                     }
 
+                    string parameterName = "@param" + whereClauseParameters.Count;
                     sb.Append(MdmProviderBase.ParseColumn(Connection, sourceReferencingColumn) + " = ");
 
                     if (TypeInformation.HandleAsFloatingPoint(sourceColumnDataTypeName) || TypeInformation.HandleAsInteger(sourceColumnDataTypeName))
                     {
-                        sb.Append(keyValue.Replace(ExcelLocalizedProperties.ThousandsSeparator, "")
-                            .Replace(ExcelLocalizedProperties.DecimalSeparator, "."));
+                        string number = keyValue.Replace(ExcelLocalizedProperties.ThousandsSeparator, "")
+                            .Replace(ExcelLocalizedProperties.DecimalSeparator, ".");
+                        sb.Append(parameterName);
+                        whereClauseParameters.Add(parameterName, decimal.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal numberValue) ? (object)numberValue : number);
                     }
                     else if (sourceColumnDataTypeName.StartsWith("DateTime"))
                     {
-                        sb.Append("CONVERT(datetime2, '" + keyValue + "')");
+                        sb.Append("CONVERT(datetime2, " + parameterName + ")");
+                        whereClauseParameters.Add(parameterName, keyValue);
                     }
                     else
                     {
-                        sb.Append("'" + keyValue + "'");
+                        // a key of type Guid is passed as one, since PostgreSQL does not compare uuid with text
+                        sb.Append(parameterName);
+                        whereClauseParameters.Add(parameterName, sourceColumnDataTypeName == TypeInformation.GuidType && Guid.TryParse(keyValue, out Guid guidValue) ? (object)guidValue : keyValue);
                     }
                 }
 
                 rowWhereClauses.Add(string.Format("({0})", sb));
             }
 
-            whereClauseParameters = null;
-
             string whereClause = " WHERE " + string.Join(" OR ", rowWhereClauses.Distinct());
             return whereClause;
         }
 
         /// <summary>
-        /// WHERE (CompanyID = 'DK1' AND PartyID = '100010') OR (CompanyID = 'NO0' AND PartyID = '1000025')
+        /// WHERE (CompanyID = @param0 AND PartyID = @param1) OR (CompanyID = @param2 AND PartyID = @param3)
         /// </summary>
         /// <param name="rowIds"></param>
         /// <returns></returns>
@@ -400,8 +407,10 @@ namespace SyreRo.Model.SheetSettings
             StringBuilder sb = new StringBuilder();
 
             // Construct WHERE clause, e.g.
-            // WHERE (CompanyID = 'DK1' AND PartyID = '100010') OR (CompanyID = 'NO0' AND PartyID = '1000025')
+            // WHERE (CompanyID = @param0 AND PartyID = @param1) OR (CompanyID = @param2 AND PartyID = @param3),
+            // the key values in whereClauseParameters
             List<string> rowWhereClauses = new List<string>();
+            whereClauseParameters = new Dictionary<string, object>();
 
             foreach (var rowId in rowIds)
             {
@@ -431,28 +440,32 @@ namespace SyreRo.Model.SheetSettings
 
                     string primaryKeyValue = primaryKeyValues[index];
 
+                    string parameterName = "@param" + whereClauseParameters.Count;
                     sb.Append(MdmProviderBase.ParseColumn(Connection, primaryKeyColumn) + " = ");
 
                     if (TypeInformation.HandleAsFloatingPoint(primaryKeyDataTypeName) || TypeInformation.HandleAsInteger(primaryKeyDataTypeName))
                     {
-                        sb.Append(primaryKeyValue.Replace(ExcelLocalizedProperties.ThousandsSeparator, "")
-                            .Replace(ExcelLocalizedProperties.DecimalSeparator, "."));
+                        string number = primaryKeyValue.Replace(ExcelLocalizedProperties.ThousandsSeparator, "")
+                            .Replace(ExcelLocalizedProperties.DecimalSeparator, ".");
+                        sb.Append(parameterName);
+                        whereClauseParameters.Add(parameterName, decimal.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal numberValue) ? (object)numberValue : number);
                     }
-                    // SAP HANA has no CONVERT(datetime2, ...): there the quoted key value is compared as a timestamp.
+                    // SAP HANA has no CONVERT(datetime2, ...): there the key value is compared as a timestamp.
                     else if (primaryKeyDataTypeName.StartsWith("DateTime") && Connection.SelectedAuthenticationType != AuthenticationType.AuthenticationTypeEnum.SapServerAuthentication)
                     {
-                        sb.Append("CONVERT(datetime2, '" + primaryKeyValue + "')");
+                        sb.Append("CONVERT(datetime2, " + parameterName + ")");
+                        whereClauseParameters.Add(parameterName, primaryKeyValue);
                     }
                     else
                     {
-                        sb.Append("'" + primaryKeyValue + "'");
+                        sb.Append(parameterName);
+                        whereClauseParameters.Add(parameterName, primaryKeyValue);
                     }
                 }
 
                 rowWhereClauses.Add(string.Format("({0})", sb));
             }
 
-            whereClauseParameters = null;
             return " WHERE " + string.Join(" OR ", rowWhereClauses);
         }
 
@@ -508,11 +521,11 @@ namespace SyreRo.Model.SheetSettings
                         // SAP HANA has no CONVERT(datetime2, ...): there the quoted key value is compared as a timestamp.
                         else if (primaryKeyDataTypeName.StartsWith("DateTime") && Connection.SelectedAuthenticationType != AuthenticationType.AuthenticationTypeEnum.SapServerAuthentication)
                         {
-                            sb.Append("CONVERT(datetime2, '" + primaryKeyValue + "')");
+                            sb.Append("CONVERT(datetime2, '" + primaryKeyValue.Replace("'", "''") + "')");
                         }
                         else
                         {
-                            sb.Append("'" + primaryKeyValue + "'");
+                            sb.Append("'" + primaryKeyValue.Replace("'", "''") + "'");
                         }
                     }
                 }
@@ -566,7 +579,7 @@ namespace SyreRo.Model.SheetSettings
             foreach (var header in SchemaInfo.Headers.Where(header => ValidationLists.ContainsKey(header)))
             {
                 if (GetValidationListCount(ValidationLists[header]) > ExcelLimitations.ValidationListLimit)
-                    return;
+                    continue;
 
                 showErrorMessage &= GenerateDropdown(header, "=" + ValidationLists[header], rowNumber, showErrorMessage);
             }
@@ -772,7 +785,7 @@ namespace SyreRo.Model.SheetSettings
                 var values = results;
 
                 if (SchemaInfo.IsNullable(header))
-                    if (filter == null || "NULL".ToLowerInvariant().Contains(filter))
+                    if (filter == null || "NULL".ToLowerInvariant().Contains(filter.ToLowerInvariant()))
                         return values.Prepend("NULL");
 
                 return values;
@@ -788,7 +801,7 @@ namespace SyreRo.Model.SheetSettings
                 var values = results;
 
                 if (SchemaInfo.IsNullable(header))
-                    if (filter == null || "NULL".ToLowerInvariant().Contains(filter))
+                    if (filter == null || "NULL".ToLowerInvariant().Contains(filter.ToLowerInvariant()))
                         return values.Prepend("NULL");
 
                 return values;
