@@ -296,7 +296,8 @@ namespace SyreRo.Model {
             }
 
             var name = dataSource + "#" + ((int)selectAuthenticationType).ToString();
-            var connectionString = $@"server='{dataSource}';User ID='{username}';Password='{password}'" + (!string.IsNullOrEmpty(database) ? $@";Database='{database}'" : "") + (!isEncrypt ? $@";Encrypt=" + isEncrypt : string.Empty);
+            // Each value is quoted as the connection string syntax escapes it: a quote inside is doubled.
+            var connectionString = $@"server='{dataSource?.Replace("'", "''")}';User ID='{username?.Replace("'", "''")}';Password='{password}'" + (!string.IsNullOrEmpty(database) ? $@";Database='{database.Replace("'", "''")}'" : "") + (!isEncrypt ? $@";Encrypt=" + isEncrypt : string.Empty);
             var encryptedConnectionString = InternalDataProtection.Protect(connectionString);
 
             var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
@@ -655,7 +656,7 @@ namespace SyreRo.Model {
         {
             try
             {
-                return System.Deployment.Application.ApplicationDeployment.CurrentDeployment.UpdateLocation.AbsolutePath;
+                return System.Deployment.Application.ApplicationDeployment.CurrentDeployment.UpdateLocation.LocalPath;
             }
             catch (Exception)
             {

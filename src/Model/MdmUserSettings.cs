@@ -81,12 +81,11 @@ namespace SyreRo.Model
             if (!(obj is MdmUserSettings other))
                 return false;
 
-            // Connections are compared regardless of order. Intersect removes duplicates, so lists
-            // with repeated pairs can compare unequal even to themselves. A null Connections on
-            // either side throws.
+            // Connections are compared regardless of order, repeated pairs included. A null
+            // Connections on either side throws.
             return
                 this.Connections.Count == other.Connections.Count &&
-                this.Connections.Intersect(other.Connections).Count() == this.Connections.Count &&
+                this.Connections.OrderBy(x => x.Key).ThenBy(x => x.Value).SequenceEqual(other.Connections.OrderBy(x => x.Key).ThenBy(x => x.Value)) &&
                 this.HideAutoIncrementColumns == other.HideAutoIncrementColumns &&
                 this.SaveEmptyValueAsNullWhenPossible == other.SaveEmptyValueAsNullWhenPossible &&
                 this.KeepSelectedFiltersAndSortingOnSave == other.KeepSelectedFiltersAndSortingOnSave &&
@@ -103,8 +102,8 @@ namespace SyreRo.Model
         public override int GetHashCode()
         {
             HashCode hash = default;
-            // Connections is hashed by list reference, while Equals compares contents.
-            hash.Add(Connections);
+            // Connections is hashed by its count, as Equals compares its contents in any order.
+            hash.Add(Connections?.Count);
             hash.Add(HideAutoIncrementColumns);
             hash.Add(SaveEmptyValueAsNullWhenPossible);
             hash.Add(KeepSelectedFiltersAndSortingOnSave);

@@ -38,8 +38,7 @@ namespace SyreRo.Model
         {
             try
             {
-                RegistryKey key = GetRootLevelRegistryKey(rootLevelType);
-                // The base key from OpenBaseKey is never disposed here.
+                using (RegistryKey key = GetRootLevelRegistryKey(rootLevelType))
                 using (RegistryKey subKey = key.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall"))
                 {
                     if (subKey == null)

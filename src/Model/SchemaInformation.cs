@@ -112,6 +112,7 @@ namespace SyreRo.Model
             Headers.Clear();
             DataTypesName.Clear();
             DataTypesFullName.Clear();
+            _maxLength.Clear();
             PrimaryKeys.Clear();
             _autoIncrement.Clear();
             _nullable.Clear();
@@ -929,6 +930,7 @@ namespace SyreRo.Model
             Dictionary<string, string> reversedDict = ForeignKeyMetaData[header].DisplayMapping;
             IForeignKeyProvider foreignKeyProvider = ProviderInstanceCreator.CreateForeignKeyProvider(_connection, database);
             object[,] result = foreignKeyProvider.GetListForDataValidation(schema, table, column, displayColumn);
+            foreignKeyProvider.Dispose();
 
             if (result == null)
                 return null;
@@ -969,9 +971,6 @@ namespace SyreRo.Model
                 DataTypesFullName[headerIndex] = TypeInformation.TextFullType;
             }
 
-            // The provider is disposed only on success; the early null return above skips this.
-            foreignKeyProvider.Dispose();
-
             return fkList;
         }
 
@@ -981,12 +980,10 @@ namespace SyreRo.Model
             IEnumerable<string> nameColumns = fkColumnInfo.Where(x => x.TargetDisplayColumn != null).Select(x => x.TargetDisplayColumn);
             IForeignKeyProvider foreignKeyProvider = ProviderInstanceCreator.CreateForeignKeyProvider(_connection, database);
             DataTable result = foreignKeyProvider.GetListForDataValidation(fkConstraintInfo.TargetSchema, fkConstraintInfo.TargetTable, referenceColumns, nameColumns, returnDistinctResults: true);
+            foreignKeyProvider.Dispose();
 
             if (result == null)
                 return null;
-
-            // As above, a null result returns before the provider is disposed.
-            foreignKeyProvider.Dispose();
 
             foreach (ForeignKeyColumnInfo info in fkColumnInfo.Where(x => x.TargetDisplayColumn != null))
             {
