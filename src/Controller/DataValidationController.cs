@@ -291,9 +291,8 @@ namespace SyreRo.Controller
 
             var list = SchemaInfo.GetSimpleValidationListString(fieldNumber);
             var input = dataObject.ToString();
-            // Contains on the list string is a substring match, so any part of a listed entry, or
-            // the separator between entries, also passes.
-            if (!list.Contains(input))
+            // The value must equal one of the listed entries; an empty cell is not checked here.
+            if (input != string.Empty && !list.Split(InternalExtendedProperties.SimpleValidationList.ListSeparator.ToCharArray()).Contains(input))
             {
                 _errorsDetected.Add(rowId + "_" + columnInSheet, "Entered value is not found in dropdown.");
                 return false;

@@ -15,10 +15,9 @@ namespace SyreRo.Controller
     internal class MainDataController : IDisposable
     {
         /// <summary>
-        /// Static, so each new controller replaces the manager used by every controller; Dispose
-        /// clears the named ranges of whichever instance was created last.
+        /// Each controller has its own manager; Dispose clears the named ranges it created.
         /// </summary>
-        private static ExcelNameManager _nameManager;
+        private readonly ExcelNameManager _nameManager;
 
         private ManagedSheetEntry CurrentManagedSheet { get; set; }
         private static Microsoft.Office.Interop.Excel.Application XlApplication => Globals.ThisAddIn.Application;
@@ -114,6 +113,8 @@ namespace SyreRo.Controller
                 ManagedSheetManager.RemoveSettings(se.Name);
 
                 se.Dispose();
+                // The disposed entry is no longer current, even when the reload below fails.
+                if (CurrentManagedSheet == se) CurrentManagedSheet = null;
             }
 
             ManagedSheetEntry newSettings = new ManagedSheetEntry(conn, databaseName, tableName, tableDisplayName, objectType, false, whereClause, whereClauseParameters, isTop1000, showHistory, selectClause);
@@ -121,7 +122,8 @@ namespace SyreRo.Controller
             ReloadDataController reloadController = new ReloadDataController(newSettings, _nameManager, filters, sorting);
             DataLoadResult result = reloadController.RefreshDataTable(forcePreloadFilter, isTop1000, showHistory);
             // Settings are stored and the sheet filled only for a data-table result; any other
-            // result leaves no entry registered, since the old one is already gone.
+            // result leaves no entry registered, since the old one is already gone, and disposes
+            // the new one.
             if (result.ResultType == DataLoadResultType.DataTableResult)
             {
                 //Store settings stack
@@ -131,6 +133,8 @@ namespace SyreRo.Controller
                 // With history shown, saved filters and sorting are not reapplied.
                 reloadController.FillSheet(result.DataResult, row, col, showHistory, !showHistory, true); //ignore any filters/sorts if show history is activated
             }
+            else
+                newSettings.Dispose();
 
             return result.ResultType;
         }

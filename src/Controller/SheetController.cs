@@ -114,7 +114,7 @@ namespace SyreRo.Controller
         public Worksheet GetSheet(string customPropertyName)
         {
             return Worksheets.Cast<Worksheet>()
-                .FirstOrDefault(sheet => GetCustomPropertyValue(sheet.Name, CustomPropertyName) == customPropertyName);
+                .FirstOrDefault(sheet => GetCustomPropertyValue(sheet.Name, CustomPropertyName)?.ToLower() == customPropertyName?.ToLower());
         }
 
 

@@ -148,15 +148,15 @@ namespace SyreRo.Tests
                 Assert.Equal("<NEW>", Text(5, 1));
                 Assert.StartsWith("=", Cell(5, 5).Validation.Formula1);
                 Cell(5, 5).Value2 = "B";
+                Cell(2, 4).Value2 = "uno";
 
-                // the empty price is refused by the database; the row, mended, is still new
+                // the empty price is refused by the database; the edits are kept for the next Save
                 var seen = new List<string>();
                 using (new Dialogs(f => { seen.Add(Dialogs.MessageOf(f)); return Answer(f); }))
                     pg.Ribbon.btnSave.PerformClick();
                 Assert.Contains(seen, x => x != null && x.Contains("numeric"));
                 Assert.Equal(3L, pg.Scalar("SELECT count(*) FROM item"));
 
-                Cell(2, 4).Value2 = "uno";
                 Cell(5, 6).Value2 = 4.25;
                 using (new Dialogs(f => Answer(f)))
                     pg.Ribbon.btnSave.PerformClick();
@@ -164,6 +164,12 @@ namespace SyreRo.Tests
                 Assert.Equal("uno", pg.Scalar("SELECT name FROM item WHERE id = 1"));
                 Assert.Equal("S4|new|B|4.25", pg.Scalar("SELECT concat_ws('|', sku, name, category, price) FROM item WHERE id = 4"));
                 Assert.Equal("4", Text(5, 1));
+
+                // a part of the dropdown list is no entry of it
+                Cell(Enumerable.Range(2, 4).First(r => Text(r, 2) == "2"), 8).Value2 = "S;";
+                using (new Dialogs(f => Answer(f)))
+                    pg.Ribbon.btnSave.PerformClick();
+                Assert.Equal("-", pg.Scalar("SELECT coalesce(size, '-') FROM item WHERE id = 2"));
             }
         }
 

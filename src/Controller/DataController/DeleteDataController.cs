@@ -81,10 +81,11 @@ namespace SyreRo.Controller.DataController
             // Execute delete query
             try
             {
-                ITableDataProvider db = ProviderInstanceCreator.CreateTableDataProvider(CurrentManagedSheet.Connection,
-                    CurrentManagedSheet.DatabaseName, false);
-                if(db.RunQueries(queryBuffer) == InternalQueryExecutionState.Success) rowsAffected = queryBuffer.Count;
-                db.Dispose();
+                using (ITableDataProvider db = ProviderInstanceCreator.CreateTableDataProvider(CurrentManagedSheet.Connection,
+                    CurrentManagedSheet.DatabaseName, false))
+                {
+                    if(db.RunQueries(queryBuffer) == InternalQueryExecutionState.Success) rowsAffected = queryBuffer.Count;
+                }
 
                 // Clear query buffer
                 queryBuffer.Clear();

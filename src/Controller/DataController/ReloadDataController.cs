@@ -429,66 +429,64 @@ namespace SyreRo.Controller.DataController
 
             var databaseName = CurrentManagedSheet.DatabaseName;
             var tableName = CurrentManagedSheet.TableName;
-            ITableDataProvider tableDataProvider = ProviderInstanceCreator.CreateTableDataProvider(CurrentManagedSheet.Connection, databaseName, false);
-
-            var columns = tableDataProvider.GetTableSelectClause(tableName, showHistory, false, false);
-            if (string.IsNullOrEmpty(columns)) return new DataLoadResult(DataLoadResultType.InsufficientReadRights);
-
-            if (!string.IsNullOrEmpty(CurrentManagedSheet.SelectClause))
+            using (ITableDataProvider tableDataProvider = ProviderInstanceCreator.CreateTableDataProvider(CurrentManagedSheet.Connection, databaseName, false))
             {
-                // The stored select clause is used only if every listed column is also in the
-                // table's selectable list. Both lists are split on ", ", so the formatting of the
-                // two clauses must match exactly.
-                var selectUserColumns = CurrentManagedSheet.SelectClause.Split(new string[] { ", " }, StringSplitOptions.None);
-                var selectColumnNames = columns.Split(new string[] { ", " }, StringSplitOptions.None);
+                var columns = tableDataProvider.GetTableSelectClause(tableName, showHistory, false, false);
+                if (string.IsNullOrEmpty(columns)) return new DataLoadResult(DataLoadResultType.InsufficientReadRights);
 
-                var columnsSelectedByUserAreSelectableInTable = selectUserColumns.All(x => selectColumnNames.Contains(x));
-                bool allColumnsConfirmedWithSqlObject = columnsSelectedByUserAreSelectableInTable;
-                if (allColumnsConfirmedWithSqlObject)
-                    columns = CurrentManagedSheet.SelectClause;
-            }
-
-            var preloadFilterRequired = tableDataProvider.IsPreloadFilterRequired(tableName, columns, CurrentManagedSheet.WhereClause, CurrentManagedSheet.WhereClauseParameters, isTop1000, showHistory);
-            if (preloadFilterRequired)
-            {
-                // When a preload filter is required, the sheets are removed and nothing is loaded
-                // until a filter is set.
-                CurrentManagedSheet.DeleteAllSheetsIfExist();
-                return new DataLoadResult(DataLoadResultType.PreloadFilterRequired);
-            }
-
-            var includeIdentityColumns = IncludePrimaryKeyInfo();
-            dt = tableDataProvider.GetDataFromTable(tableName, includeIdentityColumns, columns, CurrentManagedSheet.WhereClause, CurrentManagedSheet.WhereClauseParameters, isTop1000, showHistory, null);
-            if (dt == null)
-                return new DataLoadResult(DataLoadResultType.UnhandledError);
-            else if (dt.Columns.Count == 0 && dt.Rows.Count == 0)
-            {
-                return new DataLoadResult(DataLoadResultType.TooMuchData);
-            }
-            else
-            {
-                if (showHistory || CurrentManagedSheet.IsAsOf)
+                if (!string.IsNullOrEmpty(CurrentManagedSheet.SelectClause))
                 {
-                    var keys = tableDataProvider.GetHistoryTablePrimaryKeys(tableName, CurrentManagedSheet.IsAsOf);
-                    // In history or as-of views a single key can appear on several rows, so the
-                    // history table's own keys are used. A key name that is not in dt gives a null
-                    // column.
-                    DataColumn[] keyCols = keys.Select(x => dt.Columns[x]).ToArray();
-                    dt.PrimaryKey = keyCols;
+                    // The stored select clause is used only if every listed column is also in the
+                    // table's selectable list. Both lists are split on ", ", so the formatting of the
+                    // two clauses must match exactly.
+                    var selectUserColumns = CurrentManagedSheet.SelectClause.Split(new string[] { ", " }, StringSplitOptions.None);
+                    var selectColumnNames = columns.Split(new string[] { ", " }, StringSplitOptions.None);
+
+                    var columnsSelectedByUserAreSelectableInTable = selectUserColumns.All(x => selectColumnNames.Contains(x));
+                    bool allColumnsConfirmedWithSqlObject = columnsSelectedByUserAreSelectableInTable;
+                    if (allColumnsConfirmedWithSqlObject)
+                        columns = CurrentManagedSheet.SelectClause;
                 }
 
-                CurrentManagedSheet.Connection.DbConnection = tableDataProvider.Connection;
-                // The schema is rebuilt from the loaded DataTable on every refresh, so it matches
-                // the columns actually returned.
-                CurrentManagedSheet.SchemaInfo = new SchemaInformation(CurrentManagedSheet.Connection, CurrentManagedSheet.DatabaseName);
-                CurrentManagedSheet.SchemaInfo.LoadSchemaFromDataTable(databaseName, tableName, dt, null);
+                var preloadFilterRequired = tableDataProvider.IsPreloadFilterRequired(tableName, columns, CurrentManagedSheet.WhereClause, CurrentManagedSheet.WhereClauseParameters, isTop1000, showHistory);
+                if (preloadFilterRequired)
+                {
+                    // When a preload filter is required, the sheets are removed and nothing is loaded
+                    // until a filter is set.
+                    CurrentManagedSheet.DeleteAllSheetsIfExist();
+                    return new DataLoadResult(DataLoadResultType.PreloadFilterRequired);
+                }
 
-                ValidationListController = new ValidationListController(CurrentManagedSheet, _nameManager);
-                ValidationListController.FillValidationListSheet();
-                // Dispose is reached only on this success path. The early returns above leave the
-                // provider undisposed.
-                tableDataProvider.Dispose();
-                return new DataLoadResult(dt);
+                var includeIdentityColumns = IncludePrimaryKeyInfo();
+                dt = tableDataProvider.GetDataFromTable(tableName, includeIdentityColumns, columns, CurrentManagedSheet.WhereClause, CurrentManagedSheet.WhereClauseParameters, isTop1000, showHistory, null);
+                if (dt == null)
+                    return new DataLoadResult(DataLoadResultType.UnhandledError);
+                else if (dt.Columns.Count == 0 && dt.Rows.Count == 0)
+                {
+                    return new DataLoadResult(DataLoadResultType.TooMuchData);
+                }
+                else
+                {
+                    if (showHistory || CurrentManagedSheet.IsAsOf)
+                    {
+                        var keys = tableDataProvider.GetHistoryTablePrimaryKeys(tableName, CurrentManagedSheet.IsAsOf);
+                        // In history or as-of views a single key can appear on several rows, so the
+                        // history table's own keys are used. A key name that is not in dt gives a null
+                        // column.
+                        DataColumn[] keyCols = keys.Select(x => dt.Columns[x]).ToArray();
+                        dt.PrimaryKey = keyCols;
+                    }
+
+                    CurrentManagedSheet.Connection.DbConnection = tableDataProvider.Connection;
+                    // The schema is rebuilt from the loaded DataTable on every refresh, so it matches
+                    // the columns actually returned.
+                    CurrentManagedSheet.SchemaInfo = new SchemaInformation(CurrentManagedSheet.Connection, CurrentManagedSheet.DatabaseName);
+                    CurrentManagedSheet.SchemaInfo.LoadSchemaFromDataTable(databaseName, tableName, dt, null);
+
+                    ValidationListController = new ValidationListController(CurrentManagedSheet, _nameManager);
+                    ValidationListController.FillValidationListSheet();
+                    return new DataLoadResult(dt);
+                }
             }
         }
 
@@ -570,9 +568,10 @@ namespace SyreRo.Controller.DataController
                     try
                     {
                         var columnHeader = filter.ColumnName;
-                        // A column name that is not in the headers gives IndexOf -1. The resulting
-                        // error is caught and reported for that filter only.
-                        int col = SchemaInfo.Headers.IndexOf(columnHeader) + 1 + ColumnOffset;
+                        // A column name that is not in the headers is reported for that filter only.
+                        int index = SchemaInfo.Headers.IndexOf(columnHeader);
+                        if (index < 0) throw new ArgumentException(columnHeader);
+                        int col = index + 1 + ColumnOffset;
 
                         var filterCriteria = filter.GetFilterCriteria1();
                         var filterOperator = filter.GetFilterOperator();
@@ -648,6 +647,7 @@ namespace SyreRo.Controller.DataController
             var hiddenTemporalFields = tableDataProvider.GetHiddenTemporalColumnsFor(CurrentManagedSheet.TableName);
             var hiddenMdmFields = tableDataProvider.GetHiddenMdmColumnsFor(CurrentManagedSheet.TableName);
             var hiddenComplexTypeColumns = tableDataProvider.GetHiddenSqlColumnsFor(CurrentManagedSheet.TableName);
+            tableDataProvider.Dispose();
 
             var fieldsToCompare = SchemaInfo.PrimaryKeys.Except(hiddenTemporalFields).ToList();
 

@@ -43,15 +43,26 @@ namespace SyreRo.Controller.DataController
                 // constraint checks both pass.
                 if (dataValidationController.CheckPrimaryKey() && dataValidationController.CheckUniqueConstraints())
                 {
+                    // The tracker is pruned while the queries are buffered, so its edits are kept
+                    // here to be restored when the queries then fail.
+                    var rowsWithChanges = CurrentManagedSheet.ChangeTracker.RowsWithChanges.ToList();
+                    var newRowsAdded = CurrentManagedSheet.ChangeTracker.NewRowsAdded.ToList();
                     retVal = ParseAndFillQueryBuffer(Sheet, dataValidationController);
-                    ITableDataProvider provider = ProviderInstanceCreator.CreateTableDataProvider(CurrentManagedSheet.Connection, CurrentManagedSheet.DatabaseName);
+                    using (ITableDataProvider provider = ProviderInstanceCreator.CreateTableDataProvider(CurrentManagedSheet.Connection, CurrentManagedSheet.DatabaseName))
+                        queryExecuteState = provider.RunQueries(_queryBuffer);
 
                     // A non-success state turns the result false even when every row was parsed.
-                    queryExecuteState = provider.RunQueries(_queryBuffer);
                     if (queryExecuteState != InternalQueryExecutionState.Success)
                         retVal = false;
 
-                    provider.Dispose();
+                    // Queries that ran and failed saved nothing, so every edit stays for the next save.
+                    if (queryExecuteState != InternalQueryExecutionState.Success && queryExecuteState != InternalQueryExecutionState.NoQueriesToExecute)
+                    {
+                        rowsWithChanges.ForEach(x => CurrentManagedSheet.ChangeTracker.RowsWithChanges[x.Key] = x.Value);
+                        CurrentManagedSheet.ChangeTracker.NewRowsAdded.Clear();
+                        CurrentManagedSheet.ChangeTracker.NewRowsAdded.AddRange(newRowsAdded);
+                    }
+
                     _queryBuffer.Clear();
                 }
             }
@@ -219,7 +230,7 @@ namespace SyreRo.Controller.DataController
             bool retVal = savedRows.Count == CurrentManagedSheet.ChangeTracker.RowsWithChanges.Where(x => x.Value.Any()).ToList().Count;
 
             // On partial success only the saved rows leave the tracker, so failing rows stay
-            // pending for the next save.
+            // pending for the next save; SaveData puts them all back when the queries fail.
             if (!retVal)
             {
                 foreach (int row in savedRows)
