@@ -494,25 +494,31 @@ namespace SyreRo.Forms
             // fail, it keeps its tables but has no color, display names or hidden flags.
             Parallel.ForEach(databaseList, new ParallelOptions { MaxDegreeOfParallelism = 16 }, database =>
             {
+                ITableDataProvider tableDataProvider = null;
+                IExtendedPropertyProvider extendedPropertyProvider = null;
                 try
                 {
-                    ITableDataProvider tableDataProvider =
+                    tableDataProvider =
                         ProviderInstanceCreator.CreateTableDataProvider(cacheEntry.Connection, database, true);
                     List<string> resultTmp = tableDataProvider.GetTableList(out Dictionary<string, string> objectType);
                     tableDataProvider.Dispose();
                     concurrentTmp.TryAdd(database, resultTmp);
                     concurrentObjectTypeTmp.TryAdd(database, objectType);
 
-                    IExtendedPropertyProvider extendedPropertyProvider =
+                    extendedPropertyProvider =
                         ProviderInstanceCreator.CreateExtendedPropertyProvider(cacheEntry.Connection, database);
                     concurrentColorTmp.TryAdd(database, extendedPropertyProvider.GetConnectionColor());
                     concurrentDisplayNameTmp.TryAdd(database, extendedPropertyProvider.GetTableDisplayNames());
                     concurrentIsHiddenTmp.TryAdd(database, extendedPropertyProvider.GetHiddenTables());
-                    extendedPropertyProvider.Dispose();
                 }
                 catch (Exception ex)
                 {
                     exceptions.Enqueue(ex);
+                }
+                finally
+                {
+                    tableDataProvider?.Dispose();
+                    extendedPropertyProvider?.Dispose();
                 }
             });
 
@@ -790,7 +796,10 @@ namespace SyreRo.Forms
                         false, false, false, false, selectClause, false);
                 }
                 else
+                {
+                    preloadFilterForm.Dispose();
                     return;
+                }
             }
             else
             {
@@ -1026,6 +1035,7 @@ namespace SyreRo.Forms
                     ProviderInstanceCreator.CreateTableDataProvider(mdmConnection, databaseName, false);
 
                 List<string> hiddenTemporalColumns = databaseObjectHelper.GetHiddenTemporalColumnsFor(tableName);
+                databaseObjectHelper.Dispose();
                 // Exactly two hidden period columns are expected, the start column first and the
                 // end column second. Any other count aborts with a message.
                 if (hiddenTemporalColumns.Count != 2)

@@ -65,6 +65,8 @@ namespace SyreRo.Forms
                 InitializeSchemaFilterDropdownList();
                 SetSystemVersionedTablesOnlyCheckboxEnabledState();
             }
+
+            loginForm.Dispose();
         }
 
         private void btnExport_Click(object sender, EventArgs e)

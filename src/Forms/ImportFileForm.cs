@@ -46,7 +46,7 @@ namespace SyreRo.Forms
             // file, connection and table are all set.
             btnSync.Enabled = false;
 
-            openFileDialog.Filter = "all import files (*.json)|*.json|json files (*.json)|*.json";
+            openFileDialog.Filter = "all import files (*.json;*.csv)|*.json;*.csv|json files (*.json)|*.json|csv files (*.csv)|*.csv";
 
             // The default entry first gives a blank choice that CsvColumnDelimiter maps to null.
             var columnDelimiterList = new[]

@@ -441,13 +441,13 @@ namespace SyreRo.Forms
             {
                 // Any failure while listing leaves just the blank entry, so the drop-down still
                 // opens.
+                IDatabaseProvider databaseProvider = null;
                 try
                 {
                     var defaultDatabase = ServerType.GetDefaultDatabaseName(connection.ServerConnectionType);
-                    var databaseProvider = ProviderInstanceCreator.CreateDatabaseProvider(connection,
+                    databaseProvider = ProviderInstanceCreator.CreateDatabaseProvider(connection,
                         defaultDatabase, true);
                     var databases = databaseProvider.GetDatabases();
-                    databaseProvider.Dispose();
                     foreach (var item in databases)
                     {
                         // Azure Synapse databases are left out of the list.
@@ -458,6 +458,10 @@ namespace SyreRo.Forms
                 }
                 catch
                 {
+                }
+                finally
+                {
+                    databaseProvider?.Dispose();
                 }
             }
             return databaseNames;

@@ -40,6 +40,7 @@ namespace SyreRo.Forms
             {
                 var tableProvider = ProviderInstanceCreator.CreateTableDataProvider(connection, database);
                 tableKeyAndColumnInfo = tableProvider.GetTableKeyAndColumnInfo(table);
+                tableProvider.Dispose();
             }
 
             PrimaryKeys = tableKeyAndColumnInfo.PrimaryKeys;
@@ -49,6 +50,7 @@ namespace SyreRo.Forms
             {
                 var tableProvider = ProviderInstanceCreator.CreateTableDataProvider(connection, database);
                 totalNumberOfRows = tableProvider.GetTableRowCount(table);
+                tableProvider.Dispose();
             }
 
             var extendedPropertyProvider = ProviderInstanceCreator.CreateExtendedPropertyProvider(connection, database);
@@ -194,11 +196,13 @@ namespace SyreRo.Forms
 
             try
             {
-                var dataProvider = ProviderInstanceCreator.CreateTableDataProvider(Connection, Database);
-                var rowCount = dataProvider.GetTableRowCount(Table, WhereClause, whereClauseParameters);
-                gbRows.Text = $"Rows: {rowCount}";
+                using (var dataProvider = ProviderInstanceCreator.CreateTableDataProvider(Connection, Database))
+                {
+                    var rowCount = dataProvider.GetTableRowCount(Table, WhereClause, whereClauseParameters);
+                    gbRows.Text = $"Rows: {rowCount}";
 
-                return rowCount;
+                    return rowCount;
+                }
             }
             catch
             {
@@ -587,10 +591,12 @@ namespace SyreRo.Forms
                             WhereClause = whereClause;
                             WhereClauseParameters = whereClauseParameters;
 
-                            ITableDataProvider tableProvider = ProviderInstanceCreator.CreateTableDataProvider(Connection, Database);
-
-                            var distinctColumnValues = tableProvider.GetDistinctColumnValues(Table, columnName, whereClause, whereClauseParameters)
-                                .ToStringList(columnName);
+                            IList<string> distinctColumnValues;
+                            using (ITableDataProvider tableProvider = ProviderInstanceCreator.CreateTableDataProvider(Connection, Database))
+                            {
+                                distinctColumnValues = tableProvider.GetDistinctColumnValues(Table, columnName, whereClause, whereClauseParameters)
+                                    .ToStringList(columnName);
+                            }
 
                             var comboboxCell = new DataGridViewComboBoxCell();
                             comboboxCell.DataSource = distinctColumnValues;
@@ -754,8 +760,9 @@ namespace SyreRo.Forms
         {
             System.Drawing.Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
 
-            // A drag that enters over a PK node gets no drop effect.
-            if (tvColumns.GetNodeAt(point).ImageKey != "PK")
+            // A drag that enters over a PK node gets no drop effect; over empty space it may drop
+            // at the end.
+            if (tvColumns.GetNodeAt(point)?.ImageKey != "PK")
                 e.Effect = e.AllowedEffect;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using SyreRo.Forms;
 using SyreRo.Model;
@@ -66,13 +67,14 @@ namespace SyreRo.Tests
                 var tree = PgJobHost.Control<TreeView>(selector, "treeItems");
                 tree.SelectedNode = tree.Nodes.Find(pg.Database + ".public.item", true)[0];
                 PreloadFilterForm form = null;
-                using (new Dialogs(f => f is PreloadFilterForm p ? FillPreload(form = p, new[] { "name" }, "price", "is greater than", "1.8", "sku", "starts with", "S", "category", "is not blank", null) : Answer(f)))
+                using (new Dialogs(f => f is PreloadFilterForm p ? FillPreload(form = DropAtEnd(p, "sku"), new[] { "name" }, "price", "is greater than", "1.8", "sku", "starts with", "S", "category", "is not blank", null) : Answer(f)))
                     PgJobHost.Control<ToolStripMenuItem>(selector, "preloadFilterToolStripMenuItem").PerformClick();
 
                 Assert.Equal(" WHERE (\"price\" > @param0) AND (\"sku\" LIKE @param1) AND (\"category\" IS NOT NULL)", form.WhereClause);
                 Assert.Equal(new object[] { 1.8m, "S%" }, new[] { form.WhereClauseParameters["@param0"], form.WhereClauseParameters["@param1"] });
-                Assert.Equal(new[] { "MDM_InternalKey", "id", "sku", "category", "price", "note", "size", null }, Row(1));
-                Assert.Equal(new[] { "2", "2", "S2", "B", "2", "NULL", "NULL", null }, Row(2));
+                // sku, dropped on the empty space below the last column, comes last
+                Assert.Equal(new[] { "MDM_InternalKey", "id", "category", "price", "note", "size", "sku", null }, Row(1));
+                Assert.Equal(new[] { "2", "2", "B", "2", "NULL", "NULL", "S2", null }, Row(2));
                 Assert.Null(Cell(3, 2).Value2);
 
                 // above the row threshold the load asks for a preload filter itself
@@ -91,6 +93,17 @@ namespace SyreRo.Tests
                 Assert.Equal(new[] { "B", "B", "Beta" }, Row(2).Take(3));
                 Assert.Null(Cell(3, 2).Value2);
             }
+        }
+
+        /// <summary>Drags a column of the form's column tree onto the empty space below its last node and drops it there.</summary>
+        private static PreloadFilterForm DropAtEnd(PreloadFilterForm form, string name)
+        {
+            var tree = PgJobHost.Control<TreeView>(form, "tvColumns");
+            var point = tree.PointToScreen(new System.Drawing.Point(10, tree.ClientSize.Height - 5));
+            var drag = new DragEventArgs(new DataObject(tree.Nodes[name]), 0, point.X, point.Y, DragDropEffects.Move, DragDropEffects.None);
+            foreach (var step in new[] { "OnDragEnter", "OnDragDrop" })
+                typeof(Control).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { drag });
+            return form;
         }
 
         /// <summary>Picks column, action and criteria of WHERE rows as a user does, unchecks columns, presses Load Data.</summary>

@@ -63,7 +63,7 @@ namespace SyreRo.Tests
             {
                 if (!(form is T dialog)) return DialogResult.OK;
                 // what the form opens from here needs answers of its own: the answering timer does not re-enter
-                using (var inner = new Dialogs(f => DialogResult.OK))
+                using (var inner = new Dialogs(f => f == dialog ? DialogResult.None : DialogResult.OK))
                 {
                     fill(dialog);
                     seen.AddRange(inner.Seen);
@@ -147,6 +147,33 @@ namespace SyreRo.Tests
                 Assert.True(Globals.ThisAddIn.Application.ActiveWindow.FreezePanes);
                 Assert.Equal(2, Globals.ThisAddIn.Application.ActiveWindow.SplitColumn);
                 Assert.Equal("Item Name", pg.Ribbon.menuTablePropertiesFreezePane.Items.Cast<RibbonCheckBox>().Single(x => x.Checked).Label);
+            }
+        }
+
+        [Fact]
+        public void ASaveTheServerFailsKeepsEachDialogOpenWithItsEdits()
+        {
+            using (var pg = new PgJobHost("syrero_job_jprops_failed", Schema))
+            {
+                pg.LoadTable("mdm.item");
+                var results = new List<DialogResult>();
+                // the server drops the add-in's sessions and takes no new ones while Save runs
+                void SaveOffline(Form form)
+                {
+                    PgJobHost.Execute("postgres", "postgres", $"ALTER DATABASE {pg.Database} ALLOW_CONNECTIONS false",
+                        $"SELECT pg_terminate_backend(pid) FROM pg_stat_activity WHERE datname = '{pg.Database}'");
+                    Save(form);
+                    results.Add(form.DialogResult);
+                    PgJobHost.Execute("postgres", "postgres", $"ALTER DATABASE {pg.Database} ALLOW_CONNECTIONS true");
+                    Npgsql.NpgsqlConnection.ClearAllPools();
+                }
+
+                Open<TableFilterForm>(pg.Ribbon.btnTablePropertiesFilters, form => { Type(PgJobHost.Control<DataGridView>(form, "gridViewFilters"), "status", "is equal to", "open"); SaveOffline(form); });
+                Open<TableSortingForm>(pg.Ribbon.btnTablePropertiesSorting, form => { Type(PgJobHost.Control<DataGridView>(form, "gridViewSorting"), "price", "DESC"); SaveOffline(form); });
+                Open<TableDisplaySettingsForm>(pg.Ribbon.btnTablePropertiesDisplaySettings, form => { PgJobHost.Control<TextBox>(form, "tbTableDisplayName").Text = "Items"; SaveOffline(form); });
+                Open<TableReferenceSettingsForm>(pg.Ribbon.btnTablePropertiesTableReferenceSettings, form => { PgJobHost.Control<DataGridView>(form, "gridViewReferenceDisplaySettings")["AdditionalDisplayColumnName", 0].Value = "label"; SaveOffline(form); });
+                Open<TableSimpleListSettingsForm>(pg.Ribbon.btnTablePropertiesSimpleListSettings, form => { RowOf(PgJobHost.Control<DataGridView>(form, "gridViewSimpleListSettings"), "ColumnName", "status").Cells["ListValues"].Value = "open;closed"; SaveOffline(form); });
+                Assert.Equal(Enumerable.Repeat(DialogResult.None, 5), results);
             }
         }
 

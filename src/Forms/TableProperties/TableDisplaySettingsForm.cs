@@ -78,12 +78,14 @@ namespace SyreRo.Forms.TableProperties
             btnSave.Enabled = hasCrudExtendedPropertiesPermission;
 
             //Load all display settings data
+            ITableDataProvider tableDataProvider = null;
+            IExtendedPropertyProvider extendedPropertyProvider = null;
             try
             {
-                ITableDataProvider tableDataProvider = ProviderInstanceCreator.CreateTableDataProvider(connection, database, false);
+                tableDataProvider = ProviderInstanceCreator.CreateTableDataProvider(connection, database, false);
                 List<string> notNullColumnsWithoutDefault = tableDataProvider.GetNotNullColumnNamesWithoutDefault(table);
                 tableDataProvider.Dispose();
-                IExtendedPropertyProvider extendedPropertyProvider = ProviderInstanceCreator.CreateExtendedPropertyProvider(connection, database);
+                extendedPropertyProvider = ProviderInstanceCreator.CreateExtendedPropertyProvider(connection, database);
                 // A missing table display name becomes empty, so the change check in Save treats
                 // an untouched empty box as unchanged.
                 TableDisplayName = extendedPropertyProvider.GetTableDisplayName(SchemaInfo.SchemaName, SchemaInfo.TableName) ?? string.Empty;
@@ -110,7 +112,6 @@ namespace SyreRo.Forms.TableProperties
                     gridViewColumnDisplaySettings[IsHiddenGridViewColumnIndex, rowIndex].ReadOnly = notNullColumnsWithoutDefault.Contains(column);
                     gridViewColumnDisplaySettings[IsHiddenGridViewColumnIndex, rowIndex].ToolTipText = notNullColumnsWithoutDefault.Contains(column) ? "Column cannot be set hidden." : string.Empty;
                 }
-                extendedPropertyProvider.Dispose();
             }
             catch (Exception)
             {
@@ -118,6 +119,11 @@ namespace SyreRo.Forms.TableProperties
                 // A partially loaded grid would lack rows for some columns, and saving it would
                 // clear their stored settings, so Save stays off after a load failure.
                 btnSave.Enabled = false;
+            }
+            finally
+            {
+                tableDataProvider?.Dispose();
+                extendedPropertyProvider?.Dispose();
             }
         }
 
@@ -142,9 +148,10 @@ namespace SyreRo.Forms.TableProperties
                 return;
             }
 
+            IExtendedPropertyProvider extendedPropertyProvider = null;
             try
             {
-                IExtendedPropertyProvider extendedPropertyProvider = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
+                extendedPropertyProvider = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
 
                 //Save Table Display Name
                 if (tbTableDisplayName.Text != TableDisplayName)
@@ -221,11 +228,16 @@ namespace SyreRo.Forms.TableProperties
                         extendedPropertyProvider.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, columnName, InternalExtendedProperties.HeaderColor.Name, headerColors[columnName], true);
                     }
                 }
-                extendedPropertyProvider.Dispose();
             }
             catch (Exception)
             {
                 MessageBox.Show("Something went wrong while saving the display setting changes.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                // The dialog stays open with the edits, so the caller does not reload as if they were saved.
+                return;
+            }
+            finally
+            {
+                extendedPropertyProvider?.Dispose();
             }
             DialogResult = DialogResult.OK;
         }
@@ -359,7 +371,7 @@ namespace SyreRo.Forms.TableProperties
         {
             if (gridViewColumnDisplaySettings.CurrentCell != null)
             {
-                if (e.RowIndex < gridViewColumnDisplaySettings.Rows.Count - 1)
+                if (e.RowIndex < gridViewColumnDisplaySettings.Rows.Count)
                 {
                     if (e.ColumnIndex == HeaderTooltipGridViewColumnIndex)
                     {

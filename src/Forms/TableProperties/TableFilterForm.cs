@@ -77,8 +77,9 @@ namespace SyreRo.Forms.TableProperties {
                 MessageBox.Show(errorMessage, "Invalid Filter", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
+            IExtendedPropertyProvider epProvider = null;
             try {
-                IExtendedPropertyProvider epProvider = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
+                epProvider = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
                 // Columns that had a stored filter but no rows left are removed by writing an
                 // empty value.
                 var deletedColumnFilters = SchemaInfo.ColumnFilters.Keys.Except(filterInfo.Keys);
@@ -101,10 +102,14 @@ namespace SyreRo.Forms.TableProperties {
                             InternalExtendedProperties.Filter.Name, filterInfo[columnName], true);
                     }
                 }
-                epProvider.Dispose();
             }
             catch (Exception) {
                 MessageBox.Show("Something went wrong while saving the filter changes.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                // The dialog stays open with the edits, so the caller does not reload as if they were saved.
+                return;
+            }
+            finally {
+                epProvider?.Dispose();
             }
             DialogResult = DialogResult.OK;
         }

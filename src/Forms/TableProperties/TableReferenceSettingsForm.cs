@@ -46,9 +46,10 @@ namespace SyreRo.Forms.TableProperties
             gridViewReferenceDisplaySettings.Enabled = crudextendedproperties;
             btnSave.Enabled = crudextendedproperties;
 
+            ITableDataProvider tableDataProvider = null;
             try
             {
-                ITableDataProvider tableDataProvider = ProviderInstanceCreator.CreateTableDataProvider(connection, database, false);
+                tableDataProvider = ProviderInstanceCreator.CreateTableDataProvider(connection, database, false);
                 // Only foreign key columns get a row, so the grid row index is counted separately
                 // from the position in Headers.
                 int row = 0;
@@ -102,8 +103,6 @@ namespace SyreRo.Forms.TableProperties
 
                     row++;
                 }
-
-                tableDataProvider.Dispose();
             }
             catch (Exception)
             {
@@ -111,6 +110,10 @@ namespace SyreRo.Forms.TableProperties
                 // Save diffs the grid against every foreign key in SchemaInfo, so a partly loaded
                 // grid would treat the missing rows as removed; disabling Save prevents that.
                 btnSave.Enabled = false;
+            }
+            finally
+            {
+                tableDataProvider?.Dispose();
             }
         }
 
@@ -161,6 +164,7 @@ namespace SyreRo.Forms.TableProperties
             }
             else
             {
+                IExtendedPropertyProvider extendedPropertiesProvider = null;
                 try
                 {
                     // The stored state is keyed by target schema, table and column; Distinct
@@ -185,7 +189,7 @@ namespace SyreRo.Forms.TableProperties
                             },
                             x => x.TargetDisplayColumn);
 
-                    IExtendedPropertyProvider extendedPropertiesProvider = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
+                    extendedPropertiesProvider = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
 
                     // Removed FKs
                     foreach (var removedItem in currentFkDisplayInfo.Keys.Except(fkDisplayInfo.Keys))
@@ -214,12 +218,16 @@ namespace SyreRo.Forms.TableProperties
                                 InternalExtendedProperties.DisplayNameForeignKey.Name, fkDisplayInfo[addedItem], false);
                         }
                     }
-
-                    extendedPropertiesProvider.Dispose();
                 }
                 catch (Exception)
                 {
                     MessageBox.Show("Something went wrong while saving the simple list changes.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    // The dialog stays open with the edits, so the caller does not reload as if they were saved.
+                    return;
+                }
+                finally
+                {
+                    extendedPropertiesProvider?.Dispose();
                 }
 
                 // Return ok so the caller can detect this and update UI accordingly.
@@ -314,9 +322,10 @@ namespace SyreRo.Forms.TableProperties
 
         private bool FillExampleComboBox(int rowIndex, string referenceTableName, string referenceColumnName, string displayColumnName)
         {
+            ITableDataProvider tableDatAccess = null;
             try
             {
-                ITableDataProvider tableDatAccess = ProviderInstanceCreator.CreateTableDataProvider(Connection, Database, false);
+                tableDatAccess = ProviderInstanceCreator.CreateTableDataProvider(Connection, Database, false);
                 var dt = tableDatAccess.GetDistinctColumnValues(referenceTableName, referenceColumnName, null, null, displayColumnName, true);
                 var example = dt.ToStringList(referenceColumnName, includeNullValues: false, prependEmpty: true, sorted: false, displayColumnName: displayColumnName);
                 var foreignKeyColumnNameCell = new DataGridViewComboBoxCell
@@ -326,7 +335,6 @@ namespace SyreRo.Forms.TableProperties
                 // A fresh cell is assigned, so any earlier Example selection on this row is
                 // dropped.
                 gridViewReferenceDisplaySettings["Example", rowIndex] = foreignKeyColumnNameCell;
-                tableDatAccess.Dispose();
                 return true;
             }
             catch
@@ -334,6 +342,10 @@ namespace SyreRo.Forms.TableProperties
                 // Any failure is reported only through the return value; the constructor ignores
                 // it, while the value-changed handler shows a message.
                 return false;
+            }
+            finally
+            {
+                tableDatAccess?.Dispose();
             }
         }
 

@@ -84,9 +84,10 @@ namespace SyreRo.Forms.TableProperties
                 MessageBox.Show(errorMessage, "Invalid Simple List Settings", MessageBoxButtons.OK, MessageBoxIcon.Error);
             else
             {
+                IExtendedPropertyProvider dmaProxy = null;
                 try
                 {
-                    var dmaProxy = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
+                    dmaProxy = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
 
                     var allSimpleValidationHeader = SchemaInfo.GetSimpleValidationListHeaders();
                     var toRemoveHeaders = allSimpleValidationHeader.Except(simpleValidationListInfo.Keys);
@@ -110,12 +111,16 @@ namespace SyreRo.Forms.TableProperties
                             dmaProxy.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, 
                                 header, InternalExtendedProperties.SimpleValidationList.Name, simpleValidationListInfo[header], true);
                     }
-
-                    dmaProxy.Dispose();
                 }
                 catch (Exception)
                 {
                     MessageBox.Show("Something went wrong while saving the simple list changes.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    // The dialog stays open with the edits, so the caller does not reload as if they were saved.
+                    return;
+                }
+                finally
+                {
+                    dmaProxy?.Dispose();
                 }
                 DialogResult = DialogResult.OK;
             }

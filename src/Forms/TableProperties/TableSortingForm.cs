@@ -82,9 +82,10 @@ namespace SyreRo.Forms.TableProperties
                 return;
             }
 
+            IExtendedPropertyProvider providerForExtendedProperties = null;
             try
             {
-                var providerForExtendedProperties = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
+                providerForExtendedProperties = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
 
                 // Columns that have stored sorting but are absent from the grid are written with
                 // an empty value.
@@ -136,12 +137,16 @@ namespace SyreRo.Forms.TableProperties
                         );
                     }
                 }
-
-                providerForExtendedProperties.Dispose();
             }
             catch (Exception)
             {
                 MessageBox.Show("Something went wrong while saving the filter changes.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                // The dialog stays open with the edits, so the caller does not reload as if they were saved.
+                return;
+            }
+            finally
+            {
+                providerForExtendedProperties?.Dispose();
             }
 
             DialogResult = DialogResult.OK;
