@@ -17,8 +17,9 @@ namespace SyreRo.Tests
             "CREATE SCHEMA mdm; SET search_path TO mdm;" +
             "CREATE TABLE category (code varchar(10) PRIMARY KEY, label text);" +
             "INSERT INTO category VALUES ('A', 'Alpha'), ('B', 'Beta');" +
+            "CREATE TABLE unit (code varchar(10) PRIMARY KEY);" +
             "CREATE TABLE item (id int PRIMARY KEY, name varchar(20) NOT NULL DEFAULT 'new', " +
-            "category varchar(10) REFERENCES category(code), status varchar(10), price numeric(8,2), note text);" +
+            "category varchar(10) REFERENCES category(code), status varchar(10), price numeric(8,2), note text, unit varchar(10) REFERENCES unit(code));" +
             "COMMENT ON COLUMN item.price IS 'Unit price';" +
             "INSERT INTO item VALUES (1, 'one', 'A', 'open', 3), (2, 'two', 'B', 'closed', 1), (3, 'three', 'A', 'open', 2);";
 

@@ -7,7 +7,7 @@ using SyreRo.Model;
 namespace SyreRo.DataAccess.Databricks
 {
     /// <summary>
-    /// Base class of all Databricks providers: opens (or reuses) the ODBC connection held by the
+    /// Base class of all Databricks providers: opens the ODBC connection held by the
     /// MdmConnection, through the Simba Spark ODBC driver, and runs the queries of its subclasses.
     /// The database of a Databricks connection is a Unity Catalog catalog; it becomes the
     /// connection's current catalog, so "schema.table" names resolve inside it.
@@ -87,19 +87,12 @@ namespace SyreRo.DataAccess.Databricks
         }
 
         /// <summary>
-        /// Reuses the open connection of the MdmConnection when it is on the same catalog;
-        /// otherwise opens a new one and hands it to the MdmConnection.
+        /// Opens a connection of its own, as another provider on the same MdmConnection may
+        /// close its own meanwhile, and hands it to the MdmConnection.
         /// </summary>
         protected override void Connect(string connectionString, int sqlCommandTimeOut)
         {
             SqlCommandTimeOut = sqlCommandTimeOut;
-
-            var shared = _mdmConnection.DbConnection as OdbcConnection;
-            if (shared != null && shared.State == ConnectionState.Open && string.Equals(shared.Database, Database, StringComparison.OrdinalIgnoreCase))
-            {
-                Connection = shared;
-                return;
-            }
 
             try
             {

@@ -7,7 +7,7 @@ using SyreRo.Model;
 namespace SyreRo.DataAccess.PostgreSql
 {
     /// <summary>
-    /// Base class of all PostgreSQL providers: opens (or reuses) the connection held by the
+    /// Base class of all PostgreSQL providers: opens the connection held by the
     /// MdmConnection and runs the queries of its subclasses through Npgsql.
     /// </summary>
     internal abstract class PostgreSqlProviderBase : MdmProviderBase
@@ -78,21 +78,13 @@ namespace SyreRo.DataAccess.PostgreSql
         }
 
         /// <summary>
-        /// Reuses the open connection of the MdmConnection when it is on the same database;
-        /// otherwise opens a new one and hands it to the MdmConnection. A server without SSL is
+        /// Opens a connection of its own, as another provider on the same MdmConnection may
+        /// close its own meanwhile, and hands it to the MdmConnection. A server without SSL is
         /// retried unencrypted, and IsEncrypt then reports false.
         /// </summary>
         protected override void Connect(string connectionString, int sqlCommandTimeOut)
         {
             SqlCommandTimeOut = sqlCommandTimeOut;
-
-            var shared = _mdmConnection.DbConnection as NpgsqlConnection;
-            if (shared != null && shared.State == ConnectionState.Open && shared.Database == Database)
-            {
-                Connection = shared;
-                ServerVersion = shared.PostgreSqlVersion.Major;
-                return;
-            }
 
             try
             {

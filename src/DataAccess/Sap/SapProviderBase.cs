@@ -9,7 +9,7 @@ using SyreRo.Model;
 namespace SyreRo.DataAccess.Sap
 {
     /// <summary>
-    /// Base class of all SAP HANA providers: opens (or reuses) the connection held by the
+    /// Base class of all SAP HANA providers: opens the connection held by the
     /// MdmConnection and runs the queries of its subclasses through the SAP HANA client.
     /// </summary>
     internal abstract class SapProviderBase : MdmProviderBase
@@ -75,20 +75,13 @@ namespace SyreRo.DataAccess.Sap
         }
 
         /// <summary>
-        /// Reuses the open connection of the MdmConnection when it is on the same database;
-        /// otherwise opens a new one and hands it to the MdmConnection. When an encrypted
+        /// Opens a connection of its own, as another provider on the same MdmConnection may
+        /// close its own meanwhile, and hands it to the MdmConnection. When an encrypted
         /// connection cannot be made, it is retried unencrypted and IsEncrypt then reports false.
         /// </summary>
         protected override void Connect(string connectionString, int sqlCommandTimeOut)
         {
             SqlCommandTimeOut = sqlCommandTimeOut;
-
-            var shared = _mdmConnection.DbConnection as HanaConnection;
-            if (shared != null && shared.State == ConnectionState.Open && string.Equals(shared.Database, Database ?? string.Empty, StringComparison.OrdinalIgnoreCase))
-            {
-                Connection = shared;
-                return;
-            }
 
             try
             {

@@ -7,7 +7,7 @@ using SyreRo.Model;
 namespace SyreRo.DataAccess.SqlServer
 {
     /// <summary>
-    /// Base class of all SQL Server providers: opens (or reuses) the connection held by the
+    /// Base class of all SQL Server providers: opens the connection held by the
     /// MdmConnection and runs the queries of its subclasses through Microsoft.Data.SqlClient.
     /// </summary>
     internal abstract class SqlServerProviderBase : MdmProviderBase
@@ -122,21 +122,13 @@ namespace SyreRo.DataAccess.SqlServer
         }
 
         /// <summary>
-        /// Reuses the open connection of the MdmConnection when it is on the same database;
-        /// otherwise opens a new one and hands it to the MdmConnection. When an encrypted
+        /// Opens a connection of its own, as another provider on the same MdmConnection may
+        /// close its own meanwhile, and hands it to the MdmConnection. When an encrypted
         /// connection cannot be made, it is retried unencrypted and IsEncrypt then reports false.
         /// </summary>
         protected override void Connect(string connectionString, int sqlCommandTimeOut)
         {
             SqlCommandTimeOut = sqlCommandTimeOut;
-
-            var shared = _mdmConnection.DbConnection as SqlConnection;
-            if (shared != null && shared.State == ConnectionState.Open && string.Equals(shared.Database, Database, StringComparison.OrdinalIgnoreCase))
-            {
-                Connection = shared;
-                ServerVersion = GetMajorVersion(shared.ServerVersion);
-                return;
-            }
 
             try
             {
