@@ -114,7 +114,7 @@ namespace SyreRo.Tests
             Assert.Contains("SELECT 'DELETE' AS MergeAction", delta);
             Assert.Contains("COALESCE(T.[Name],'') = COALESCE(S.[Name],'')", delta); // nullable key column
             Assert.Contains("CROSS JOIN (SELECT 'BEFORE' AS MergeAction UNION ALL SELECT 'AFTER') AS MA", delta);
-            Assert.EndsWith("WHERE T.[Code] IS NULL;", delta);
+            Assert.EndsWith("WHERE T.[Code] IS NULL AND T.[Name] IS NULL;", delta); // no key column alone tells a match
         }
     }
 }

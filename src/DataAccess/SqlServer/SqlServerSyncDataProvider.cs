@@ -435,8 +435,10 @@ namespace SyreRo.DataAccess.SqlServer
 
         private string GetWhereClauseNullCheck(List<string> uniqueKeyColumnNames, bool isOnTarget)
         {
-            // After an outer join a NULL in the first key column means that no row matched.
-            return (isOnTarget ? "T." : "S.") + ParseColumn(uniqueKeyColumnNames.First()) + " IS NULL";
+            // After an outer join every key column of the missing side is NULL. All of them are
+            // tested, because a nullable key column also holds NULL in a row matched through
+            // COALESCE.
+            return string.Join(" AND ", uniqueKeyColumnNames.Select(x => (isOnTarget ? "T." : "S.") + ParseColumn(x) + " IS NULL"));
         }
 
         private string GetUpdateWhereClauseColumnNamesWithoutPK(List<SyncColumnInfo> columnInfo, List<string> uniqueKeyColumnNames)
