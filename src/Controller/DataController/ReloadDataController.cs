@@ -622,6 +622,8 @@ namespace SyreRo.Controller.DataController
             // Sort fields are added in SortIndex order, which makes the first one the primary key.
             foreach (var sortingColumn in sorting.OrderBy(x => x.SortIndex))
             {
+                // A column that is not in the headers is not sorted on, rather than the key column.
+                if (!SchemaInfo.Headers.Contains(sortingColumn.ColumnName)) continue;
                 int col = SchemaInfo.Headers.IndexOf(sortingColumn.ColumnName) + 1 + ColumnOffset;
 
                 //https://social.msdn.microsoft.com/Forums/office/en-US/f542746c-adef-414f-84a6-aa7008c32511/excel-2007-sorting-via-vba?forum=exceldev
