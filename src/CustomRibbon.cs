@@ -100,7 +100,7 @@ namespace SyreRo
                 Disconnect();
 
             // re-activate main ribbon
-            ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+            this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
         }
 
         private void btnAddConnection_Click(object sender, RibbonControlEventArgs e)
@@ -122,7 +122,7 @@ namespace SyreRo
             }
 
             // re-activate main ribbon
-            ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+            this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
         }
 
         private void btnSelectTable_Click(object sender, RibbonControlEventArgs e)
@@ -179,7 +179,7 @@ namespace SyreRo
             if (RefreshData(CurrentManagedSheet, true))
             {
                 // re-activate main ribbon
-                ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                 // enable ribbon
                 XlApplication.SetApplicationState(true, CurrentManagedSheet);
@@ -225,7 +225,7 @@ namespace SyreRo
             btnSave.Enabled = saveSuccess;
 
             // re-activate main ribbon
-            ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+            this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
             XlApplication.SetApplicationState(true, CurrentManagedSheet);
             this.ToggleRibbon(true);
@@ -320,7 +320,7 @@ namespace SyreRo
             btnSelectTable.Enabled = true;
 
             // re-activate main ribbon
-            ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+            this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
             XlApplication.SetApplicationState(true, CurrentManagedSheet);
             this.ToggleRibbon(true);
@@ -516,7 +516,7 @@ namespace SyreRo
             }
 
             // re-activate main ribbon
-            ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+            this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
             XlApplication.SetApplicationState(true, CurrentManagedSheet);
         }
@@ -560,7 +560,7 @@ namespace SyreRo
             }
 
             // re-activate main ribbon
-            ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+            this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
             XlApplication.SetApplicationState(true, CurrentManagedSheet);
             this.ToggleRibbon(true);
@@ -679,7 +679,7 @@ namespace SyreRo
             CurrentManagedSheet?.ChangeTracker.Reset();
 
             // re-activate main ribbon
-            ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+            this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
             // make sure the ribbon is enabled
             XlApplication.SetApplicationState(true);
@@ -781,7 +781,7 @@ namespace SyreRo
             CurrentManagedSheet?.ChangeTracker.Reset();
 
             // re-activate main ribbon
-            ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+            this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
             // make sure the ribbon is enabled
             XlApplication.SetApplicationState(true);
@@ -831,7 +831,7 @@ namespace SyreRo
             RefreshData(CurrentManagedSheet, true);
 
             // re-activate main ribbon
-            ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+            this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
             // make sure the ribbon is enabled
             XlApplication.SetApplicationState(true, CurrentManagedSheet);
@@ -879,7 +879,7 @@ namespace SyreRo
                 CurrentManagedSheet?.ChangeTracker.Reset();
 
                 // re-activate main ribbon
-                ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                 // make sure the ribbon is enabled
                 XlApplication.SetApplicationState(true);
@@ -995,7 +995,7 @@ namespace SyreRo
                 CurrentManagedSheet?.ChangeTracker.Reset();
 
                 // re-activate main ribbon
-                ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                 // make sure the ribbon is enabled
                 XlApplication.SetApplicationState(true);
@@ -1035,7 +1035,7 @@ namespace SyreRo
                 CurrentManagedSheet?.ChangeTracker.Reset();
 
                 // re-activate main ribbon
-                ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                 // make sure the ribbon is enabled
                 XlApplication.SetApplicationState(true);
@@ -1071,7 +1071,7 @@ namespace SyreRo
                 CurrentManagedSheet?.ChangeTracker.Reset();
 
                 // re-activate main ribbon
-                ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                 // make sure the ribbon is enabled
                 XlApplication.SetApplicationState(true);
@@ -1106,7 +1106,7 @@ namespace SyreRo
                 CurrentManagedSheet?.ChangeTracker.Reset();
 
                 // re-activate main ribbon
-                ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                 // make sure the ribbon is enabled
                 XlApplication.SetApplicationState(true);
@@ -1218,7 +1218,7 @@ namespace SyreRo
                 if (RefreshData(CurrentManagedSheet, true))
                 {
                     // re-activate main ribbon
-                    ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                    this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                     // enable ribbon
                     XlApplication.SetApplicationState(true, CurrentManagedSheet);
@@ -1256,7 +1256,7 @@ namespace SyreRo
                 if (RefreshData(CurrentManagedSheet, true))
                 {
                     // re-activate main ribbon
-                    ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                    this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                     // enable ribbon
                     XlApplication.SetApplicationState(true, CurrentManagedSheet);
@@ -1294,7 +1294,7 @@ namespace SyreRo
                 if (RefreshData(CurrentManagedSheet, true))
                 {
                     // re-activate main ribbon
-                    ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                    this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                     // enable ribbon
                     XlApplication.SetApplicationState(true, CurrentManagedSheet);
@@ -1347,7 +1347,7 @@ namespace SyreRo
                 if (RefreshData(CurrentManagedSheet, true))
                 {
                     // re-activate main ribbon
-                    ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                    this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                     // enable ribbon
                     XlApplication.SetApplicationState(true, CurrentManagedSheet);
@@ -1395,7 +1395,7 @@ namespace SyreRo
                 if (RefreshData(CurrentManagedSheet, true))
                 {
                     // re-activate main ribbon
-                    ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                    this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                     // enable ribbon
                     XlApplication.SetApplicationState(true, CurrentManagedSheet);
@@ -1433,7 +1433,7 @@ namespace SyreRo
                 if (RefreshData(CurrentManagedSheet, true))
                 {
                     // re-activate main ribbon
-                    ((RibbonTab)this.Tabs[0]).RibbonUI.ActivateTab(this.tabAddIn.Name);
+                    this.Tabs[0].RibbonUI.ActivateTab(this.tabAddIn.Name);
 
                     // enable ribbon
                     XlApplication.SetApplicationState(true, CurrentManagedSheet);
