@@ -1120,9 +1120,9 @@ namespace SyreRo
             {
                 // Defaults to the user's Downloads folder, falling back to the profile folder when
                 // Downloads does not exist.
-                var test = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-                var downloadsFolder = Path.Combine(test, "Downloads");
-                var initialDir = Directory.Exists(downloadsFolder) ? downloadsFolder : test;
+                var userProfileFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+                var downloadsFolder = Path.Combine(userProfileFolder, "Downloads");
+                var initialDir = Directory.Exists(downloadsFolder) ? downloadsFolder : userProfileFolder;
 
                 var saveFileDialog = new SaveFileDialog();
                 saveFileDialog.InitialDirectory = initialDir;
@@ -1152,9 +1152,9 @@ namespace SyreRo
         {
             try
             {
-                var test = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-                var downloadsFolder = Path.Combine(test, "Downloads");
-                var initialDir = Directory.Exists(downloadsFolder) ? downloadsFolder : test;
+                var userProfileFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+                var downloadsFolder = Path.Combine(userProfileFolder, "Downloads");
+                var initialDir = Directory.Exists(downloadsFolder) ? downloadsFolder : userProfileFolder;
 
                 var openFileDialog = new OpenFileDialog();
                 openFileDialog.InitialDirectory = initialDir;
