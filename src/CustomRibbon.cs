@@ -253,9 +253,9 @@ namespace SyreRo
                 // the change tracking.
                 CurrentManagedSheet.ChangeTracker.DataFormDialogUsed = true;
 
-                Worksheet activateSheet = (Worksheet)Globals.ThisAddIn.Application.ActiveSheet;
+                Worksheet activeSheet = (Worksheet)Globals.ThisAddIn.Application.ActiveSheet;
 
-                activateSheet.ShowDataForm();
+                activeSheet.ShowDataForm();
             }
             catch (Exception exc)
             {
@@ -430,8 +430,8 @@ namespace SyreRo
             {
                 // Returns null when Outlook is not registered on the machine. In that case the
                 // support details are shown in a message box instead.
-                Type OutlookType = Type.GetTypeFromProgID("Outlook.Application");
-                if (OutlookType == null)
+                Type outlookType = Type.GetTypeFromProgID("Outlook.Application");
+                if (outlookType == null)
                 {
                     MessageBox.Show(DialogMessages.ContactSupportInformation, "Contact Support", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return;
