@@ -185,12 +185,12 @@ namespace SyreRo
 
             // The ribbon stays on for sync, table-diff and export sheets even with no connection,
             // because those sheets work offline.
-            var isWorkbookInstance = ConnectionSettings.Connected
-                                     || currentSheetSettings?.IsSyncSheet == true
-                                     || currentSheetSettings?.IsSyncTableDiffSheet == true
-                                     || currentSheetSettings?.IsExportSheet == true;
+            var enableRibbon = ConnectionSettings.Connected
+                               || currentSheetSettings?.IsSyncSheet == true
+                               || currentSheetSettings?.IsSyncTableDiffSheet == true
+                               || currentSheetSettings?.IsExportSheet == true;
             
-            Globals.Ribbons.CustomRibbon.ToggleRibbon(isWorkbookInstance);
+            Globals.Ribbons.CustomRibbon.ToggleRibbon(enableRibbon);
             Globals.Ribbons.CustomRibbon.btnSelectTable.Enabled = ConnectionSettings.Connected &&
                                                                       !currentSheetSettings.ChangeTracker.DataChanged();
         }
