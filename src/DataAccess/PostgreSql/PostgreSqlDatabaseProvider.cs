@@ -21,8 +21,7 @@ namespace SyreRo.DataAccess.PostgreSql {
                 for (int i = 0; i < dt.Rows.Count; i++) {
                     // Only the first column (datname) is read. Every entry gets the same flags,
                     // true and false.
-                    DatabaseVersion tmp = new DatabaseVersion(dt.Rows[i][0].ToString(), true, false);
-                    retVal.Add(tmp);
+                    retVal.Add(new DatabaseVersion(dt.Rows[i][0].ToString(), true, false));
                 }
             }
             return retVal;

@@ -15,8 +15,8 @@ namespace SyreRo.DataAccess.PostgreSql
         /// <returns>list of Default Values in the table </returns>
         public List<DefaultValueColumnInfo> GetDefaultValues(string table)
         {
-            string azSchema, tableName;
-            bool ok = SplitTable(table, out azSchema, out tableName);
+            string schemaName, tableName;
+            bool ok = SplitTable(table, out schemaName, out tableName);
             // A table name that cannot be split into schema and table returns null rather than an
             // empty list.
             if (!ok) return null;
@@ -25,7 +25,7 @@ namespace SyreRo.DataAccess.PostgreSql
             // Single quotes are doubled before the names are put into the SQL text. For example,
             // O'Brien becomes O''Brien.
             string where = string.Format(" AND table_schema = '{0}' AND table_name = '{1}'",
-                azSchema == null ? null : azSchema.Replace("'", "''"),
+                schemaName == null ? null : schemaName.Replace("'", "''"),
                 tableName == null ? null : tableName.Replace("'", "''"));
             var sql = GetAllDefaultValuesQuery + where;
             var tbl = RunSqlQuery(sql);

@@ -84,10 +84,9 @@ namespace SyreRo.DataAccess.PostgreSql
             for (int i = 0; i < tables.Rows.Count; i++)
             {
                 string tableName = tables.Rows[i][0].ToString();
-                string type = "table";
 
                 objects.Add(tableName);
-                objectTypes.Add(tableName, type);
+                objectTypes.Add(tableName, InternalObjectTypes.Table);
             }
 
             return objects;
@@ -155,20 +154,17 @@ namespace SyreRo.DataAccess.PostgreSql
 
         public List<string> GetHiddenMdmColumnsFor(string table)
         {
-            List<string> hiddenColumns = new List<string>();
-            return hiddenColumns;
+            return new List<string>();
         }
 
         public List<string> GetHiddenSqlColumnsFor(string table)
         {
-            var hiddenColumns = new List<string>();
-            return hiddenColumns;
+            return new List<string>();
         }
 
         public List<string> GetHiddenTemporalColumnsFor(string table)
         {
-            List<string> hiddenColumns = new List<string>();
-            return hiddenColumns;
+            return new List<string>();
         }
 
 
@@ -202,7 +198,7 @@ namespace SyreRo.DataAccess.PostgreSql
 
         public string GetObjectType(string table)
         {
-            return "table";
+            return InternalObjectTypes.Table;
         }
 
 
@@ -377,8 +373,7 @@ namespace SyreRo.DataAccess.PostgreSql
             if (string.IsNullOrEmpty(selectClause))
                 return null;
 
-            DataTable dt = GetDataTableSchemaOnly("SELECT " + selectClause + " FROM " + ParseTable(table));
-            return dt;
+            return GetDataTableSchemaOnly("SELECT " + selectClause + " FROM " + ParseTable(table));
         }
         #endregion
     }
