@@ -54,13 +54,13 @@ namespace SyreRo.DataAccess.Databricks
                 }
             }
 
-            var objs = extendedProperties.Select(x => new KeyValuePair<string, string>(x.PropertyName, x.PropertyValue));
+            var pairs = extendedProperties.Select(x => new KeyValuePair<string, string>(x.PropertyName, x.PropertyValue));
             // The key embeds the column header, e.g. column "Code" gives
             // "mdmaddin.Code.columnproperties", and both key and JSON are escaped because they sit
             // inside quoted literals.
             var query = string.Format(SetMdmPropertiesQuery, ParseColumn(Database), ParseTable(table),
                 EscapeSqlLiteral(string.Format(ColumnPropertyKey, columnHeader)),
-                EscapeSqlLiteral(JsonConvert.SerializeObject(objs)));
+                EscapeSqlLiteral(JsonConvert.SerializeObject(pairs)));
             RunSqlQueryWithoutResult(query);
         }
 
@@ -85,10 +85,10 @@ namespace SyreRo.DataAccess.Databricks
                 }
             }
 
-            var objs = extendedProperties.Select(x => new KeyValuePair<string, string>(x.PropertyName, x.PropertyValue));
+            var pairs = extendedProperties.Select(x => new KeyValuePair<string, string>(x.PropertyName, x.PropertyValue));
             // The table-level key is a fixed constant, so it is not escaped here.
             var query = string.Format(SetMdmPropertiesQuery, ParseColumn(Database), ParseTable(table), TablePropertyKey,
-                EscapeSqlLiteral(JsonConvert.SerializeObject(objs)));
+                EscapeSqlLiteral(JsonConvert.SerializeObject(pairs)));
             RunSqlQueryWithoutResult(query);
         }
 
@@ -98,10 +98,9 @@ namespace SyreRo.DataAccess.Databricks
                 InternalExtendedProperties.DisplayName.Name);
             // ToDictionary throws if two pairs share a column name, e.g. when one column's list
             // holds the display name twice.
-            var res = extendedProperties
+            return extendedProperties
                 .Where(x => x.IsColumnProperty)
                 .ToDictionary(x => x.ColumnName, x => x.PropertyValue);
-            return res;
         }
 
         public string GetConnectionColor()
@@ -123,8 +122,8 @@ namespace SyreRo.DataAccess.Databricks
 
         public string GetForeignKeyNameColumnsFor(string schema, string table, string column)
         {
-            var tbl = ParseSchemaTableName(schema, table);
-            var res = GetExtendedPropertiesForByQuery(GetMdmPropertiesQuery, tbl, column,
+            var schemaTable = ParseSchemaTableName(schema, table);
+            var res = GetExtendedPropertiesForByQuery(GetMdmPropertiesQuery, schemaTable, column,
                 InternalExtendedProperties.DisplayNameForeignKey.Name);
             if (res.Count == 0)
                 return null;
@@ -171,31 +170,31 @@ namespace SyreRo.DataAccess.Databricks
             query = query == GetAllPropertiesQuery
                 ? string.Format(query, ParseColumn(Database), ParseTable(table))
                 : string.Format(query, ParseColumn(Database), ParseTable(table), EscapeSqlLiteral(columnOrTableKey));
-            var table2 = RunSqlQuery(query);
-            if (table2 != null)
-                for (var i = 0; i < table2.Rows.Count; i++)
+            var properties = RunSqlQuery(query);
+            if (properties != null)
+                for (var i = 0; i < properties.Rows.Count; i++)
                     try
                     {
-                        var key2 = table2.Rows[i][0].ToString();
+                        var propertyKey = properties.Rows[i][0].ToString();
                         // Tables also carry properties that this provider does not own; only keys
                         // with this prefix hold its JSON.
-                        if (!key2.StartsWith("mdmaddin"))
+                        if (!propertyKey.StartsWith("mdmaddin"))
                             continue;
-                        var val = table2.Rows[i][1].ToString();
+                        var propertyValue = properties.Rows[i][1].ToString();
                         // A missing key comes back as a row whose value ends with this text
                         // instead of as an empty result, so such rows are skipped rather than
                         // parsed as JSON.
-                        if (val.EndsWith("does not have property: " + columnOrTableKey))
+                        if (propertyValue.EndsWith("does not have property: " + columnOrTableKey))
                             continue;
-                        var keyVals = !string.IsNullOrEmpty(val)
-                            ? JsonConvert.DeserializeObject<List<KeyValuePair<string, string>>>(val)
+                        var keyVals = !string.IsNullOrEmpty(propertyValue)
+                            ? JsonConvert.DeserializeObject<List<KeyValuePair<string, string>>>(propertyValue)
                             : new List<KeyValuePair<string, string>>();
                         // The column name is taken back out of the key, e.g.
                         // "mdmaddin.Code.columnproperties" gives "Code"; table-level pairs get an
                         // empty column name, which IsColumnProperty is expected to separate.
-                        var columnName = key2 == TablePropertyKey
+                        var columnName = propertyKey == TablePropertyKey
                             ? string.Empty
-                            : key2.Replace("mdmaddin.", "").Replace(".columnproperties", "");
+                            : propertyKey.Replace("mdmaddin.", "").Replace(".columnproperties", "");
                         if (key != null)
                             res.AddRange(keyVals.Where(x => x.Key == key)
                                 .Select(x => new ExtendedProperty(columnName, x.Key, x.Value)));

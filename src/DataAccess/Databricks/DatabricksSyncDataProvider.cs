@@ -85,9 +85,9 @@ namespace SyreRo.DataAccess.Databricks
             var temporalSelect = string.Empty;
             // The schema clause and the (always empty) temporal select go into the {0} and {1}
             // placeholders at the end of the query.
-            var ret = string.Format(GetExportTableInformationQuery, optionalSchemaClause, temporalSelect);
+            var query = string.Format(GetExportTableInformationQuery, optionalSchemaClause, temporalSelect);
 
-            var dt = RunSqlQuery(ret, false, new Dictionary<string, object> { { "@schemaName", optionalSchemaName } });
+            var dt = RunSqlQuery(query, false, new Dictionary<string, object> { { "@schemaName", optionalSchemaName } });
 
             var tableInfo = new List<ExportTableInfo>();
             foreach (DataRow row in dt.Rows)
