@@ -23,7 +23,7 @@ namespace SyreRo.DataAccess.Sap
         }
         #endregion
 
-        #region Imlpemented Interfaces
+        #region Implemented Interfaces
 
         #region IDatabaseProvider
 
@@ -33,19 +33,18 @@ namespace SyreRo.DataAccess.Sap
             // kept.
             DataTable result = RunSqlQuery(GetAllDatabasesQuery);
 
-            List<DatabaseVersion> temp = new List<DatabaseVersion>();
+            List<DatabaseVersion> databases = new List<DatabaseVersion>();
 
             // When the query yields no table, an empty list is returned rather than null.
             if (result != null)
             {
                 for (int i = 0; i < result.Rows.Count; i++)
                 {
-                    DatabaseVersion db = new DatabaseVersion(result.Rows[i][0].ToString(), true, false);
-                    temp.Add(db);
+                    databases.Add(new DatabaseVersion(result.Rows[i][0].ToString(), true, false));
                 }
             }
 
-            return temp;
+            return databases;
         }
 
         public bool IsCloudServer()

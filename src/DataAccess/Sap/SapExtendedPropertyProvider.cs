@@ -258,10 +258,10 @@ namespace SyreRo.DataAccess.Sap
             string query = GetTableDisplayNamesQuery + $" AND SCHEMA_NAME = '{EscapeSqlLiteral(schema)}' AND TABLE_NAME = '{EscapeSqlLiteral(table)}'";
 
             string result = RunScalarSqlQuery<string>(query);
-            var dn = SyreRo.Model.InternalExtendedProperties.GetPropertyFromComment(result, SyreRo.Model.InternalExtendedProperties.DisplayName.Name);
+            var displayName = SyreRo.Model.InternalExtendedProperties.GetPropertyFromComment(result, SyreRo.Model.InternalExtendedProperties.DisplayName.Name);
 
             // Null means the table has no comment, or its comment has no display name entry.
-            return dn != null ? dn.Value.Value : null; // No metadata or custom display name
+            return displayName != null ? displayName.Value.Value : null; // No metadata or custom display name
         }
 
         public Dictionary<string, string> GetTableDisplayNames()

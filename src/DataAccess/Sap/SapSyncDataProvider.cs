@@ -137,7 +137,7 @@ namespace SyreRo.DataAccess.Sap
                 bool isIdentity = bool.Parse(row["IsIdentity"].ToString());
                 bool isNullable = bool.Parse(row["IsNullable"].ToString());
 
-                syncColumnInfoList.Add(new SyncColumnInfo("SAP (Datasphere / HANA)", columnName, ordinalPosition, dataType, characterMaximumLength, numericPrecision, numericScale, isIdentity, isNullable));
+                syncColumnInfoList.Add(new SyncColumnInfo(ServerType.SAP, columnName, ordinalPosition, dataType, characterMaximumLength, numericPrecision, numericScale, isIdentity, isNullable));
             }
 
             return syncColumnInfoList;

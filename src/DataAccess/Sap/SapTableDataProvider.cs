@@ -417,8 +417,7 @@ namespace SyreRo.DataAccess.Sap
 
             // Only the schema is read, giving an empty table whose columns match the selectable
             // ones.
-            DataTable schemaTable = GetDataTableSchemaOnly("SELECT " + selectClause + " FROM " + ParseTable(table));
-            return schemaTable;
+            return GetDataTableSchemaOnly("SELECT " + selectClause + " FROM " + ParseTable(table));
         }
     }
 }
