@@ -27,8 +27,8 @@ namespace SyreRo.DataAccess.SqlServer
             List<DefaultValueColumnInfo> result = new List<DefaultValueColumnInfo>();
             // The table filter compares the bracketed "[schema].[table]" form, so ParseTable must
             // return that same shape.
-            string parseTable = " AND '[' + TABLE_SCHEMA + '].[' + TABLE_NAME + ']' = '" + ParseTable(table) + "'";
-            DataTable dataTable = RunSqlQuery(GetAllDefaultValuesQuery + parseTable);
+            string tableCondition = " AND '[' + TABLE_SCHEMA + '].[' + TABLE_NAME + ']' = '" + ParseTable(table) + "'";
+            DataTable dataTable = RunSqlQuery(GetAllDefaultValuesQuery + tableCondition);
             foreach (DataRow row in dataTable.Rows)
             {
                 string column = row["ColumnName"].ToString();

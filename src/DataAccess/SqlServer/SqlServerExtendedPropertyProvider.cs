@@ -233,10 +233,10 @@ namespace SyreRo.DataAccess.SqlServer
         public string GetForeignKeyNameColumnsFor(string schema, string table, string column)
         {
             string nameColumns = null;
-            string qualifiedColunm = "[" + schema + "].[" + table + "].[" + column + "]";
+            string qualifiedColumn = "[" + schema + "].[" + table + "].[" + column + "]";
             if (ServerVersion >= SqlServerVersion.SQL2008)
             {
-                DataTable dataTable = RunSqlQueryEP(GetForeignKeyDisplayMDMFlagColumnsForTableQuery + "'" + EscapeLiteral(qualifiedColunm) + "'");
+                DataTable dataTable = RunSqlQueryEP(GetForeignKeyDisplayMDMFlagColumnsForTableQuery + "'" + EscapeLiteral(qualifiedColumn) + "'");
 
                 // No matching row means there are no name-columns, and the method returns null.
                 if (dataTable == null || dataTable.Columns.Count == 0 || dataTable.Rows.Count == 0)

@@ -92,7 +92,7 @@ WHERE C.object_id = OBJECT_ID('{0}') AND NOT C.is_computed = 1 AND C.generated_a
         /// </summary>
         public bool GetTableHasIdentity(string table)
         {
-            return RunScalarSqlQuery<bool>(string.Format(TableHasIdentityQuery, table?.Replace("'", "''")), (IDictionary<string, object>)null);
+            return RunScalarSqlQuery<bool>(string.Format(TableHasIdentityQuery, table?.Replace("'", "''")), null);
         }
 
         /// <summary>

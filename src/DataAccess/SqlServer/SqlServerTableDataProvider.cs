@@ -311,9 +311,9 @@ namespace SyreRo.DataAccess.SqlServer
             foreach (DataRow row in dt.Rows)
             {
                 string columnName = row["ColumnName"].ToString();
-                bool isTempTableColumn = bool.Parse(row["IsTemporalTableColumn"].ToString());
+                bool isTemporalTableColumn = bool.Parse(row["IsTemporalTableColumn"].ToString());
                 bool isComputed = bool.Parse(row["IsComputed"].ToString());
-                columnInfo.Add(new ColumnInfo(columnName, isTempTableColumn, isComputed));
+                columnInfo.Add(new ColumnInfo(columnName, isTemporalTableColumn, isComputed));
             }
             return columnInfo;
         }
@@ -347,8 +347,8 @@ namespace SyreRo.DataAccess.SqlServer
         /// <returns>Type of table object</returns>
         public string GetObjectType(string table)
         {
-            string ot = RunScalarSqlQuery<string>(string.Format(GetObjectTypeQuery, EscapeLiteral(ParseTable(table))));
-            switch (ot)
+            string objectType = RunScalarSqlQuery<string>(string.Format(GetObjectTypeQuery, EscapeLiteral(ParseTable(table))));
+            switch (objectType)
             {
                 case "U":
                     return InternalObjectTypes.Table;
@@ -396,14 +396,14 @@ namespace SyreRo.DataAccess.SqlServer
         {
             string query = string.Format(GetNotNullColumnNamesWithoutDefaultQuery, EscapeLiteral(ParseTable(table)));
             DataTable result = RunSqlQuery(query, false);
-            List<string> primaryKeys = new List<string>();
+            List<string> columnNames = new List<string>();
 
             for (int i = 0; i < result.Rows.Count; i++)
             {
-                primaryKeys.Add(result.Rows[i][0].ToString());
+                columnNames.Add(result.Rows[i][0].ToString());
             }
 
-            return primaryKeys;
+            return columnNames;
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace SyreRo.DataAccess.SqlServer
 
         public List<string> GetHiddenSqlColumnsFor(string table)
         {
-            List<string> temporalColumns = new List<string>();
+            List<string> hiddenSqlColumns = new List<string>();
 
             if (ServerVersion >= SqlServerVersion.SQL2016 || IsAzureServer())
             {
@@ -499,12 +499,12 @@ namespace SyreRo.DataAccess.SqlServer
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     string col = dt.Rows[i][0].ToString();
-                    if (!temporalColumns.Contains(col))
-                        temporalColumns.Add(col);
+                    if (!hiddenSqlColumns.Contains(col))
+                        hiddenSqlColumns.Add(col);
                 }
             }
 
-            return temporalColumns;
+            return hiddenSqlColumns;
         }
 
         public List<string> GetHiddenTemporalColumnsFor(string table)
@@ -536,8 +536,7 @@ namespace SyreRo.DataAccess.SqlServer
             string selectClause = GetTableSelectClause(table, false);
             if (string.IsNullOrEmpty(selectClause))
                 return null;
-            DataTable dt = GetDataTableSchemaOnly("SELECT " + selectClause + " FROM " + ParseTable(table));
-            return dt;
+            return GetDataTableSchemaOnly("SELECT " + selectClause + " FROM " + ParseTable(table));
         }
 
         /// <summary>
