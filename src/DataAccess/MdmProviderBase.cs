@@ -170,11 +170,11 @@ namespace SyreRo.DataAccess
         {
             switch (serverType)
             {
-                case "SAP (Datasphere / HANA)":
+                case ServerType.SAP:
                     return SapProviderBase.ParseColumn(column);
-                case "PostgreSQL":
+                case ServerType.PostgreSQL:
                     return PostgreSqlProviderBase.ParseColumn(column);
-                case "Databricks":
+                case ServerType.Databricks:
                     return DatabricksProviderBase.ParseColumn(column);
                 default:
                     return SqlServerProviderBase.ParseColumn(column);
@@ -193,7 +193,7 @@ namespace SyreRo.DataAccess
         {
             // Bracket, double-quote and backtick quoting is removed before splitting, so a dot
             // inside a quoted name also counts as a separator.
-            var trimmedTable = table.Replace("[", "").Replace("]", "").Replace("\"", "").Replace("\"", "").Replace("`", "");
+            var trimmedTable = table.Replace("[", "").Replace("]", "").Replace("\"", "").Replace("`", "");
             // Only the first dot divides schema from table: "dbo.a.b" gives schema "dbo" and table
             // "a.b".
             var split = trimmedTable.Split(new char[] { '.' }); // default schema is "dbo.", so this should always have at least two parts.
