@@ -11,7 +11,7 @@ using System.Windows.Forms;
 
 namespace SyreRo.DataAccess.PostgreSql
 {
-    internal class PostgreSqlExtendedPropertyProvider : PostgreSqlProviderBase, IExtendedPropertyProvider, IMdmDataProvider, IDisposable
+    internal class PostgreSqlExtendedPropertyProvider : PostgreSqlProviderBase, IExtendedPropertyProvider
     
     {
 
