@@ -103,8 +103,6 @@ namespace SyreRo.DataAccess
             SqlCommandTimeOut = sqlCommandTimeOut;
             ThrowExceptionOnError = throwExceptionOnError;
             IsEncrypt = conn.IsEncrypt;
-            // The provider shares the connection object held by the MdmConnection, so disposing
-            // the provider closes that shared connection too.
             Connection = conn.DbConnection;
         }
 
