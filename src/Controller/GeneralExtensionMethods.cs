@@ -696,7 +696,7 @@ namespace SyreRo.Controller
                 return input?.ToString() ?? ""; // Convert to formatted timestamp
             }
 
-            if (type == TypeInformation.DataTimeOffsetType)
+            if (type == TypeInformation.DateTimeOffsetType)
             {
                 // The value is round-tripped through its string form and reformatted with
                 // SqlDateTime2Format. A value that cannot be parsed throws here.

@@ -7,7 +7,7 @@ namespace SyreRo.Model {
         public static string SqlDateTime2Format => "yyyy-MM-dd HH:mm:ss.fffffff";
         public static string SqlTimeSpanFormat => "HH:mm:ss.fff";
 
-        public static string DataTimeOffsetType => "DateTimeOffset";
+        public static string DateTimeOffsetType => "DateTimeOffset";
         public static string GuidType => "Guid";
 
         public static string GuidFullType => "System.Guid";
@@ -78,7 +78,7 @@ namespace SyreRo.Model {
             }
             // Excel serial values are read as local time, so the offset written is the machine's
             // local offset.
-            if (type == TypeInformation.DataTimeOffsetType) {
+            if (type == TypeInformation.DateTimeOffsetType) {
                 System.DateTime dt = input as System.DateTime? ?? System.DateTime.FromOADate((double)(string.IsNullOrEmpty(inputString) ? 0d : input));
                 dt = System.DateTime.SpecifyKind(dt, System.DateTimeKind.Local);
                 input = dt.ToString(TypeInformation.SqlDateTimeOffsetFormat);

@@ -339,7 +339,7 @@ namespace SyreRo.Controller.Databricks
                 string number = strInput.Replace(",", ".");
                 result = (isWhere ? "= " : "") + (double.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? number.Trim() : QuoteLiteral(number));
             }
-            else if (type == TypeInformation.DataTimeOffsetType)
+            else if (type == TypeInformation.DateTimeOffsetType)
             {
                 result = (isWhere ? "= " : "") + "CAST(" + QuoteLiteral(strInput) + " AS timestamp)";
             }

@@ -239,7 +239,7 @@ namespace SyreRo.Controller.PostgreSql
                 string numberInput = strInput.Replace(",", ".");
                 output = (isWhere ? "= " : "") + (IsNumericLiteral(numberInput) ? numberInput : "'" + strInput + "'");
             }
-            else if (type == TypeInformation.DataTimeOffsetType)
+            else if (type == TypeInformation.DateTimeOffsetType)
             {
                 output = (isWhere ? "= " : "") + "CAST('" + strInput + "' AS timestamptz)";
             }

@@ -224,7 +224,7 @@ namespace SyreRo.Controller.Sap
                 dataString = (isWhere ? "= " : "") +
                              (IsNumericLiteral(numericValue) ? numericValue : "'" + numericValue + "'");
             }
-            else if (type == TypeInformation.DataTimeOffsetType)
+            else if (type == TypeInformation.DateTimeOffsetType)
             {
                 // Detected DataTimeOffset, we need to add an convert
                 dataString = (isWhere ? "= " : "") + "CAST('" + strInput + "' AS datetime)";

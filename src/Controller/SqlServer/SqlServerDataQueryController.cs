@@ -216,7 +216,7 @@ namespace SyreRo.Controller.SqlServer
                 dataString = (isWhere ? "= " : "") +
                              (IsNumericLiteral(numericValue) ? numericValue : "'" + numericValue + "'");
             }
-            else if (type == TypeInformation.DataTimeOffsetType)
+            else if (type == TypeInformation.DateTimeOffsetType)
             {
                 // Detected DataTimeOffset, we need to add an convert
                 dataString = (isWhere ? "= " : "") + "CONVERT(datetimeoffset, '" + strInput + "')";
