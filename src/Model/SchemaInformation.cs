@@ -169,7 +169,7 @@ namespace SyreRo.Model
                 // provider result throws instead of overwriting.
                 LoadDefaultValuesFromTable(database, table);
                 LoadForeignKeyInformationFromTable(database, table);
-                LoadReferencingForeignKeynInformationFromTable(database, table);
+                LoadReferencingForeignKeyInformationFromTable(database, table);
                 LoadUniqueConstraintsFromTable(database, table);
                 LoadObjectType(database, table);
                 LoadExtendedProperties(database, table);
@@ -278,7 +278,7 @@ namespace SyreRo.Model
             }
         }
 
-        private void LoadReferencingForeignKeynInformationFromTable(string database, string table)
+        private void LoadReferencingForeignKeyInformationFromTable(string database, string table)
         {
             IForeignKeyProvider foreignKeyProvider = ProviderInstanceCreator.CreateForeignKeyProvider(_connection, database);
             DataTable referencingKeys = foreignKeyProvider.GetReferencingForeignKeys(table);
