@@ -40,12 +40,12 @@ namespace SyreRo.Model {
         };
 
         public static bool IsDateOrTime(string type) {
-            bool c = false;
-            foreach (string i in DateAndTimeTypes) {
-                if (type.Contains(i))
-                    c = true;
+            bool isDateOrTime = false;
+            foreach (string dateAndTimeType in DateAndTimeTypes) {
+                if (type.Contains(dateAndTimeType))
+                    isDateOrTime = true;
             }
-            return c;
+            return isDateOrTime;
         }
 
         public static bool IsUnSupportedType(string type) {
