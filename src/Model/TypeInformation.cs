@@ -98,7 +98,7 @@ namespace SyreRo.Model {
             }
             // Strings are trimmed only on request; the earlier trim is otherwise used just for the
             // checks above.
-            if (trimString && type == "String")
+            if (trimString && type == TypeInformation.TextType)
                 input = inputString;
             return input;
         }
