@@ -227,14 +227,14 @@ namespace SyreRo.Model
 
                 foreach (DataRow tableRow in ForeignKeys.Rows)
                 {
-                    string fk_column = tableRow["FK_Column"].ToString();
+                    string fkColumn = tableRow["FK_Column"].ToString();
                     string foreignSchema = tableRow["PK_Schema"].ToString();
                     string foreignTable = tableRow["PK_Table"].ToString();
                     string foreignColumn = tableRow["PK_Column"].ToString();
                     string constraintName = tableRow["Constraint_Name"].ToString();
 
                     // don't include foreign keys for hidden fields in the model, already happens for drilldown FKs = referencing FKs, and this is a drillup FK
-                    if (!Headers.Contains(fk_column))
+                    if (!Headers.Contains(fkColumn))
                         continue;
 
                     // A null name column means the target has no display column; DisplayMapping
@@ -245,7 +245,7 @@ namespace SyreRo.Model
                         : new Dictionary<string, string>();
                     ForeignKeyInformation fkInfo = new ForeignKeyInformation
                     {
-                        SourceHeader = fk_column,
+                        SourceHeader = fkColumn,
                         TargetSchema = foreignSchema,
                         TargetTable = foreignTable,
                         TargetColumn = foreignColumn,
@@ -256,8 +256,8 @@ namespace SyreRo.Model
 
                     // A column that appears in two constraints keeps the first entry, and the
                     // later constraint is marked for exclusion.
-                    if (!ForeignKeyMetaData.ContainsKey(fk_column))
-                        ForeignKeyMetaData.Add(fk_column, fkInfo);
+                    if (!ForeignKeyMetaData.ContainsKey(fkColumn))
+                        ForeignKeyMetaData.Add(fkColumn, fkInfo);
                     else if (!excludedFKConstraints.Contains(constraintName))
                         excludedFKConstraints.Add(constraintName);
                 }
