@@ -901,9 +901,9 @@ namespace SyreRo.Model
             bool pd = HasDefaultValue(column);
             bool ro = IsReadOnly(column);
             bool man = IsMandatory(column);
-            // Read-only and mandatory are left out of the flag, so a column with only those two
+            // Read-only and mandatory are left out of showFlagInfo, so a column with only those two
             // sets flagInfo but shows no parentheses.
-            bool flag = pk | nn | ai | uq | len | pd;
+            bool showFlagInfo = pk | nn | ai | uq | len | pd;
 
             string flagInfo = (pk ? "PK, " : "") +
                               (ai ? "AI, " : "") +
@@ -917,7 +917,7 @@ namespace SyreRo.Model
             // Substring strips the trailing ", " left by the last flag that applies. For example,
             // "PK, unique, " becomes "PK, unique".
             return (!string.IsNullOrEmpty(description) ? description + " / " : string.Empty) + DataTypesName[column] +
-                   (flag ? " (" + flagInfo.Substring(0, flagInfo.Length - 2) + ")" : "");
+                   (showFlagInfo ? " (" + flagInfo.Substring(0, flagInfo.Length - 2) + ")" : "");
         }
 
         public object[,] GetDataValidationList(string database, string table, string header, string schema, string column, string displayColumn = null)
