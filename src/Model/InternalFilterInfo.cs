@@ -47,9 +47,9 @@ namespace SyreRo.Model
                 // Criteria1 must not be null here, or ToString throws.
                 string left = this.Criteria1.ToString();
                 bool isLeftGreaterThan = left.Contains(">");
-                bool isLeftLessThan = isLeftGreaterThan || left.Contains("<");
+                bool isLeftComparison = isLeftGreaterThan || left.Contains("<");
 
-                return isLeftLessThan ? XlAutoFilterOperator.xlOr : XlAutoFilterOperator.xlFilterValues;
+                return isLeftComparison ? XlAutoFilterOperator.xlOr : XlAutoFilterOperator.xlFilterValues;
             }
 
             return Operator;
