@@ -29,16 +29,16 @@ namespace SyreRo.Model
 
         public void AddOrReplaceNamedRange(string key, string value, string sheetName = "")
         {
-            var names = GetNameIfExists(key);
+            var name = GetNameIfExists(key);
             
-            if (names != null)
+            if (name != null)
             {
                 // An existing name is only redirected and is not added to the tracking list, so
                 // clearing will not delete names this instance did not create.
-                names.RefersToLocal = value;
+                name.RefersToLocal = value;
                 // Names are visible only in debug state, keeping them out of the users' Name
                 // Manager otherwise.
-                names.Visible = ApplicationState.Debug;
+                name.Visible = ApplicationState.Debug;
             }
             else
             {
