@@ -53,9 +53,7 @@ namespace SyreRo.Model
 
         public Name GetNameIfExists(string key)
         {
-            var nm = _names.Cast<Name>().Where(n => n.Name == key);
-            
-            return nm.FirstOrDefault();
+            return _names.Cast<Name>().Where(n => n.Name == key).FirstOrDefault();
         }
 
         public void ClearNamedRanges()
