@@ -314,20 +314,20 @@ namespace SyreRo.Model {
 
             if (!found)
             {
-                var connectionString4 = new ConnectionStringSettings(name, encryptedConnectionString);
-                config.ConnectionStrings.ConnectionStrings.Add(connectionString4);
+                var newConnectionStringSettings = new ConnectionStringSettings(name, encryptedConnectionString);
+                config.ConnectionStrings.ConnectionStrings.Add(newConnectionStringSettings);
                 config.Save(ConfigurationSaveMode.Full, forceSaveAll: true);
                 ConfigurationManager.RefreshSection("connectionStrings");
             }
             else
             {
-                var connectionString3 = config.ConnectionStrings.ConnectionStrings[name].ConnectionString;
-                var decryptedConnectionString = InternalDataProtection.Unprotect(connectionString3);
+                var storedConnectionString = config.ConnectionStrings.ConnectionStrings[name].ConnectionString;
+                var decryptedConnectionString = InternalDataProtection.Unprotect(storedConnectionString);
                 if (decryptedConnectionString != connectionString)
                 {
                     config.ConnectionStrings.ConnectionStrings.Remove(name);
-                    var connectionString2 = new ConnectionStringSettings(name, encryptedConnectionString);
-                    config.ConnectionStrings.ConnectionStrings.Add(connectionString2);
+                    var changedConnectionStringSettings = new ConnectionStringSettings(name, encryptedConnectionString);
+                    config.ConnectionStrings.ConnectionStrings.Add(changedConnectionStringSettings);
                     config.Save(ConfigurationSaveMode.Full, forceSaveAll: true);
                     ConfigurationManager.RefreshSection("connectionStrings");
                 }
