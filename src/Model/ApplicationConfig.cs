@@ -288,14 +288,14 @@ namespace SyreRo.Model {
             AutoRenewLicenseKeyWhenExpired = true;
         }
 
-        public static void SetConnectionString(string dataSource, AuthenticationType.AuthenticationTypeEnum selectAuthenticationType, string username, string password, string database, bool isEncrypt)
+        public static void SetConnectionString(string dataSource, AuthenticationType.AuthenticationTypeEnum selectedAuthenticationType, string username, string password, string database, bool isEncrypt)
         {
             if(!string.IsNullOrEmpty(password) && password.Contains("'"))
             {
                 password = password.Replace("'", "''");
             }
 
-            var name = dataSource + "#" + ((int)selectAuthenticationType).ToString();
+            var name = dataSource + "#" + ((int)selectedAuthenticationType).ToString();
             // Each value is quoted as the connection string syntax escapes it: a quote inside is doubled.
             var connectionString = $@"server='{dataSource?.Replace("'", "''")}';User ID='{username?.Replace("'", "''")}';Password='{password}'" + (!string.IsNullOrEmpty(database) ? $@";Database='{database.Replace("'", "''")}'" : "") + (!isEncrypt ? $@";Encrypt=" + isEncrypt : string.Empty);
             var encryptedConnectionString = InternalDataProtection.Protect(connectionString);
@@ -334,9 +334,9 @@ namespace SyreRo.Model {
             }
         }
 
-        public static void RemoveConnectionString(string dataSource, AuthenticationType.AuthenticationTypeEnum selectAuthenticationType)
+        public static void RemoveConnectionString(string dataSource, AuthenticationType.AuthenticationTypeEnum selectedAuthenticationType)
         {
-            var name = dataSource + "#" + ((int)selectAuthenticationType).ToString();
+            var name = dataSource + "#" + ((int)selectedAuthenticationType).ToString();
             var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             config.ConnectionStrings.ConnectionStrings.Remove(new ConnectionStringSettings(name, string.Empty));
             config.Save(ConfigurationSaveMode.Full, forceSaveAll: true);
