@@ -210,8 +210,8 @@ namespace SyreRo.Model {
             var databaseSetting = GetSettingValueIfExists(Label.Database);
             ConnectionSettings.Database = databaseSetting ?? "";
 
-            var IsEncryptSetting = GetSettingValueIfExists(Label.IsEncrypt);
-            ConnectionSettings.IsEncrypt = (IsEncryptSetting != null && IsEncryptSetting == "1");
+            var isEncryptSetting = GetSettingValueIfExists(Label.IsEncrypt);
+            ConnectionSettings.IsEncrypt = (isEncryptSetting != null && isEncryptSetting == "1");
         }
 
         private static void LoadSavedConnections()
