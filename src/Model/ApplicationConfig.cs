@@ -220,9 +220,9 @@ namespace SyreRo.Model {
                 return;
 
             var connectionsCount = 0;
-            var innerViewConnections = ConfigurationManager.ConnectionStrings;
+            var configConnections = ConfigurationManager.ConnectionStrings;
 
-            foreach (ConnectionStringSettings connection in innerViewConnections)
+            foreach (ConnectionStringSettings connection in configConnections)
             {
                 try
                 {
@@ -670,8 +670,8 @@ namespace SyreRo.Model {
             List<KeyValuePair<string, string>> connections = new List<KeyValuePair<string, string>>();
             if (ConfigurationManager.GetSection("connectionStrings") != null)
             {
-                var innerViewConnections = ConfigurationManager.ConnectionStrings;
-                foreach (ConnectionStringSettings connection in innerViewConnections)
+                var configConnections = ConfigurationManager.ConnectionStrings;
+                foreach (ConnectionStringSettings connection in configConnections)
                     connections.Add(new KeyValuePair<string, string>(connection.Name, connection.ConnectionString));
             }
 
