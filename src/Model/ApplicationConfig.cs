@@ -514,8 +514,7 @@ namespace SyreRo.Model {
 
         private static void SaveMyFavoritesToConfig()
         {
-            var mySerialzedObject = JsonConvert.SerializeObject(MyFavoriteTables);
-            SetSetting(Label.MyFavorites, mySerialzedObject);
+            SetSetting(Label.MyFavorites, JsonConvert.SerializeObject(MyFavoriteTables));
         }
         #endregion MyFavorites Methods
 
@@ -675,7 +674,7 @@ namespace SyreRo.Model {
                     connections.Add(new KeyValuePair<string, string>(connection.Name, connection.ConnectionString));
             }
 
-            var mdmUserSettings = new MdmUserSettings
+            return new MdmUserSettings
             {
                 Connections = connections,
                 HideAutoIncrementColumns = HideAutoIncrementColumns,
@@ -690,8 +689,6 @@ namespace SyreRo.Model {
                 ShowMyFavoritesByDefault = ShowMyFavoritesByDefault,
                 ExportToFileFolder = ExportToFileFolder
             };
-
-            return mdmUserSettings;
         }
 
         internal static bool ImportMdmUserSettings(MdmUserSettings mdmUserSettings)
