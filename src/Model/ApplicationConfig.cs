@@ -562,7 +562,7 @@ namespace SyreRo.Model {
                 //Download MdmAddinUpgrader
                 var mdmAddinUpgraderDownloadLocation = Path.Combine(Path.GetTempPath(), "mdmaddinupgrader.zip");
                 var mdmAddinUpgraderDownloadClient = new Azure.Storage.Blobs.BlobClient(new Uri(MdmAddinUpgraderDownloadUrl));
-                Azure.Response respMdmAddinUpgraderDownload = mdmAddinUpgraderDownloadClient.DownloadTo(mdmAddinUpgraderDownloadLocation);
+                mdmAddinUpgraderDownloadClient.DownloadTo(mdmAddinUpgraderDownloadLocation);
 
                 // We copy MdmAddinUpgrader to a Temp folder for security reasons and to remove prior installations
                 var updateUpgraderSourceLocation = Path.Combine(Path.Combine(Path.GetTempPath(), "MdmAddinUpgrader"));
@@ -598,7 +598,7 @@ namespace SyreRo.Model {
                 var updateFolder = Path.GetDirectoryName(updateLocation);
                 var updateDownloadLocation = Path.Combine(Path.GetTempPath(), "mdmaddin.zip");
                 var updateDownloadClient = new Azure.Storage.Blobs.BlobClient(new Uri(downloadUrl));
-                Azure.Response respUpdateDownload = updateDownloadClient.DownloadTo(updateDownloadLocation);
+                updateDownloadClient.DownloadTo(updateDownloadLocation);
 
                 //We copy the files to a Temp folder for security reasons
                 var updateSourceLocation = Path.Combine(Path.Combine(Path.GetTempPath(), "MdmAddinInstaller"));
