@@ -392,8 +392,7 @@ namespace SyreRo.Model.SheetSettings
                 rowWhereClauses.Add(string.Format("({0})", sb));
             }
 
-            string whereClause = " WHERE " + string.Join(" OR ", rowWhereClauses.Distinct());
-            return whereClause;
+            return " WHERE " + string.Join(" OR ", rowWhereClauses.Distinct());
         }
 
         /// <summary>
