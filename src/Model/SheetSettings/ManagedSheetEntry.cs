@@ -774,14 +774,12 @@ namespace SyreRo.Model.SheetSettings
 
             if (targetDisplayColumn != null)
             {
-                var results = rows
+                var values = rows
                     .Select(row => new { TargetColumnValue = row.Field<object>(targetColumn), DisplayColumnValue = row.Field<object>(targetDisplayColumn) })
                     .Distinct()
                     .OrderBy(x => x.TargetColumnValue)
                     .Select(x => InternalExtendedProperties.DisplayNameForeignKey.Prefix + x.TargetColumnValue?.ToString() + InternalExtendedProperties.DisplayNameForeignKey.Postfix + " " + x.DisplayColumnValue?.ToString())
                     .Where(x => filter == null || x.ToString().ToLowerInvariant().Contains(filter.ToLowerInvariant()));
-
-                var values = results;
 
                 if (SchemaInfo.IsNullable(header))
                     if (filter == null || "NULL".ToLowerInvariant().Contains(filter.ToLowerInvariant()))
@@ -791,13 +789,11 @@ namespace SyreRo.Model.SheetSettings
             }
             else
             {
-                var results = rows
+                var values = rows
                     .Select(row => row.Field<object>(targetColumn))
                     .Distinct()
                     .OrderBy(x => x)
                     .Where(x => filter == null || x.ToString().ToLowerInvariant().Contains(filter.ToLowerInvariant()));
-
-                var values = results;
 
                 if (SchemaInfo.IsNullable(header))
                     if (filter == null || "NULL".ToLowerInvariant().Contains(filter.ToLowerInvariant()))
