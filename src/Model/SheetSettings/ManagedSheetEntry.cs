@@ -589,7 +589,7 @@ namespace SyreRo.Model.SheetSettings
             try
             {
                 Excel.Worksheet sheet = Sheet;
-                int columnIndex = SchemaInfo.Headers.IndexOf(header) + 2;
+                int columnIndex = SchemaInfo.Headers.IndexOf(header) + 1 + ApplicationState.ColumnOffsetForInternalColumns;
 
                 int rows = rowNumber is null ? sheet.UsedRange.Rows.Count : 1;
                 int rowsOffset = rowNumber ?? 2;
