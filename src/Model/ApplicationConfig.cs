@@ -611,7 +611,7 @@ namespace SyreRo.Model {
                     new DirectoryInfo(updateSourceLocation).Delete(true);
                 File.Delete(updateDownloadLocation);
 
-                System.Windows.Forms.MessageBox.Show(DialogMessages.UpgradedSucceeded, "Upgrade applied", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+                System.Windows.Forms.MessageBox.Show(DialogMessages.UpgradeSucceeded, "Upgrade applied", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
             }
             catch (Exception e)
             {

@@ -277,7 +277,7 @@ namespace SyreRo.Model
             }
         }
 
-        public static string UpgradedSucceeded
+        public static string UpgradeSucceeded
         {
             get
             {
