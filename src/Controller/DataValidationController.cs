@@ -85,7 +85,7 @@ namespace SyreRo.Controller
                 var dataObject = data[0, (i + _columnOffset)];
                 var columnInSheet = i + 1 + _columnOffset;
 
-                if (TypeInformation.IsUnSupportedType(SchemaInfo.DataTypesName[i])
+                if (TypeInformation.IsUnsupportedType(SchemaInfo.DataTypesName[i])
                     || SchemaInfo.IsReadOnly(i))
                     continue;
 

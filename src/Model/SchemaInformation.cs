@@ -408,7 +408,7 @@ namespace SyreRo.Model
                     }
 
                     string columnInIndexType = DataTypesName[Headers.IndexOf(columnInIndexName)];
-                    if (TypeInformation.IsUnSupportedType(columnInIndexType))
+                    if (TypeInformation.IsUnsupportedType(columnInIndexType))
                     {
                         hasUnsupportedType = true;
                         break;

@@ -48,7 +48,7 @@ namespace SyreRo.Model {
             return isDateOrTime;
         }
 
-        public static bool IsUnSupportedType(string type) {
+        public static bool IsUnsupportedType(string type) {
             return UnsupportedTypes.Contains(type);
         }
 

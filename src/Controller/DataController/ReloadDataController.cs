@@ -375,7 +375,7 @@ namespace SyreRo.Controller.DataController
 
         private void HideColumnIfApplicable(Range rng, int fieldNumber)
         {
-            if (TypeInformation.IsUnSupportedType(SchemaInfo.DataTypesName[fieldNumber]))
+            if (TypeInformation.IsUnsupportedType(SchemaInfo.DataTypesName[fieldNumber]))
             {
                 rng.EntireColumn.Hidden = true;
             }

@@ -62,7 +62,7 @@ namespace SyreRo.Controller.Databricks
                 if (SchemaInfo.IsComputed(columnName))
                     continue;
 
-                if (SchemaInfo.IsAutoIncrement(columnName) || TypeInformation.IsUnSupportedType(columnType))
+                if (SchemaInfo.IsAutoIncrement(columnName) || TypeInformation.IsUnsupportedType(columnType))
                     continue;
 
                 string? rawDefaultValue = SchemaInfo.GetDefaultValue(i, false);
@@ -185,7 +185,7 @@ namespace SyreRo.Controller.Databricks
                 if (SchemaInfo.IsComputed(columnName))
                     continue;
 
-                if (SchemaInfo.IsAutoIncrement(columnName) || TypeInformation.IsUnSupportedType(columnType))
+                if (SchemaInfo.IsAutoIncrement(columnName) || TypeInformation.IsUnsupportedType(columnType))
                 {
                     continue;
                 }
@@ -269,7 +269,7 @@ namespace SyreRo.Controller.Databricks
             {
                 // The type is looked up by the key column's header, wherever it stands.
                 string columnType = SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(pks[i])];
-                if (TypeInformation.IsUnSupportedType(columnType))
+                if (TypeInformation.IsUnsupportedType(columnType))
                     continue;
 
                 // using "IS" here, if the value is `NULL` and not `='NULL'`

@@ -38,7 +38,7 @@ namespace SyreRo.Controller.PostgreSql
                     continue;
 
                 // Check if we should skip the auto inc primary key value (or if database doesn't support the type of the column when using custom connection
-                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnSupportedType(type))
+                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnsupportedType(type))
                     continue;
 
                 // Only convert the value when there is no default value for the column or the value differs from the default
@@ -132,7 +132,7 @@ namespace SyreRo.Controller.PostgreSql
                     continue;
 
                 // Check if we should skip the auto inc primary key value (or if database doesn't support the type of the column when using custom connection
-                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnSupportedType(type))
+                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnsupportedType(type))
                 {
                     // For update we don't care if it is a custom type made by this tool. We just skip since it's nessecary to update the database structure information if something changed.
                     continue;
@@ -190,7 +190,7 @@ namespace SyreRo.Controller.PostgreSql
                 string type = SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(columnNames[i])];
 
                 // Check usupported types (in database level, like data set containing XML in a SQLite database)
-                if (TypeInformation.IsUnSupportedType(type))
+                if (TypeInformation.IsUnsupportedType(type))
                 {
                     // This debre exist in the internal key but the server doesn't support it so just ignore it since it is a new ignored type
                     continue;

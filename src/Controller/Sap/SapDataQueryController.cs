@@ -46,7 +46,7 @@ namespace SyreRo.Controller.Sap
                 if (SchemaInfo.IsReadOnly(header) || SchemaInfo.IsComputed(header))
                     continue;
 
-                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnSupportedType(dataType))
+                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnsupportedType(dataType))
                     continue;
 
                 var defaultValue = SchemaInfo.GetDefaultValue(i, false);
@@ -112,7 +112,7 @@ namespace SyreRo.Controller.Sap
                 if (SchemaInfo.IsReadOnly(header) || SchemaInfo.IsComputed(header))
                     continue;
 
-                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnSupportedType(dataType))
+                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnsupportedType(dataType))
                     continue;
 
 
@@ -168,7 +168,7 @@ namespace SyreRo.Controller.Sap
             {
                 var dataType = SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(columns[j])];
 
-                if (TypeInformation.IsUnSupportedType(dataType))
+                if (TypeInformation.IsUnsupportedType(dataType))
                     continue;
 
                 stringBuilder.Append(SapProviderBase.ParseColumn(columns[j]) + // Don't overwrite [j] columns because it holds all Headers!

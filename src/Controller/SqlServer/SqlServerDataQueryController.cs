@@ -38,7 +38,7 @@ namespace SyreRo.Controller.SqlServer
                 if (SchemaInfo.IsReadOnly(header) || SchemaInfo.IsComputed(header))
                     continue;
 
-                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnSupportedType(dataType))
+                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnsupportedType(dataType))
                     continue;
 
                 var defaultValue = SchemaInfo.GetDefaultValue(i, false);
@@ -104,7 +104,7 @@ namespace SyreRo.Controller.SqlServer
                 if (SchemaInfo.IsReadOnly(header) || SchemaInfo.IsComputed(header))
                     continue;
 
-                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnSupportedType(dataType))
+                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnsupportedType(dataType))
                     continue;
 
 
@@ -160,7 +160,7 @@ namespace SyreRo.Controller.SqlServer
             {
                 var dataType = SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(columns[j])];
 
-                if (TypeInformation.IsUnSupportedType(dataType))
+                if (TypeInformation.IsUnsupportedType(dataType))
                     continue;
 
                 stringBuilder.Append(SqlServerProviderBase.ParseColumn(columns[j]) + // Don't overwrite [j] columns because it holds all Headers!
