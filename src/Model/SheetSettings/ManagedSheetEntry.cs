@@ -912,7 +912,7 @@ namespace SyreRo.Model.SheetSettings
 
         private Dictionary<string, List<string>> GetSelectedCellValuesByHeader()
         {
-            Excel.Range selection = Sheet.Application.ActiveWindow.RangeSelection as Excel.Range;
+            Excel.Range selection = Sheet.Application.ActiveWindow.RangeSelection;
             var selectedValuesByHeader = new Dictionary<string, List<string>>();
 
             foreach (Excel.Range selectedCell in selection.Cells)
