@@ -741,7 +741,7 @@ namespace SyreRo.Model.SheetSettings
                     var displayValue = targetDisplayColumn == null ? cellValue : SchemaInfo.ForeignKeyMetaData[foreignKeyColumnInfo.SourceHeader].DisplayMapping.FirstOrDefault(x => x.Key == cellValue).Value;
 
                     if (!string.IsNullOrEmpty(displayValue) && displayValue != "NULL")
-                        filterValuesOfOtherColumns.Add(foreignKeyColumnInfo.TargetColumn, displayValue?.ToString());
+                        filterValuesOfOtherColumns.Add(foreignKeyColumnInfo.TargetColumn, displayValue);
                 }
             }
 
