@@ -565,7 +565,7 @@ namespace SyreRo.Model {
                 mdmAddinUpgraderDownloadClient.DownloadTo(mdmAddinUpgraderDownloadLocation);
 
                 // We copy MdmAddinUpgrader to a Temp folder for security reasons and to remove prior installations
-                var updateUpgraderSourceLocation = Path.Combine(Path.Combine(Path.GetTempPath(), "MdmAddinUpgrader"));
+                var updateUpgraderSourceLocation = Path.Combine(Path.GetTempPath(), "MdmAddinUpgrader");
                 if (Directory.Exists(updateUpgraderSourceLocation))
                     new DirectoryInfo(updateUpgraderSourceLocation).Delete(true);
 
@@ -601,7 +601,7 @@ namespace SyreRo.Model {
                 updateDownloadClient.DownloadTo(updateDownloadLocation);
 
                 //We copy the files to a Temp folder for security reasons
-                var updateSourceLocation = Path.Combine(Path.Combine(Path.GetTempPath(), "MdmAddinInstaller"));
+                var updateSourceLocation = Path.Combine(Path.GetTempPath(), "MdmAddinInstaller");
                 if (Directory.Exists(updateSourceLocation))
                     new DirectoryInfo(updateSourceLocation).Delete(true);
                 System.IO.Compression.ZipFile.ExtractToDirectory(updateDownloadLocation, updateSourceLocation);
