@@ -510,8 +510,7 @@ namespace SyreRo.Model
         private void SetSchemaNameTableName(string table)
         {
             // If the name cannot be split, SchemaName and TableName stay empty from Reset.
-            bool splitResult = MdmProviderBase.SplitTable(table, out string schemaName, out string tableName);
-            if (splitResult)
+            if (MdmProviderBase.SplitTable(table, out string schemaName, out string tableName))
             {
                 SchemaName = schemaName;
                 TableName = tableName;
