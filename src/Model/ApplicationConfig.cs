@@ -210,8 +210,8 @@ namespace SyreRo.Model {
             var databaseSetting = GetSettingValueIfExists(Label.Database);
             ConnectionSettings.Database = databaseSetting ?? "";
 
-            var IsEncryptSetting = GetSettingValueIfExists(Label.IsEncrypt);
-            ConnectionSettings.IsEncrypt = (IsEncryptSetting != null && IsEncryptSetting == "1");
+            var isEncryptSetting = GetSettingValueIfExists(Label.IsEncrypt);
+            ConnectionSettings.IsEncrypt = (isEncryptSetting != null && isEncryptSetting == "1");
         }
 
         private static void LoadSavedConnections()
@@ -220,9 +220,9 @@ namespace SyreRo.Model {
                 return;
 
             var connectionsCount = 0;
-            var innerViewConnections = ConfigurationManager.ConnectionStrings;
+            var configConnections = ConfigurationManager.ConnectionStrings;
 
-            foreach (ConnectionStringSettings connection in innerViewConnections)
+            foreach (ConnectionStringSettings connection in configConnections)
             {
                 try
                 {
@@ -288,14 +288,14 @@ namespace SyreRo.Model {
             AutoRenewLicenseKeyWhenExpired = true;
         }
 
-        public static void SetConnectionString(string dataSource, AuthenticationType.AuthenticationTypeEnum selectAuthenticationType, string username, string password, string database, bool isEncrypt)
+        public static void SetConnectionString(string dataSource, AuthenticationType.AuthenticationTypeEnum selectedAuthenticationType, string username, string password, string database, bool isEncrypt)
         {
             if(!string.IsNullOrEmpty(password) && password.Contains("'"))
             {
                 password = password.Replace("'", "''");
             }
 
-            var name = dataSource + "#" + ((int)selectAuthenticationType).ToString();
+            var name = dataSource + "#" + ((int)selectedAuthenticationType).ToString();
             // Each value is quoted as the connection string syntax escapes it: a quote inside is doubled.
             var connectionString = $@"server='{dataSource?.Replace("'", "''")}';User ID='{username?.Replace("'", "''")}';Password='{password}'" + (!string.IsNullOrEmpty(database) ? $@";Database='{database.Replace("'", "''")}'" : "") + (!isEncrypt ? $@";Encrypt=" + isEncrypt : string.Empty);
             var encryptedConnectionString = InternalDataProtection.Protect(connectionString);
@@ -314,29 +314,29 @@ namespace SyreRo.Model {
 
             if (!found)
             {
-                var connectionString4 = new ConnectionStringSettings(name, encryptedConnectionString);
-                config.ConnectionStrings.ConnectionStrings.Add(connectionString4);
+                var newConnectionStringSettings = new ConnectionStringSettings(name, encryptedConnectionString);
+                config.ConnectionStrings.ConnectionStrings.Add(newConnectionStringSettings);
                 config.Save(ConfigurationSaveMode.Full, forceSaveAll: true);
                 ConfigurationManager.RefreshSection("connectionStrings");
             }
             else
             {
-                var connectionString3 = config.ConnectionStrings.ConnectionStrings[name].ConnectionString;
-                var decryptedConnectionString = InternalDataProtection.Unprotect(connectionString3);
+                var storedConnectionString = config.ConnectionStrings.ConnectionStrings[name].ConnectionString;
+                var decryptedConnectionString = InternalDataProtection.Unprotect(storedConnectionString);
                 if (decryptedConnectionString != connectionString)
                 {
                     config.ConnectionStrings.ConnectionStrings.Remove(name);
-                    var connectionString2 = new ConnectionStringSettings(name, encryptedConnectionString);
-                    config.ConnectionStrings.ConnectionStrings.Add(connectionString2);
+                    var changedConnectionStringSettings = new ConnectionStringSettings(name, encryptedConnectionString);
+                    config.ConnectionStrings.ConnectionStrings.Add(changedConnectionStringSettings);
                     config.Save(ConfigurationSaveMode.Full, forceSaveAll: true);
                     ConfigurationManager.RefreshSection("connectionStrings");
                 }
             }
         }
 
-        public static void RemoveConnectionString(string dataSource, AuthenticationType.AuthenticationTypeEnum selectAuthenticationType)
+        public static void RemoveConnectionString(string dataSource, AuthenticationType.AuthenticationTypeEnum selectedAuthenticationType)
         {
-            var name = dataSource + "#" + ((int)selectAuthenticationType).ToString();
+            var name = dataSource + "#" + ((int)selectedAuthenticationType).ToString();
             var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             config.ConnectionStrings.ConnectionStrings.Remove(new ConnectionStringSettings(name, string.Empty));
             config.Save(ConfigurationSaveMode.Full, forceSaveAll: true);
@@ -514,8 +514,7 @@ namespace SyreRo.Model {
 
         private static void SaveMyFavoritesToConfig()
         {
-            var mySerialzedObject = JsonConvert.SerializeObject(MyFavoriteTables);
-            SetSetting(Label.MyFavorites, mySerialzedObject);
+            SetSetting(Label.MyFavorites, JsonConvert.SerializeObject(MyFavoriteTables));
         }
         #endregion MyFavorites Methods
 
@@ -563,10 +562,10 @@ namespace SyreRo.Model {
                 //Download MdmAddinUpgrader
                 var mdmAddinUpgraderDownloadLocation = Path.Combine(Path.GetTempPath(), "mdmaddinupgrader.zip");
                 var mdmAddinUpgraderDownloadClient = new Azure.Storage.Blobs.BlobClient(new Uri(MdmAddinUpgraderDownloadUrl));
-                Azure.Response respMdmAddinUpgraderDownload = mdmAddinUpgraderDownloadClient.DownloadTo(mdmAddinUpgraderDownloadLocation);
+                mdmAddinUpgraderDownloadClient.DownloadTo(mdmAddinUpgraderDownloadLocation);
 
                 // We copy MdmAddinUpgrader to a Temp folder for security reasons and to remove prior installations
-                var updateUpgraderSourceLocation = Path.Combine(Path.Combine(Path.GetTempPath(), "MdmAddinUpgrader"));
+                var updateUpgraderSourceLocation = Path.Combine(Path.GetTempPath(), "MdmAddinUpgrader");
                 if (Directory.Exists(updateUpgraderSourceLocation))
                     new DirectoryInfo(updateUpgraderSourceLocation).Delete(true);
 
@@ -599,10 +598,10 @@ namespace SyreRo.Model {
                 var updateFolder = Path.GetDirectoryName(updateLocation);
                 var updateDownloadLocation = Path.Combine(Path.GetTempPath(), "mdmaddin.zip");
                 var updateDownloadClient = new Azure.Storage.Blobs.BlobClient(new Uri(downloadUrl));
-                Azure.Response respUpdateDownload = updateDownloadClient.DownloadTo(updateDownloadLocation);
+                updateDownloadClient.DownloadTo(updateDownloadLocation);
 
                 //We copy the files to a Temp folder for security reasons
-                var updateSourceLocation = Path.Combine(Path.Combine(Path.GetTempPath(), "MdmAddinInstaller"));
+                var updateSourceLocation = Path.Combine(Path.GetTempPath(), "MdmAddinInstaller");
                 if (Directory.Exists(updateSourceLocation))
                     new DirectoryInfo(updateSourceLocation).Delete(true);
                 System.IO.Compression.ZipFile.ExtractToDirectory(updateDownloadLocation, updateSourceLocation);
@@ -612,7 +611,7 @@ namespace SyreRo.Model {
                     new DirectoryInfo(updateSourceLocation).Delete(true);
                 File.Delete(updateDownloadLocation);
 
-                System.Windows.Forms.MessageBox.Show(DialogMessages.UpgradedSucceeded, "Upgrade applied", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+                System.Windows.Forms.MessageBox.Show(DialogMessages.UpgradeSucceeded, "Upgrade applied", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
             }
             catch (Exception e)
             {
@@ -670,12 +669,12 @@ namespace SyreRo.Model {
             List<KeyValuePair<string, string>> connections = new List<KeyValuePair<string, string>>();
             if (ConfigurationManager.GetSection("connectionStrings") != null)
             {
-                var innerViewConnections = ConfigurationManager.ConnectionStrings;
-                foreach (ConnectionStringSettings connection in innerViewConnections)
+                var configConnections = ConfigurationManager.ConnectionStrings;
+                foreach (ConnectionStringSettings connection in configConnections)
                     connections.Add(new KeyValuePair<string, string>(connection.Name, connection.ConnectionString));
             }
 
-            var mdmUserSettings = new MdmUserSettings
+            return new MdmUserSettings
             {
                 Connections = connections,
                 HideAutoIncrementColumns = HideAutoIncrementColumns,
@@ -690,8 +689,6 @@ namespace SyreRo.Model {
                 ShowMyFavoritesByDefault = ShowMyFavoritesByDefault,
                 ExportToFileFolder = ExportToFileFolder
             };
-
-            return mdmUserSettings;
         }
 
         internal static bool ImportMdmUserSettings(MdmUserSettings mdmUserSettings)

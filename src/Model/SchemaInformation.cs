@@ -169,7 +169,7 @@ namespace SyreRo.Model
                 // provider result throws instead of overwriting.
                 LoadDefaultValuesFromTable(database, table);
                 LoadForeignKeyInformationFromTable(database, table);
-                LoadReferencingForeignKeynInformationFromTable(database, table);
+                LoadReferencingForeignKeyInformationFromTable(database, table);
                 LoadUniqueConstraintsFromTable(database, table);
                 LoadObjectType(database, table);
                 LoadExtendedProperties(database, table);
@@ -227,14 +227,14 @@ namespace SyreRo.Model
 
                 foreach (DataRow tableRow in ForeignKeys.Rows)
                 {
-                    string fk_column = tableRow["FK_Column"].ToString();
+                    string fkColumn = tableRow["FK_Column"].ToString();
                     string foreignSchema = tableRow["PK_Schema"].ToString();
                     string foreignTable = tableRow["PK_Table"].ToString();
                     string foreignColumn = tableRow["PK_Column"].ToString();
                     string constraintName = tableRow["Constraint_Name"].ToString();
 
                     // don't include foreign keys for hidden fields in the model, already happens for drilldown FKs = referencing FKs, and this is a drillup FK
-                    if (!Headers.Contains(fk_column))
+                    if (!Headers.Contains(fkColumn))
                         continue;
 
                     // A null name column means the target has no display column; DisplayMapping
@@ -245,7 +245,7 @@ namespace SyreRo.Model
                         : new Dictionary<string, string>();
                     ForeignKeyInformation fkInfo = new ForeignKeyInformation
                     {
-                        SourceHeader = fk_column,
+                        SourceHeader = fkColumn,
                         TargetSchema = foreignSchema,
                         TargetTable = foreignTable,
                         TargetColumn = foreignColumn,
@@ -256,8 +256,8 @@ namespace SyreRo.Model
 
                     // A column that appears in two constraints keeps the first entry, and the
                     // later constraint is marked for exclusion.
-                    if (!ForeignKeyMetaData.ContainsKey(fk_column))
-                        ForeignKeyMetaData.Add(fk_column, fkInfo);
+                    if (!ForeignKeyMetaData.ContainsKey(fkColumn))
+                        ForeignKeyMetaData.Add(fkColumn, fkInfo);
                     else if (!excludedFKConstraints.Contains(constraintName))
                         excludedFKConstraints.Add(constraintName);
                 }
@@ -278,7 +278,7 @@ namespace SyreRo.Model
             }
         }
 
-        private void LoadReferencingForeignKeynInformationFromTable(string database, string table)
+        private void LoadReferencingForeignKeyInformationFromTable(string database, string table)
         {
             IForeignKeyProvider foreignKeyProvider = ProviderInstanceCreator.CreateForeignKeyProvider(_connection, database);
             DataTable referencingKeys = foreignKeyProvider.GetReferencingForeignKeys(table);
@@ -408,7 +408,7 @@ namespace SyreRo.Model
                     }
 
                     string columnInIndexType = DataTypesName[Headers.IndexOf(columnInIndexName)];
-                    if (TypeInformation.IsUnSupportedType(columnInIndexType))
+                    if (TypeInformation.IsUnsupportedType(columnInIndexType))
                     {
                         hasUnsupportedType = true;
                         break;
@@ -510,8 +510,7 @@ namespace SyreRo.Model
         private void SetSchemaNameTableName(string table)
         {
             // If the name cannot be split, SchemaName and TableName stay empty from Reset.
-            bool splitResult = MdmProviderBase.SplitTable(table, out string schemaName, out string tableName);
-            if (splitResult)
+            if (MdmProviderBase.SplitTable(table, out string schemaName, out string tableName))
             {
                 SchemaName = schemaName;
                 TableName = tableName;
@@ -901,9 +900,9 @@ namespace SyreRo.Model
             bool pd = HasDefaultValue(column);
             bool ro = IsReadOnly(column);
             bool man = IsMandatory(column);
-            // Read-only and mandatory are left out of the flag, so a column with only those two
+            // Read-only and mandatory are left out of showFlagInfo, so a column with only those two
             // sets flagInfo but shows no parentheses.
-            bool flag = pk | nn | ai | uq | len | pd;
+            bool showFlagInfo = pk | nn | ai | uq | len | pd;
 
             string flagInfo = (pk ? "PK, " : "") +
                               (ai ? "AI, " : "") +
@@ -917,7 +916,7 @@ namespace SyreRo.Model
             // Substring strips the trailing ", " left by the last flag that applies. For example,
             // "PK, unique, " becomes "PK, unique".
             return (!string.IsNullOrEmpty(description) ? description + " / " : string.Empty) + DataTypesName[column] +
-                   (flag ? " (" + flagInfo.Substring(0, flagInfo.Length - 2) + ")" : "");
+                   (showFlagInfo ? " (" + flagInfo.Substring(0, flagInfo.Length - 2) + ")" : "");
         }
 
         public object[,] GetDataValidationList(string database, string table, string header, string schema, string column, string displayColumn = null)

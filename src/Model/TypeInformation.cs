@@ -7,7 +7,7 @@ namespace SyreRo.Model {
         public static string SqlDateTime2Format => "yyyy-MM-dd HH:mm:ss.fffffff";
         public static string SqlTimeSpanFormat => "HH:mm:ss.fff";
 
-        public static string DataTimeOffsetType => "DateTimeOffset";
+        public static string DateTimeOffsetType => "DateTimeOffset";
         public static string GuidType => "Guid";
 
         public static string GuidFullType => "System.Guid";
@@ -40,15 +40,15 @@ namespace SyreRo.Model {
         };
 
         public static bool IsDateOrTime(string type) {
-            bool c = false;
-            foreach (string i in DateAndTimeTypes) {
-                if (type.Contains(i))
-                    c = true;
+            bool isDateOrTime = false;
+            foreach (string dateAndTimeType in DateAndTimeTypes) {
+                if (type.Contains(dateAndTimeType))
+                    isDateOrTime = true;
             }
-            return c;
+            return isDateOrTime;
         }
 
-        public static bool IsUnSupportedType(string type) {
+        public static bool IsUnsupportedType(string type) {
             return UnsupportedTypes.Contains(type);
         }
 
@@ -78,7 +78,7 @@ namespace SyreRo.Model {
             }
             // Excel serial values are read as local time, so the offset written is the machine's
             // local offset.
-            if (type == TypeInformation.DataTimeOffsetType) {
+            if (type == TypeInformation.DateTimeOffsetType) {
                 System.DateTime dt = input as System.DateTime? ?? System.DateTime.FromOADate((double)(string.IsNullOrEmpty(inputString) ? 0d : input));
                 dt = System.DateTime.SpecifyKind(dt, System.DateTimeKind.Local);
                 input = dt.ToString(TypeInformation.SqlDateTimeOffsetFormat);
@@ -98,7 +98,7 @@ namespace SyreRo.Model {
             }
             // Strings are trimmed only on request; the earlier trim is otherwise used just for the
             // checks above.
-            if (trimString && type == "String")
+            if (trimString && type == TypeInformation.TextType)
                 input = inputString;
             return input;
         }

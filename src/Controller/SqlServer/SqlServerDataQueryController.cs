@@ -38,7 +38,7 @@ namespace SyreRo.Controller.SqlServer
                 if (SchemaInfo.IsReadOnly(header) || SchemaInfo.IsComputed(header))
                     continue;
 
-                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnSupportedType(dataType))
+                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnsupportedType(dataType))
                     continue;
 
                 var defaultValue = SchemaInfo.GetDefaultValue(i, false);
@@ -104,7 +104,7 @@ namespace SyreRo.Controller.SqlServer
                 if (SchemaInfo.IsReadOnly(header) || SchemaInfo.IsComputed(header))
                     continue;
 
-                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnSupportedType(dataType))
+                if (SchemaInfo.IsAutoIncrement(header) || TypeInformation.IsUnsupportedType(dataType))
                     continue;
 
 
@@ -160,7 +160,7 @@ namespace SyreRo.Controller.SqlServer
             {
                 var dataType = SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(columns[j])];
 
-                if (TypeInformation.IsUnSupportedType(dataType))
+                if (TypeInformation.IsUnsupportedType(dataType))
                     continue;
 
                 stringBuilder.Append(SqlServerProviderBase.ParseColumn(columns[j]) + // Don't overwrite [j] columns because it holds all Headers!
@@ -216,7 +216,7 @@ namespace SyreRo.Controller.SqlServer
                 dataString = (isWhere ? "= " : "") +
                              (IsNumericLiteral(numericValue) ? numericValue : "'" + numericValue + "'");
             }
-            else if (type == TypeInformation.DataTimeOffsetType)
+            else if (type == TypeInformation.DateTimeOffsetType)
             {
                 // Detected DataTimeOffset, we need to add an convert
                 dataString = (isWhere ? "= " : "") + "CONVERT(datetimeoffset, '" + strInput + "')";

@@ -392,8 +392,7 @@ namespace SyreRo.Model.SheetSettings
                 rowWhereClauses.Add(string.Format("({0})", sb));
             }
 
-            string whereClause = " WHERE " + string.Join(" OR ", rowWhereClauses.Distinct());
-            return whereClause;
+            return " WHERE " + string.Join(" OR ", rowWhereClauses.Distinct());
         }
 
         /// <summary>
@@ -590,7 +589,7 @@ namespace SyreRo.Model.SheetSettings
             try
             {
                 Excel.Worksheet sheet = Sheet;
-                int columnIndex = SchemaInfo.Headers.IndexOf(header) + 2;
+                int columnIndex = SchemaInfo.Headers.IndexOf(header) + 1 + ApplicationState.ColumnOffsetForInternalColumns;
 
                 int rows = rowNumber is null ? sheet.UsedRange.Rows.Count : 1;
                 int rowsOffset = rowNumber ?? 2;
@@ -742,7 +741,7 @@ namespace SyreRo.Model.SheetSettings
                     var displayValue = targetDisplayColumn == null ? cellValue : SchemaInfo.ForeignKeyMetaData[foreignKeyColumnInfo.SourceHeader].DisplayMapping.FirstOrDefault(x => x.Key == cellValue).Value;
 
                     if (!string.IsNullOrEmpty(displayValue) && displayValue != "NULL")
-                        filterValuesOfOtherColumns.Add(foreignKeyColumnInfo.TargetColumn, displayValue?.ToString());
+                        filterValuesOfOtherColumns.Add(foreignKeyColumnInfo.TargetColumn, displayValue);
                 }
             }
 
@@ -775,14 +774,12 @@ namespace SyreRo.Model.SheetSettings
 
             if (targetDisplayColumn != null)
             {
-                var results = rows
+                var values = rows
                     .Select(row => new { TargetColumnValue = row.Field<object>(targetColumn), DisplayColumnValue = row.Field<object>(targetDisplayColumn) })
                     .Distinct()
                     .OrderBy(x => x.TargetColumnValue)
                     .Select(x => InternalExtendedProperties.DisplayNameForeignKey.Prefix + x.TargetColumnValue?.ToString() + InternalExtendedProperties.DisplayNameForeignKey.Postfix + " " + x.DisplayColumnValue?.ToString())
                     .Where(x => filter == null || x.ToString().ToLowerInvariant().Contains(filter.ToLowerInvariant()));
-
-                var values = results;
 
                 if (SchemaInfo.IsNullable(header))
                     if (filter == null || "NULL".ToLowerInvariant().Contains(filter.ToLowerInvariant()))
@@ -792,13 +789,11 @@ namespace SyreRo.Model.SheetSettings
             }
             else
             {
-                var results = rows
+                var values = rows
                     .Select(row => row.Field<object>(targetColumn))
                     .Distinct()
                     .OrderBy(x => x)
                     .Where(x => filter == null || x.ToString().ToLowerInvariant().Contains(filter.ToLowerInvariant()));
-
-                var values = results;
 
                 if (SchemaInfo.IsNullable(header))
                     if (filter == null || "NULL".ToLowerInvariant().Contains(filter.ToLowerInvariant()))
@@ -917,7 +912,7 @@ namespace SyreRo.Model.SheetSettings
 
         private Dictionary<string, List<string>> GetSelectedCellValuesByHeader()
         {
-            Excel.Range selection = Sheet.Application.ActiveWindow.RangeSelection as Excel.Range;
+            Excel.Range selection = Sheet.Application.ActiveWindow.RangeSelection;
             var selectedValuesByHeader = new Dictionary<string, List<string>>();
 
             foreach (Excel.Range selectedCell in selection.Cells)
