@@ -1,175 +1,156 @@
 namespace SyreRo.Forms.TableProperties
 {
-
-    using SyreRo.DataAccess;
-    using SyreRo.Model;
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
+    using System.ComponentModel;
     using System.Windows.Forms;
 
-    public partial class TableSimpleListSettingsForm : Form
+    partial class TableSimpleListSettingsForm
     {
-        public TableSimpleListSettingsForm()
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private IContainer components = null;
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
         {
-            InitializeComponent();
-        }
-
-        public TableSimpleListSettingsForm(MdmConnection connection, string database, string table, SchemaInformation schemaInfo) : this()
-        {
-            Connection = connection;
-            Database = database;
-            Table = table;
-            SchemaInfo = schemaInfo;
-            ColumnDisplayNameByColumnName = SchemaInfo.ColumnDisplayNames;
-            DataTypeNamesByColumnName = SchemaInfo.Headers
-                                    .ToDictionary(x => x, x => SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(x)]);
-
-            var hasCrudPermission = SchemaInfo.HasTablePermission(Permissions.Internal.CanCrudExtendedProperties);
-            gridViewSimpleListSettings.Enabled = hasCrudPermission;
-            btnSave.Enabled = hasCrudPermission;
-
-            var rowIndex = 0;
-            foreach (var header in SchemaInfo.Headers)
+            // When disposing is false, managed objects are left alone.
+            if (disposing && (components != null))
             {
-                if (SchemaInfo.IsForeignKeyColumn(header))
-                    continue;
-
-                if (!(SchemaInfo.IsDataTypeString(header) || SchemaInfo.IsIntegerType(header)))
-                    continue;
-
-                var columnDisplayName = ColumnDisplayNameByColumnName.ContainsKey(header)
-                    ? ColumnDisplayNameByColumnName[header]
-                    : header;
-
-                var listValues = SchemaInfo.HasSimpleValidationList(header)
-                                    ? SchemaInfo.GetSimpleValidationListString(header) 
-                                    : string.Empty;
-
-                //Adding rows in the grid 
-                gridViewSimpleListSettings.Rows.Add();
-                gridViewSimpleListSettings["ColumnName", rowIndex].Value = columnDisplayName;
-                gridViewSimpleListSettings["ListValues", rowIndex].Value = listValues;
-                if (!string.IsNullOrEmpty(listValues))
-                {
-                    var cell = new DataGridViewComboBoxCell();
-                    listValues = InternalExtendedProperties.SimpleValidationList.ListSeparator + listValues;
-                    cell.DataSource = listValues.Split((InternalExtendedProperties.SimpleValidationList.ListSeparator).ToCharArray());
-                    gridViewSimpleListSettings["Example", rowIndex] = cell;
-                }
-
-                rowIndex++;
+                components.Dispose();
             }
+            base.Dispose(disposing);
         }
-        #region Properties
-        public MdmConnection Connection { get; set; }
 
-        public string Database { get; set; }
+        #region Windows Form Designer generated code
 
-        public string Table { get; set; }
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TableSimpleListSettingsForm));
+            this.btnCancel = new System.Windows.Forms.Button();
+            this.btnSave = new System.Windows.Forms.Button();
+            this.gridViewSimpleListSettings = new System.Windows.Forms.DataGridView();
+            this.ColumnName = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.ListValues = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.Example = new System.Windows.Forms.DataGridViewComboBoxColumn();
+            this.gbSimpleListSettings = new System.Windows.Forms.GroupBox();
+            ((System.ComponentModel.ISupportInitialize)(this.gridViewSimpleListSettings)).BeginInit();
+            this.gbSimpleListSettings.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // btnCancel
+            // 
+            this.btnCancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btnCancel.Location = new System.Drawing.Point(423, 363);
+            this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Size = new System.Drawing.Size(108, 32);
+            this.btnCancel.TabIndex = 24;
+            this.btnCancel.Text = "Cancel";
+            this.btnCancel.UseVisualStyleBackColor = true;
+            // 
+            // btnSave
+            // 
+            this.btnSave.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnSave.Location = new System.Drawing.Point(309, 363);
+            this.btnSave.Name = "btnSave";
+            this.btnSave.Size = new System.Drawing.Size(108, 32);
+            this.btnSave.TabIndex = 23;
+            this.btnSave.Text = "Save";
+            this.btnSave.UseVisualStyleBackColor = true;
+            this.btnSave.Click += new System.EventHandler(this.btnSave_Click);
+            // 
+            // gridViewSimpleListSettings
+            // 
+            this.gridViewSimpleListSettings.AllowUserToAddRows = false;
+            this.gridViewSimpleListSettings.AllowUserToDeleteRows = false;
+            this.gridViewSimpleListSettings.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+            this.gridViewSimpleListSettings.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
+            this.ColumnName,
+            this.ListValues,
+            this.Example});
+            this.gridViewSimpleListSettings.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.gridViewSimpleListSettings.EditMode = System.Windows.Forms.DataGridViewEditMode.EditOnEnter;
+            this.gridViewSimpleListSettings.Location = new System.Drawing.Point(3, 18);
+            this.gridViewSimpleListSettings.Name = "gridViewSimpleListSettings";
+            this.gridViewSimpleListSettings.RowHeadersWidth = 51;
+            this.gridViewSimpleListSettings.RowTemplate.Height = 24;
+            this.gridViewSimpleListSettings.Size = new System.Drawing.Size(801, 312);
+            this.gridViewSimpleListSettings.TabIndex = 0;
+            this.gridViewSimpleListSettings.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.gridViewSimpleListSettings_CellValueChanged);
+            // 
+            // ColumnName
+            // 
+            this.ColumnName.HeaderText = "Column Name";
+            this.ColumnName.MinimumWidth = 6;
+            this.ColumnName.Name = "ColumnName";
+            this.ColumnName.ReadOnly = true;
+            this.ColumnName.Width = 200;
+            // 
+            // ListValues
+            // 
+            this.ListValues.HeaderText = "List Values ( ; semicolon separated )";
+            this.ListValues.MinimumWidth = 6;
+            this.ListValues.Name = "ListValues";
+            this.ListValues.Width = 300;
+            // 
+            // Example
+            // 
+            this.Example.HeaderText = "Example";
+            this.Example.MinimumWidth = 6;
+            this.Example.Name = "Example";
+            this.Example.Width = 200;
+            // 
+            // gbSimpleListSettings
+            // 
+            this.gbSimpleListSettings.Controls.Add(this.gridViewSimpleListSettings);
+            this.gbSimpleListSettings.Location = new System.Drawing.Point(17, 21);
+            this.gbSimpleListSettings.Name = "gbSimpleListSettings";
+            this.gbSimpleListSettings.Size = new System.Drawing.Size(807, 333);
+            this.gbSimpleListSettings.TabIndex = 25;
+            this.gbSimpleListSettings.TabStop = false;
+            this.gbSimpleListSettings.Text = "Simple List Settings";
+            // 
+            // TableSimpleListSettingsForm
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 16F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(836, 407);
+            this.Controls.Add(this.btnCancel);
+            this.Controls.Add(this.btnSave);
+            this.Controls.Add(this.gbSimpleListSettings);
+            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.MaximizeBox = false;
+            this.MaximumSize = new System.Drawing.Size(854, 454);
+            this.MinimizeBox = false;
+            this.MinimumSize = new System.Drawing.Size(854, 454);
+            this.Name = "TableSimpleListSettingsForm";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "Simple List Settings";
+            ((System.ComponentModel.ISupportInitialize)(this.gridViewSimpleListSettings)).EndInit();
+            this.gbSimpleListSettings.ResumeLayout(false);
+            this.ResumeLayout(false);
 
-        public string TableDisplayName { get; set; }
-
-        public SchemaInformation SchemaInfo { get; set; }
-
-        public Dictionary<string, string> ColumnDisplayNameByColumnName { get; set; }
-
-        public Dictionary<string, string> DataTypeNamesByColumnName { get; set; }
-
+        }
         #endregion
 
-        private void btnSave_Click(object sender, EventArgs e)
-        {
-            if (!IsValidSimpleListGrid(out var errorMessage, out var simpleValidationListInfo))
-                MessageBox.Show(errorMessage, "Invalid Simple List Settings", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            else
-            {
-                IExtendedPropertyProvider dmaProxy = null;
-                try
-                {
-                    dmaProxy = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
-
-                    var allSimpleValidationHeader = SchemaInfo.GetSimpleValidationListHeaders();
-                    var toRemoveHeaders = allSimpleValidationHeader.Except(simpleValidationListInfo.Keys);
-                    foreach (var header in toRemoveHeaders)
-                    {
-                        dmaProxy.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, 
-                            header, InternalExtendedProperties.SimpleValidationList.Name, string.Empty, true);
-                    }
-
-                    foreach (var header in simpleValidationListInfo.Keys)
-                    {
-                        //Adding new simple lists
-                        if (!allSimpleValidationHeader.Contains(header))
-                        {
-                            dmaProxy.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, 
-                                header, InternalExtendedProperties.SimpleValidationList.Name, simpleValidationListInfo[header], false);
-                            continue;
-                        }
-                        //Updating existing 
-                        if (simpleValidationListInfo[header] != SchemaInfo.GetSimpleValidationListString(header))
-                            dmaProxy.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, 
-                                header, InternalExtendedProperties.SimpleValidationList.Name, simpleValidationListInfo[header], true);
-                    }
-                }
-                catch (Exception)
-                {
-                    MessageBox.Show("Something went wrong while saving the simple list changes.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    // The dialog stays open with the edits, so the caller does not reload as if they were saved.
-                    return;
-                }
-                finally
-                {
-                    dmaProxy?.Dispose();
-                }
-                DialogResult = DialogResult.OK;
-            }
-
-        }
-
-        private bool IsValidSimpleListGrid(out string errorMessage, out IDictionary<string, string> simpleValidationListInfo)
-        {
-            simpleValidationListInfo = new Dictionary<string, string>();
-            var gridErrors = new List<string>();
-            for (var i = 0; i < gridViewSimpleListSettings.Rows.Count; i++)
-            {   
-                var columnDisplayName = gridViewSimpleListSettings.Rows[i].Cells["ColumnName"].Value?.ToString();
-                var listValues = gridViewSimpleListSettings.Rows[i].Cells["ListValues"].Value?.ToString();
-
-                if (string.IsNullOrEmpty(columnDisplayName))
-                    continue;
-
-                var columnName = ColumnDisplayNameByColumnName
-                                .FirstOrDefault(x => x.Value == columnDisplayName).Key ?? columnDisplayName;
+        private Button btnCancel;
+        private Button btnSave;
+        private DataGridView gridViewSimpleListSettings;
+        private GroupBox gbSimpleListSettings;
+        /// <summary>
+        /// Cells are looked up by the names "ColumnName", "ListValues" and "Example". ListValues
+        /// must stay second, because the value-changed handler checks for column index 1.
+        /// </summary>
+        private DataGridViewTextBoxColumn ColumnName;
+        private DataGridViewTextBoxColumn ListValues;
+        private DataGridViewComboBoxColumn Example;
 
 
-                if (!string.IsNullOrEmpty(listValues))
-                    simpleValidationListInfo.Add(columnName, listValues);
-
-            }
-
-            errorMessage = gridErrors.Count > 0 ? string.Join(Environment.NewLine, gridErrors) : string.Empty;
-
-            return gridErrors.Count == 0;
-        }
-
-        private void gridViewSimpleListSettings_CellValueChanged(object sender, DataGridViewCellEventArgs e)
-        {
-            if (gridViewSimpleListSettings.CurrentCell != null)
-            {
-                //If cell has changed to Simple List values , create dropdown list for Example column
-                if (e.ColumnIndex == 1)
-                {
-                    var listValues = gridViewSimpleListSettings.Rows[e.RowIndex].Cells["ListValues"].Value?.ToString();
-
-                    var cell = new DataGridViewComboBoxCell();
-
-                    listValues = InternalExtendedProperties.SimpleValidationList.ListSeparator + listValues;
-                    cell.DataSource = listValues.Split((InternalExtendedProperties.SimpleValidationList.ListSeparator).ToCharArray());
-
-                    gridViewSimpleListSettings["Example", e.RowIndex] = cell;
-                }
-            }
-        }
     }
 }
