@@ -40,11 +40,11 @@ namespace SyreRo.Forms.TableProperties
             DataTypeNamesByColumnName = SchemaInfo.Headers.ToDictionary(x => x, x => SchemaInfo.DataTypesName[SchemaInfo.Headers.IndexOf(x)]);
 
             // Check permissions
-            bool crudextendedproperties = SchemaInfo.HasTablePermission(Permissions.Internal.CanCrudExtendedProperties);
+            bool canCrudExtendedProperties = SchemaInfo.HasTablePermission(Permissions.Internal.CanCrudExtendedProperties);
             // Without the extended property permission the grid and Save stay read-only, but the
             // rows are still loaded for viewing.
-            gridViewReferenceDisplaySettings.Enabled = crudextendedproperties;
-            btnSave.Enabled = crudextendedproperties;
+            gridViewReferenceDisplaySettings.Enabled = canCrudExtendedProperties;
+            btnSave.Enabled = canCrudExtendedProperties;
 
             ITableDataProvider tableDataProvider = null;
             try
@@ -322,11 +322,11 @@ namespace SyreRo.Forms.TableProperties
 
         private bool FillExampleComboBox(int rowIndex, string referenceTableName, string referenceColumnName, string displayColumnName)
         {
-            ITableDataProvider tableDatAccess = null;
+            ITableDataProvider tableDataProvider = null;
             try
             {
-                tableDatAccess = ProviderInstanceCreator.CreateTableDataProvider(Connection, Database, false);
-                var dt = tableDatAccess.GetDistinctColumnValues(referenceTableName, referenceColumnName, null, null, displayColumnName, true);
+                tableDataProvider = ProviderInstanceCreator.CreateTableDataProvider(Connection, Database, false);
+                var dt = tableDataProvider.GetDistinctColumnValues(referenceTableName, referenceColumnName, null, null, displayColumnName, true);
                 var example = dt.ToStringList(referenceColumnName, includeNullValues: false, prependEmpty: true, sorted: false, displayColumnName: displayColumnName);
                 var foreignKeyColumnNameCell = new DataGridViewComboBoxCell
                 {
@@ -345,7 +345,7 @@ namespace SyreRo.Forms.TableProperties
             }
             finally
             {
-                tableDatAccess?.Dispose();
+                tableDataProvider?.Dispose();
             }
         }
 

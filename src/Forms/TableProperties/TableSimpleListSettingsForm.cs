@@ -84,16 +84,16 @@ namespace SyreRo.Forms.TableProperties
                 MessageBox.Show(errorMessage, "Invalid Simple List Settings", MessageBoxButtons.OK, MessageBoxIcon.Error);
             else
             {
-                IExtendedPropertyProvider dmaProxy = null;
+                IExtendedPropertyProvider extendedPropertyProvider = null;
                 try
                 {
-                    dmaProxy = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
+                    extendedPropertyProvider = ProviderInstanceCreator.CreateExtendedPropertyProvider(Connection, Database);
 
                     var allSimpleValidationHeader = SchemaInfo.GetSimpleValidationListHeaders();
                     var toRemoveHeaders = allSimpleValidationHeader.Except(simpleValidationListInfo.Keys);
                     foreach (var header in toRemoveHeaders)
                     {
-                        dmaProxy.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, 
+                        extendedPropertyProvider.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, 
                             header, InternalExtendedProperties.SimpleValidationList.Name, string.Empty, true);
                     }
 
@@ -102,13 +102,13 @@ namespace SyreRo.Forms.TableProperties
                         //Adding new simple lists
                         if (!allSimpleValidationHeader.Contains(header))
                         {
-                            dmaProxy.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, 
+                            extendedPropertyProvider.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, 
                                 header, InternalExtendedProperties.SimpleValidationList.Name, simpleValidationListInfo[header], false);
                             continue;
                         }
                         //Updating existing 
                         if (simpleValidationListInfo[header] != SchemaInfo.GetSimpleValidationListString(header))
-                            dmaProxy.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, 
+                            extendedPropertyProvider.CrudExtendedProperty(SchemaInfo.SchemaName, SchemaInfo.TableName, SchemaInfo.ObjectType, 
                                 header, InternalExtendedProperties.SimpleValidationList.Name, simpleValidationListInfo[header], true);
                     }
                 }
@@ -120,7 +120,7 @@ namespace SyreRo.Forms.TableProperties
                 }
                 finally
                 {
-                    dmaProxy?.Dispose();
+                    extendedPropertyProvider?.Dispose();
                 }
                 DialogResult = DialogResult.OK;
             }
