@@ -479,7 +479,7 @@ namespace SyreRo.Forms
                 }
             }
 
-            ConcurrentDictionary<string, List<string>> concurrentTmp = new ConcurrentDictionary<string, List<string>>();
+            ConcurrentDictionary<string, List<string>> concurrentTableListTmp = new ConcurrentDictionary<string, List<string>>();
             ConcurrentDictionary<string, string> concurrentColorTmp = new ConcurrentDictionary<string, string>();
             ConcurrentDictionary<string, Dictionary<string, string>> concurrentDisplayNameTmp =
                 new ConcurrentDictionary<string, Dictionary<string, string>>();
@@ -500,9 +500,9 @@ namespace SyreRo.Forms
                 {
                     tableDataProvider =
                         ProviderInstanceCreator.CreateTableDataProvider(cacheEntry.Connection, database, true);
-                    List<string> resultTmp = tableDataProvider.GetTableList(out Dictionary<string, string> objectType);
+                    List<string> tableList = tableDataProvider.GetTableList(out Dictionary<string, string> objectType);
                     tableDataProvider.Dispose();
-                    concurrentTmp.TryAdd(database, resultTmp);
+                    concurrentTableListTmp.TryAdd(database, tableList);
                     concurrentObjectTypeTmp.TryAdd(database, objectType);
 
                     extendedPropertyProvider =
@@ -527,7 +527,7 @@ namespace SyreRo.Forms
             if (exceptions.Count > 0)
             {
                 // Error out if none of the databases was returned.
-                if (concurrentTmp.Count == 0)
+                if (concurrentTableListTmp.Count == 0)
                 {
                     MessageBox.Show(string.Join(Environment.NewLine + Environment.NewLine, exceptions.Select(x => x.Message)),
                         "Unable to connect to the database(s).",
@@ -543,7 +543,7 @@ namespace SyreRo.Forms
             }
 
             // Sort dictionaries
-            var sortedDictionary = concurrentTmp.ToDictionary(kv => kv.Key, kv => kv.Value)
+            var sortedDictionary = concurrentTableListTmp.ToDictionary(kv => kv.Key, kv => kv.Value)
                 .OrderBy(kv => kv.Key);
             // Rebuilt in database name order using the default string comparison.
             // AddDatabaseTableNodes creates database nodes in the order it walks this dictionary.
@@ -632,20 +632,20 @@ namespace SyreRo.Forms
                     serverNode.Nodes[databaseName].Nodes.Clear();
                 }
 
-                foreach (var obj in orderByDisplayName)
+                foreach (var table in orderByDisplayName)
                 {
                     // Hidden tables are skipped unless ShowHiddenTables is on. The filter is a
                     // case-insensitive substring match on either the source name or the display
                     // name, so "ord" matches both "Orders" and a display name "Customer orders".
-                    if (!ApplicationConfig.ShowHiddenTables && obj.IsHidden) continue;
+                    if (!ApplicationConfig.ShowHiddenTables && table.IsHidden) continue;
 
                     // Apply filter
                     if (!string.IsNullOrEmpty(filter) &&
-                        !obj.TableName.ToLowerInvariant().Contains(filter.ToLowerInvariant()) &&
-                        !obj.TableDisplayName.ToLowerInvariant().Contains(filter.ToLowerInvariant())) continue;
+                        !table.TableName.ToLowerInvariant().Contains(filter.ToLowerInvariant()) &&
+                        !table.TableDisplayName.ToLowerInvariant().Contains(filter.ToLowerInvariant())) continue;
 
                     AddTableNode(serverNode.Nodes[databaseName], databaseVersionDictionary[databaseName], 
-                        obj.TableName, obj.TableDisplayName, obj.ObjectType);
+                        table.TableName, table.TableDisplayName, table.ObjectType);
                 }
 
                 if (serverNode.Nodes[databaseName].GetNodeCount(true) == 0)
@@ -932,10 +932,10 @@ namespace SyreRo.Forms
                     serverNode.Nodes[databaseName].Nodes.Clear();
                 }
 
-                foreach (var obj in orderByDisplayName)
+                foreach (var table in orderByDisplayName)
                 {
                     AddTableNode(serverNode.Nodes[databaseName], databaseVersionDictionary[databaseName],
-                        obj.TableName, obj.TableDisplayName, obj.ObjectType);
+                        table.TableName, table.TableDisplayName, table.ObjectType);
                 }
 
                 if (serverNode.Nodes[databaseName].GetNodeCount(true) == 0)
@@ -1031,11 +1031,11 @@ namespace SyreRo.Forms
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
 
                 // Get the hidden period columns of the temporal table
-                ITableDataProvider databaseObjectHelper =
+                ITableDataProvider tableDataProvider =
                     ProviderInstanceCreator.CreateTableDataProvider(mdmConnection, databaseName, false);
 
-                List<string> hiddenTemporalColumns = databaseObjectHelper.GetHiddenTemporalColumnsFor(tableName);
-                databaseObjectHelper.Dispose();
+                List<string> hiddenTemporalColumns = tableDataProvider.GetHiddenTemporalColumnsFor(tableName);
+                tableDataProvider.Dispose();
                 // Exactly two hidden period columns are expected, the start column first and the
                 // end column second. Any other count aborts with a message.
                 if (hiddenTemporalColumns.Count != 2)
