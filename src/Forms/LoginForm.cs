@@ -417,11 +417,10 @@ namespace SyreRo.Forms
         private MdmConnection GetConnectionFromComboBox()
         {
             var serverType = cmbServerType.SelectedItem?.ToString();
-            var connectionName = GetConnectionsByServerType(serverType);
+            var connections = GetConnectionsByServerType(serverType);
             // This only works because cmbServer was filled from the same filtered, ordered list. A
             // SelectedIndex of -1, for typed text, gives null here.
-            var connection = connectionName.ElementAtOrDefault(cmbServer.SelectedIndex);
-            return connection;
+            return connections.ElementAtOrDefault(cmbServer.SelectedIndex);
         }
 
         private List<string> GetDatabaseNamesFromSelection(string databaseName)

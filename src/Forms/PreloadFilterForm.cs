@@ -321,11 +321,9 @@ namespace SyreRo.Forms
 
             // "is blank" and "is not blank" bind no value. Their default pair has a null key, and
             // GetWhereClauseInfoFromGrid leaves such a pair out of the parameter dictionary.
-            var kvp = whereClauseParameterValue == null
+            whereClauseParameter = whereClauseParameterValue == null
                 ? default(KeyValuePair<string, object>)
                 : new KeyValuePair<string, object>($"@param{filterOrder}", whereClauseParameterValue);
-
-            whereClauseParameter = kvp;
 
             return true;
         }

@@ -92,7 +92,6 @@ namespace SyreRo.Forms.TableProperties
                 tbTableDisplayName.Text = TableDisplayName;
                 foreach (string column in SchemaInfo.Headers)
                 {
-                    string columnName = column;
                     string columnDisplayName = ColumnDisplayNameByColumnName.ContainsKey(column) ? ColumnDisplayNameByColumnName[column] : string.Empty;
                     string description = DescriptionsByColumnName.ContainsKey(column) ? DescriptionsByColumnName[column] : string.Empty;
                     string headerColor = HeaderColorsByColumnName.ContainsKey(column) ? HeaderColorsByColumnName[column] : string.Empty;
@@ -100,7 +99,7 @@ namespace SyreRo.Forms.TableProperties
 
                     // Values are passed in grid column order: name, display name, hidden, tooltip,
                     // colour.
-                    int rowIndex = gridViewColumnDisplaySettings.Rows.Add(columnName, columnDisplayName, isHidden, description, headerColor);
+                    int rowIndex = gridViewColumnDisplaySettings.Rows.Add(column, columnDisplayName, isHidden, description, headerColor);
 
                     // Only a stored colour sets the background; the foreground is set to white for
                     // every row.
