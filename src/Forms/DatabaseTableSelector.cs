@@ -610,7 +610,7 @@ namespace SyreRo.Forms
                             : tableName,
                         ObjectType = objectTypes.ContainsKey(tableName)
                             ? objectTypes[tableName]
-                            : "table",
+                            : InternalObjectTypes.Table,
                         IsHidden = hiddenTables.Contains(tableName)
                     })
                     .OrderBy(x => x.TableDisplayName);
@@ -724,7 +724,7 @@ namespace SyreRo.Forms
                 }
 
                 // Set object type to table when loading the table
-                objectType = "table";
+                objectType = InternalObjectTypes.Table;
             }
 
             // The Tag carries the possibly replaced object type. Double click, the context menus,
@@ -915,7 +915,7 @@ namespace SyreRo.Forms
                         TableDisplayName = x.DisplayName,
                         ObjectType = objectTypes.ContainsKey(x.TableName)
                             ? objectTypes[x.TableName]
-                            : "table",
+                            : InternalObjectTypes.Table,
                     })
                     .OrderBy(x => x.TableDisplayName);
 
@@ -1000,7 +1000,7 @@ namespace SyreRo.Forms
 
             string objectType = objectTypes.ContainsKey(myFavoriteTableInfo.TableName)
                 ? objectTypes[myFavoriteTableInfo.TableName]
-                : "table";
+                : InternalObjectTypes.Table;
 
             TreeNode tableNode = AddTableNode(serverNode.Nodes[myFavoriteTableInfo.DatabaseName], 
                 databaseVersion, myFavoriteTableInfo.TableName, myFavoriteTableInfo.DisplayName, objectType);
@@ -1092,13 +1092,13 @@ namespace SyreRo.Forms
                 // back to the cloud icon.
                 switch (ApplicationState.AvailableConnections[serverKey].ServerConnectionType)
                 {
-                    case "Databricks":
+                    case ServerType.Databricks:
                         return "server_databricks";
-                    case "PostgreSQL":
+                    case ServerType.PostgreSQL:
                         return "server_postgres";
-                    case "SAP (Datasphere / HANA)":
+                    case ServerType.SAP:
                         return "server_sap";
-                    case "SQL Server":
+                    case ServerType.SQLServer:
                         return isCloudServer ? "server_cloud" : "server_local";
                     default:
                         return "server_cloud";
@@ -1113,7 +1113,7 @@ namespace SyreRo.Forms
             if (isAzureSynapse) return "database_azuresynapse";
             
             if (ApplicationState.AvailableConnections.ContainsKey(serverKey) && 
-                ApplicationState.AvailableConnections[serverKey].ServerConnectionType == "Databricks") return "database_databricks";
+                ApplicationState.AvailableConnections[serverKey].ServerConnectionType == ServerType.Databricks) return "database_databricks";
             
             return "database";
         }

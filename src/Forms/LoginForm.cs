@@ -75,7 +75,7 @@ namespace SyreRo.Forms
                     }
 
                     // SAP HANA via SAP HANA driver
-                    if (connection.ServerConnectionType == "SAP (Datasphere / HANA)" &&
+                    if (connection.ServerConnectionType == ServerType.SAP &&
                         !SHC.IsSapHanaClientInstalled())
                     {
                         if (MessageBox.Show(DialogMessages.InstallSapHanaClientDriver, @"SAP Hana Client Driver",
@@ -159,7 +159,7 @@ namespace SyreRo.Forms
             // With no saved connections, SQL Server is preselected. On a drop-down list, setting
             // Text selects the item and fires cmbServerType_SelectedIndexChanged.
             if (ApplicationState.AvailableConnections.Count == 0)
-                cmbServerType.Text = @"SQL Server";
+                cmbServerType.Text = ServerType.SQLServer;
             var selectedServerType = AuthenticationType.GetServerType(ConnectionSettings.SelectedAuthenticationType);
             if (ServerTypes.Contains(selectedServerType))
             {
@@ -180,7 +180,7 @@ namespace SyreRo.Forms
             }
             else
             {
-                cmbServerType.Text = @"SQL Server";
+                cmbServerType.Text = ServerType.SQLServer;
             }
 
             if (IsInRemoveConnectionMode)

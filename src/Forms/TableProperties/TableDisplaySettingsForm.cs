@@ -72,8 +72,8 @@ namespace SyreRo.Forms.TableProperties
 
             // On a Databricks server the table display name is never editable, even with
             // permission; the column grid follows the permission alone.
-            lblTableDisplayName.Enabled = serverType != "Databricks";
-            tbTableDisplayName.Enabled = hasCrudExtendedPropertiesPermission && serverType != "Databricks";
+            lblTableDisplayName.Enabled = serverType != ServerType.Databricks;
+            tbTableDisplayName.Enabled = hasCrudExtendedPropertiesPermission && serverType != ServerType.Databricks;
             gridViewColumnDisplaySettings.Enabled = hasCrudExtendedPropertiesPermission;
             btnSave.Enabled = hasCrudExtendedPropertiesPermission;
 
