@@ -308,8 +308,8 @@ namespace SyreRo.Forms
 
             switch (filterAction)
             {
-                case "is blank":
-                case "is not blank":
+                case WhereClauseOperator.IsNull:
+                case WhereClauseOperator.IsNotNull:
                     whereClause = $"{MdmProviderBase.ParseColumn(Connection, columnName)} {WhereClauseOperator.GetOperator(filterAction)}";
                     break;
                 default:
@@ -339,8 +339,8 @@ namespace SyreRo.Forms
                 case null:
                     whereClauseParameterValue = null;
                     return false;
-                case "is blank":
-                case "is not blank":
+                case WhereClauseOperator.IsNull:
+                case WhereClauseOperator.IsNotNull:
                     whereClauseParameterValue = null;
                     return true;
             }
@@ -441,8 +441,8 @@ namespace SyreRo.Forms
 
                     switch (filterAction)
                     {
-                        case "contains":
-                        case "does not contain":
+                        case WhereClauseOperator.IsLike:
+                        case WhereClauseOperator.IsNotLike:
                             // An empty value is invalid for the LIKE operators. The other string
                             // operators accept it, and null is compared as an empty string.
                             filterCriteriaString = !string.IsNullOrEmpty(filterCriteria);
@@ -450,7 +450,7 @@ namespace SyreRo.Forms
                             // cannot open a LIKE character class. "a[1]" becomes "%a_1_%".
                             whereClauseParameterValue = filterCriteriaString ? $"%{filterCriteria.Replace("[", "_").Replace("]", "_")}%" : null;
                             break;
-                        case "starts with":
+                        case WhereClauseOperator.StartsWith:
                             filterCriteriaString = !string.IsNullOrEmpty(filterCriteria);
                             whereClauseParameterValue = filterCriteriaString ? $"{filterCriteria.Replace("[", "_").Replace("]", "_")}%" : null;
                             break;

@@ -168,8 +168,8 @@ namespace SyreRo.Forms.TableProperties {
         /// </summary>
         private bool IsValidFilterCriteria(string columnName, string filterAction, string filterCriteria, out object filterValue) {
             switch (filterAction) {
-                case "is blank":
-                case "is not blank":
+                case FilterOperator.IsNull:
+                case FilterOperator.IsNotNull:
                     filterValue = null;
                     return true;
                 case null:
@@ -222,15 +222,15 @@ namespace SyreRo.Forms.TableProperties {
                 case "String":
                     isValid = true;
                     switch (filterAction) {
-                        case "begins with":
+                        case FilterOperator.BeginsWith:
                             isValid = ! string.IsNullOrEmpty(filterCriteria);
                             filterValue = isValid ? $"{filterCriteria}%" : null;
                             break;
-                        case "ends with":
+                        case FilterOperator.EndsWith:
                             isValid = ! string.IsNullOrEmpty(filterCriteria);
                             filterValue = isValid ? $"%{filterCriteria}" : null;
                             break;
-                        case "contains":
+                        case FilterOperator.Contains:
                             isValid = ! string.IsNullOrEmpty(filterCriteria);
                             filterValue = isValid ? $"%{filterCriteria}%" : null;
                             break;
@@ -373,11 +373,11 @@ namespace SyreRo.Forms.TableProperties {
         private bool GetFilterActionCriteria(string filterValue, out string filterAction, out string filterCriteria) {
             // Blank actions need an exact match with their operator text. Anything without a
             // recognised prefix or "%" loads as "is equal to".
-            filterAction = filterValue == FilterOperator.GetOperator("is blank") ? "is blank" : filterValue == FilterOperator.GetOperator("is not blank") ? "is not blank"
-                : filterValue.StartsWith("<>") ? "is not equal to" : filterValue.StartsWith("%") && filterValue.EndsWith("%") ? "contains"
-                : filterValue.StartsWith("%") ? "ends with" : filterValue.EndsWith("%") ? "begins with" : filterValue.StartsWith(">=") ? "is greater than or equal to"
-                : filterValue.StartsWith("<=") ? "is less than or equal to" : filterValue.StartsWith(">") ? "is greater than" : filterValue.StartsWith("<") ? "is less than"
-                : "is equal to";
+            filterAction = filterValue == FilterOperator.GetOperator(FilterOperator.IsNull) ? FilterOperator.IsNull : filterValue == FilterOperator.GetOperator(FilterOperator.IsNotNull) ? FilterOperator.IsNotNull
+                : filterValue.StartsWith("<>") ? FilterOperator.IsNotEqualTo : filterValue.StartsWith("%") && filterValue.EndsWith("%") ? FilterOperator.Contains
+                : filterValue.StartsWith("%") ? FilterOperator.EndsWith : filterValue.EndsWith("%") ? FilterOperator.BeginsWith : filterValue.StartsWith(">=") ? FilterOperator.IsGreaterThanOrEqualTo
+                : filterValue.StartsWith("<=") ? FilterOperator.IsLessThanOrEqualTo : filterValue.StartsWith(">") ? FilterOperator.IsGreaterThan : filterValue.StartsWith("<") ? FilterOperator.IsLessThan
+                : FilterOperator.IsEqualTo;
             // Every occurrence of these markers is removed, not only the leading one. Blank
             // actions get an empty criteria.
             filterCriteria = ! FilterOperator.NullableOperatorNames.Contains(filterAction) ? filterValue.Replace("<>", string.Empty).Replace("%", string.Empty)
