@@ -740,7 +740,7 @@ namespace SyreRo.Forms
 
         private void tvColumns_DragDrop(object sender, DragEventArgs e)
         {
-            System.Drawing.Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
+            Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
             TreeNode destinationNode = tvColumns.GetNodeAt(point);
             TreeNode nodeToMove = (TreeNode)e.Data.GetData(typeof(TreeNode));
             // The index is read before Remove, so a node dragged down lands after its target and
@@ -756,7 +756,7 @@ namespace SyreRo.Forms
 
         private void tvColumns_DragEnter(object sender, DragEventArgs e)
         {
-            System.Drawing.Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
+            Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
 
             // A drag that enters over a PK node gets no drop effect; over empty space it may drop
             // at the end.
@@ -766,7 +766,7 @@ namespace SyreRo.Forms
 
         private void tvColumns_DragOver(object sender, DragEventArgs e)
         {
-            System.Drawing.Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
+            Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
             tvColumns.SelectedNode = tvColumns.GetNodeAt(point);
         }
 
