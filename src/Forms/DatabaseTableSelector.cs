@@ -886,7 +886,7 @@ namespace SyreRo.Forms
             IEnumerable<MyFavoriteTableInfo> myFavorites = ApplicationConfig.GetMyFavoriteTables(cacheEntry.Connection.DataSource, databaseNames);
 
             // Group favorites by database name
-            var sortedDictionary = myFavorites
+            var myFavoritesByDatabase = myFavorites
                 .GroupBy(x => x.DatabaseName)
                 .ToDictionary(x => x.Key, y => y.Select(x => x));
 
@@ -894,7 +894,7 @@ namespace SyreRo.Forms
             Dictionary<string, Dictionary<string, string>> objectTypeDictionary = cacheEntry.ObjectTypeDictionary;
             Dictionary<string, DatabaseVersion> databaseVersionDictionary = cacheEntry.DatabaseVersionDictionary;
 
-            foreach (KeyValuePair<string, IEnumerable<MyFavoriteTableInfo>> keyValuePair in sortedDictionary)
+            foreach (KeyValuePair<string, IEnumerable<MyFavoriteTableInfo>> keyValuePair in myFavoritesByDatabase)
             {
                 string databaseName = keyValuePair.Key;
 
