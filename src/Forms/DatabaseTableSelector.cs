@@ -479,7 +479,7 @@ namespace SyreRo.Forms
                 }
             }
 
-            ConcurrentDictionary<string, List<string>> concurrentTmp = new ConcurrentDictionary<string, List<string>>();
+            ConcurrentDictionary<string, List<string>> concurrentTableListTmp = new ConcurrentDictionary<string, List<string>>();
             ConcurrentDictionary<string, string> concurrentColorTmp = new ConcurrentDictionary<string, string>();
             ConcurrentDictionary<string, Dictionary<string, string>> concurrentDisplayNameTmp =
                 new ConcurrentDictionary<string, Dictionary<string, string>>();
@@ -500,9 +500,9 @@ namespace SyreRo.Forms
                 {
                     tableDataProvider =
                         ProviderInstanceCreator.CreateTableDataProvider(cacheEntry.Connection, database, true);
-                    List<string> resultTmp = tableDataProvider.GetTableList(out Dictionary<string, string> objectType);
+                    List<string> tableList = tableDataProvider.GetTableList(out Dictionary<string, string> objectType);
                     tableDataProvider.Dispose();
-                    concurrentTmp.TryAdd(database, resultTmp);
+                    concurrentTableListTmp.TryAdd(database, tableList);
                     concurrentObjectTypeTmp.TryAdd(database, objectType);
 
                     extendedPropertyProvider =
@@ -527,7 +527,7 @@ namespace SyreRo.Forms
             if (exceptions.Count > 0)
             {
                 // Error out if none of the databases was returned.
-                if (concurrentTmp.Count == 0)
+                if (concurrentTableListTmp.Count == 0)
                 {
                     MessageBox.Show(string.Join(Environment.NewLine + Environment.NewLine, exceptions.Select(x => x.Message)),
                         "Unable to connect to the database(s).",
@@ -543,7 +543,7 @@ namespace SyreRo.Forms
             }
 
             // Sort dictionaries
-            var sortedDictionary = concurrentTmp.ToDictionary(kv => kv.Key, kv => kv.Value)
+            var sortedDictionary = concurrentTableListTmp.ToDictionary(kv => kv.Key, kv => kv.Value)
                 .OrderBy(kv => kv.Key);
             // Rebuilt in database name order using the default string comparison.
             // AddDatabaseTableNodes creates database nodes in the order it walks this dictionary.
@@ -610,7 +610,7 @@ namespace SyreRo.Forms
                             : tableName,
                         ObjectType = objectTypes.ContainsKey(tableName)
                             ? objectTypes[tableName]
-                            : "table",
+                            : InternalObjectTypes.Table,
                         IsHidden = hiddenTables.Contains(tableName)
                     })
                     .OrderBy(x => x.TableDisplayName);
@@ -632,20 +632,20 @@ namespace SyreRo.Forms
                     serverNode.Nodes[databaseName].Nodes.Clear();
                 }
 
-                foreach (var obj in orderByDisplayName)
+                foreach (var table in orderByDisplayName)
                 {
                     // Hidden tables are skipped unless ShowHiddenTables is on. The filter is a
                     // case-insensitive substring match on either the source name or the display
                     // name, so "ord" matches both "Orders" and a display name "Customer orders".
-                    if (!ApplicationConfig.ShowHiddenTables && obj.IsHidden) continue;
+                    if (!ApplicationConfig.ShowHiddenTables && table.IsHidden) continue;
 
                     // Apply filter
                     if (!string.IsNullOrEmpty(filter) &&
-                        !obj.TableName.ToLowerInvariant().Contains(filter.ToLowerInvariant()) &&
-                        !obj.TableDisplayName.ToLowerInvariant().Contains(filter.ToLowerInvariant())) continue;
+                        !table.TableName.ToLowerInvariant().Contains(filter.ToLowerInvariant()) &&
+                        !table.TableDisplayName.ToLowerInvariant().Contains(filter.ToLowerInvariant())) continue;
 
                     AddTableNode(serverNode.Nodes[databaseName], databaseVersionDictionary[databaseName], 
-                        obj.TableName, obj.TableDisplayName, obj.ObjectType);
+                        table.TableName, table.TableDisplayName, table.ObjectType);
                 }
 
                 if (serverNode.Nodes[databaseName].GetNodeCount(true) == 0)
@@ -724,7 +724,7 @@ namespace SyreRo.Forms
                 }
 
                 // Set object type to table when loading the table
-                objectType = "table";
+                objectType = InternalObjectTypes.Table;
             }
 
             // The Tag carries the possibly replaced object type. Double click, the context menus,
@@ -886,7 +886,7 @@ namespace SyreRo.Forms
             IEnumerable<MyFavoriteTableInfo> myFavorites = ApplicationConfig.GetMyFavoriteTables(cacheEntry.Connection.DataSource, databaseNames);
 
             // Group favorites by database name
-            var sortedDictionary = myFavorites
+            var myFavoritesByDatabase = myFavorites
                 .GroupBy(x => x.DatabaseName)
                 .ToDictionary(x => x.Key, y => y.Select(x => x));
 
@@ -894,7 +894,7 @@ namespace SyreRo.Forms
             Dictionary<string, Dictionary<string, string>> objectTypeDictionary = cacheEntry.ObjectTypeDictionary;
             Dictionary<string, DatabaseVersion> databaseVersionDictionary = cacheEntry.DatabaseVersionDictionary;
 
-            foreach (KeyValuePair<string, IEnumerable<MyFavoriteTableInfo>> keyValuePair in sortedDictionary)
+            foreach (KeyValuePair<string, IEnumerable<MyFavoriteTableInfo>> keyValuePair in myFavoritesByDatabase)
             {
                 string databaseName = keyValuePair.Key;
 
@@ -915,7 +915,7 @@ namespace SyreRo.Forms
                         TableDisplayName = x.DisplayName,
                         ObjectType = objectTypes.ContainsKey(x.TableName)
                             ? objectTypes[x.TableName]
-                            : "table",
+                            : InternalObjectTypes.Table,
                     })
                     .OrderBy(x => x.TableDisplayName);
 
@@ -932,10 +932,10 @@ namespace SyreRo.Forms
                     serverNode.Nodes[databaseName].Nodes.Clear();
                 }
 
-                foreach (var obj in orderByDisplayName)
+                foreach (var table in orderByDisplayName)
                 {
                     AddTableNode(serverNode.Nodes[databaseName], databaseVersionDictionary[databaseName],
-                        obj.TableName, obj.TableDisplayName, obj.ObjectType);
+                        table.TableName, table.TableDisplayName, table.ObjectType);
                 }
 
                 if (serverNode.Nodes[databaseName].GetNodeCount(true) == 0)
@@ -1000,7 +1000,7 @@ namespace SyreRo.Forms
 
             string objectType = objectTypes.ContainsKey(myFavoriteTableInfo.TableName)
                 ? objectTypes[myFavoriteTableInfo.TableName]
-                : "table";
+                : InternalObjectTypes.Table;
 
             TreeNode tableNode = AddTableNode(serverNode.Nodes[myFavoriteTableInfo.DatabaseName], 
                 databaseVersion, myFavoriteTableInfo.TableName, myFavoriteTableInfo.DisplayName, objectType);
@@ -1031,11 +1031,11 @@ namespace SyreRo.Forms
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
 
                 // Get the hidden period columns of the temporal table
-                ITableDataProvider databaseObjectHelper =
+                ITableDataProvider tableDataProvider =
                     ProviderInstanceCreator.CreateTableDataProvider(mdmConnection, databaseName, false);
 
-                List<string> hiddenTemporalColumns = databaseObjectHelper.GetHiddenTemporalColumnsFor(tableName);
-                databaseObjectHelper.Dispose();
+                List<string> hiddenTemporalColumns = tableDataProvider.GetHiddenTemporalColumnsFor(tableName);
+                tableDataProvider.Dispose();
                 // Exactly two hidden period columns are expected, the start column first and the
                 // end column second. Any other count aborts with a message.
                 if (hiddenTemporalColumns.Count != 2)
@@ -1092,13 +1092,13 @@ namespace SyreRo.Forms
                 // back to the cloud icon.
                 switch (ApplicationState.AvailableConnections[serverKey].ServerConnectionType)
                 {
-                    case "Databricks":
+                    case ServerType.Databricks:
                         return "server_databricks";
-                    case "PostgreSQL":
+                    case ServerType.PostgreSQL:
                         return "server_postgres";
-                    case "SAP (Datasphere / HANA)":
+                    case ServerType.SAP:
                         return "server_sap";
-                    case "SQL Server":
+                    case ServerType.SQLServer:
                         return isCloudServer ? "server_cloud" : "server_local";
                     default:
                         return "server_cloud";
@@ -1113,7 +1113,7 @@ namespace SyreRo.Forms
             if (isAzureSynapse) return "database_azuresynapse";
             
             if (ApplicationState.AvailableConnections.ContainsKey(serverKey) && 
-                ApplicationState.AvailableConnections[serverKey].ServerConnectionType == "Databricks") return "database_databricks";
+                ApplicationState.AvailableConnections[serverKey].ServerConnectionType == ServerType.Databricks) return "database_databricks";
             
             return "database";
         }

@@ -75,7 +75,7 @@ namespace SyreRo.Forms
                     }
 
                     // SAP HANA via SAP HANA driver
-                    if (connection.ServerConnectionType == "SAP (Datasphere / HANA)" &&
+                    if (connection.ServerConnectionType == ServerType.SAP &&
                         !SHC.IsSapHanaClientInstalled())
                     {
                         if (MessageBox.Show(DialogMessages.InstallSapHanaClientDriver, @"SAP Hana Client Driver",
@@ -159,7 +159,7 @@ namespace SyreRo.Forms
             // With no saved connections, SQL Server is preselected. On a drop-down list, setting
             // Text selects the item and fires cmbServerType_SelectedIndexChanged.
             if (ApplicationState.AvailableConnections.Count == 0)
-                cmbServerType.Text = @"SQL Server";
+                cmbServerType.Text = ServerType.SQLServer;
             var selectedServerType = AuthenticationType.GetServerType(ConnectionSettings.SelectedAuthenticationType);
             if (ServerTypes.Contains(selectedServerType))
             {
@@ -180,7 +180,7 @@ namespace SyreRo.Forms
             }
             else
             {
-                cmbServerType.Text = @"SQL Server";
+                cmbServerType.Text = ServerType.SQLServer;
             }
 
             if (IsInRemoveConnectionMode)
@@ -417,11 +417,10 @@ namespace SyreRo.Forms
         private MdmConnection GetConnectionFromComboBox()
         {
             var serverType = cmbServerType.SelectedItem?.ToString();
-            var connectionName = GetConnectionsByServerType(serverType);
+            var connections = GetConnectionsByServerType(serverType);
             // This only works because cmbServer was filled from the same filtered, ordered list. A
             // SelectedIndex of -1, for typed text, gives null here.
-            var connection = connectionName.ElementAtOrDefault(cmbServer.SelectedIndex);
-            return connection;
+            return connections.ElementAtOrDefault(cmbServer.SelectedIndex);
         }
 
         private List<string> GetDatabaseNamesFromSelection(string databaseName)

@@ -308,8 +308,8 @@ namespace SyreRo.Forms
 
             switch (filterAction)
             {
-                case "is blank":
-                case "is not blank":
+                case WhereClauseOperator.IsNull:
+                case WhereClauseOperator.IsNotNull:
                     whereClause = $"{MdmProviderBase.ParseColumn(Connection, columnName)} {WhereClauseOperator.GetOperator(filterAction)}";
                     break;
                 default:
@@ -321,11 +321,9 @@ namespace SyreRo.Forms
 
             // "is blank" and "is not blank" bind no value. Their default pair has a null key, and
             // GetWhereClauseInfoFromGrid leaves such a pair out of the parameter dictionary.
-            var kvp = whereClauseParameterValue == null
+            whereClauseParameter = whereClauseParameterValue == null
                 ? default(KeyValuePair<string, object>)
                 : new KeyValuePair<string, object>($"@param{filterOrder}", whereClauseParameterValue);
-
-            whereClauseParameter = kvp;
 
             return true;
         }
@@ -341,8 +339,8 @@ namespace SyreRo.Forms
                 case null:
                     whereClauseParameterValue = null;
                     return false;
-                case "is blank":
-                case "is not blank":
+                case WhereClauseOperator.IsNull:
+                case WhereClauseOperator.IsNotNull:
                     whereClauseParameterValue = null;
                     return true;
             }
@@ -443,8 +441,8 @@ namespace SyreRo.Forms
 
                     switch (filterAction)
                     {
-                        case "contains":
-                        case "does not contain":
+                        case WhereClauseOperator.IsLike:
+                        case WhereClauseOperator.IsNotLike:
                             // An empty value is invalid for the LIKE operators. The other string
                             // operators accept it, and null is compared as an empty string.
                             filterCriteriaString = !string.IsNullOrEmpty(filterCriteria);
@@ -452,7 +450,7 @@ namespace SyreRo.Forms
                             // cannot open a LIKE character class. "a[1]" becomes "%a_1_%".
                             whereClauseParameterValue = filterCriteriaString ? $"%{filterCriteria.Replace("[", "_").Replace("]", "_")}%" : null;
                             break;
-                        case "starts with":
+                        case WhereClauseOperator.StartsWith:
                             filterCriteriaString = !string.IsNullOrEmpty(filterCriteria);
                             whereClauseParameterValue = filterCriteriaString ? $"{filterCriteria.Replace("[", "_").Replace("]", "_")}%" : null;
                             break;
@@ -742,7 +740,7 @@ namespace SyreRo.Forms
 
         private void tvColumns_DragDrop(object sender, DragEventArgs e)
         {
-            System.Drawing.Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
+            Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
             TreeNode destinationNode = tvColumns.GetNodeAt(point);
             TreeNode nodeToMove = (TreeNode)e.Data.GetData(typeof(TreeNode));
             // The index is read before Remove, so a node dragged down lands after its target and
@@ -758,7 +756,7 @@ namespace SyreRo.Forms
 
         private void tvColumns_DragEnter(object sender, DragEventArgs e)
         {
-            System.Drawing.Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
+            Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
 
             // A drag that enters over a PK node gets no drop effect; over empty space it may drop
             // at the end.
@@ -768,7 +766,7 @@ namespace SyreRo.Forms
 
         private void tvColumns_DragOver(object sender, DragEventArgs e)
         {
-            System.Drawing.Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
+            Point point = tvColumns.PointToClient(new Point(e.X, e.Y));
             tvColumns.SelectedNode = tvColumns.GetNodeAt(point);
         }
 

@@ -72,8 +72,8 @@ namespace SyreRo.Forms.TableProperties
 
             // On a Databricks server the table display name is never editable, even with
             // permission; the column grid follows the permission alone.
-            lblTableDisplayName.Enabled = serverType != "Databricks";
-            tbTableDisplayName.Enabled = hasCrudExtendedPropertiesPermission && serverType != "Databricks";
+            lblTableDisplayName.Enabled = serverType != ServerType.Databricks;
+            tbTableDisplayName.Enabled = hasCrudExtendedPropertiesPermission && serverType != ServerType.Databricks;
             gridViewColumnDisplaySettings.Enabled = hasCrudExtendedPropertiesPermission;
             btnSave.Enabled = hasCrudExtendedPropertiesPermission;
 
@@ -92,7 +92,6 @@ namespace SyreRo.Forms.TableProperties
                 tbTableDisplayName.Text = TableDisplayName;
                 foreach (string column in SchemaInfo.Headers)
                 {
-                    string columnName = column;
                     string columnDisplayName = ColumnDisplayNameByColumnName.ContainsKey(column) ? ColumnDisplayNameByColumnName[column] : string.Empty;
                     string description = DescriptionsByColumnName.ContainsKey(column) ? DescriptionsByColumnName[column] : string.Empty;
                     string headerColor = HeaderColorsByColumnName.ContainsKey(column) ? HeaderColorsByColumnName[column] : string.Empty;
@@ -100,7 +99,7 @@ namespace SyreRo.Forms.TableProperties
 
                     // Values are passed in grid column order: name, display name, hidden, tooltip,
                     // colour.
-                    int rowIndex = gridViewColumnDisplaySettings.Rows.Add(columnName, columnDisplayName, isHidden, description, headerColor);
+                    int rowIndex = gridViewColumnDisplaySettings.Rows.Add(column, columnDisplayName, isHidden, description, headerColor);
 
                     // Only a stored colour sets the background; the foreground is set to white for
                     // every row.
