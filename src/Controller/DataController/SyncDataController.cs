@@ -651,7 +651,7 @@ namespace SyreRo.Controller.DataController
                     var formula1 = "=" + CurrentManagedSheet.ValidationLists[schemaTableName];
                     // Row offset 2 skips the header; each row gets its own index-name list for the
                     // comparison key column.
-                    GenerateDropdown(sheet, 3, formula1, rowId + 2  );
+                    GenerateDropdown(sheet, SyncComparisonKeyColumnId, formula1, rowId + 2  );
                 }
 
                 // Add to return in-variable
@@ -677,21 +677,21 @@ namespace SyreRo.Controller.DataController
                 headerLine.NumberFormat = ExcelNumberFormats.Text;
 
                 // Add conditional formatting for newInserts col with zero
-                var emptyNrSync = sheet.GetRange(2, 5, schemaTables.Count, 3);
+                var emptyNrSync = sheet.GetRange(2, SyncNrOfNewColumnId, schemaTables.Count, 3);
                 AddConditionalFormatting0AsBlank(emptyNrSync);
 
                 // Add conditional formatting to new column based on value in Action column
                 for (int i = 0; i < schemaTables.Count; i++)
                 {
                     // Upsert Inserts and Updates
-                    var actionRangeUpsert = sheet.GetRange(i + 2, 5, 1, 2);
+                    var actionRangeUpsert = sheet.GetRange(i + 2, SyncNrOfNewColumnId, 1, 2);
                     var actionFormulaUpsert = GetConditionalFormattingActionFormula(i + 2, SyncActionColumnId, "Upsert");
                     var rangeFilterUpsert = actionRangeUpsert.FormatConditions.Add(Excel.XlFormatConditionType.xlExpression, Excel.XlFormatConditionOperator.xlEqual,
                         actionFormulaUpsert);
                     rangeFilterUpsert.Interior.Color = ExcelColors.ColorSyncWarningOle;
 
                     // Sync Deletes
-                    var actionRangeSync = sheet.GetRange(i + 2, 5, 1, 3);
+                    var actionRangeSync = sheet.GetRange(i + 2, SyncNrOfNewColumnId, 1, 3);
                     var actionFormulaSync = GetConditionalFormattingActionFormula(i + 2, SyncActionColumnId, "Sync");
                     var rangeFilterSync = actionRangeSync.FormatConditions.Add(Excel.XlFormatConditionType.xlExpression, Excel.XlFormatConditionOperator.xlEqual,
                         actionFormulaSync);
@@ -719,7 +719,7 @@ namespace SyreRo.Controller.DataController
                 var formula1 = "=" + CurrentManagedSheet.ValidationLists[ActionValidationListName];
                 // With no row number the whole used height gets the dropdown, which includes the
                 // header row.
-                GenerateDropdown(sheet, 4, formula1);
+                GenerateDropdown(sheet, SyncActionColumnId, formula1);
             }
 
             CurrentManagedSheet.SyncSchemaTableNames = schemaTableNames;
@@ -772,13 +772,13 @@ namespace SyreRo.Controller.DataController
                 headerLine.NumberFormat = ExcelNumberFormats.Text;
 
                 // Add conditional formatting to new column based on value in Action column
-                var emptyNrInserts = sheet.GetRange(2, 4, exportTableInfo.Count, 1);
+                var emptyNrInserts = sheet.GetRange(2, ExportNrOfRowsColumnId, exportTableInfo.Count, 1);
                 AddConditionalFormatting0AsBlank(emptyNrInserts);
 
                 for (int i = 0; i < exportTableInfo.Count; i++)
                 {
                     // Export rows
-                    var actionRangeSync = sheet.GetRange(i + 2, 4, 1, 1);
+                    var actionRangeSync = sheet.GetRange(i + 2, ExportNrOfRowsColumnId, 1, 1);
                     var actionFormulaSync = GetConditionalFormattingActionFormula(i + 2, ExportActionColumnId, "Export");
                     var rangeFilterSync = actionRangeSync.FormatConditions.Add(Excel.XlFormatConditionType.xlExpression, Excel.XlFormatConditionOperator.xlEqual,
                         actionFormulaSync);
@@ -804,7 +804,7 @@ namespace SyreRo.Controller.DataController
             if (CurrentManagedSheet.ValidationLists.ContainsKey(ActionValidationListName))
             {
                 var formula1 = "=" + CurrentManagedSheet.ValidationLists[ActionValidationListName];
-                GenerateDropdown(sheet, 3, formula1);
+                GenerateDropdown(sheet, ExportActionColumnId, formula1);
             }
 
             CurrentManagedSheet.SyncSchemaTableNames = schemaTableNames;
