@@ -126,27 +126,27 @@ namespace SyreRo.Controller.DataController
             var schemaTableNameSources = CurrentManagedSheet.SyncSchemaTableNames;
             var syncTableInfo = GetSyncTableInfo(Sheet);
 
-            foreach (string sts in schemaTableNames)
+            foreach (string schemaTableName in schemaTableNames)
             {
-                if (!schemaTableNameSources.Contains(sts))
+                if (!schemaTableNameSources.Contains(schemaTableName))
                     continue;
-                if (!syncTableInfo.ContainsKey(sts))
+                if (!syncTableInfo.ContainsKey(schemaTableName))
                     continue;
-                var ss = syncTableInfo[sts];
+                var tableInfo = syncTableInfo[schemaTableName];
 
                 // Try to get the corresponding export, continue if there is none in the sheet
                 var exportDict = CurrentManagedSheet.ExportTableData;
-                if (!exportDict.ContainsKey(sts))
+                if (!exportDict.ContainsKey(schemaTableName))
                     continue;
 
                 // Create schema info
-                ManagedSheetEntry managedSheet = new ManagedSheetEntry(targetConnection, ss.SchemaTableName);
+                ManagedSheetEntry managedSheet = new ManagedSheetEntry(targetConnection, tableInfo.SchemaTableName);
                 ManagedSheetManager.AddSettings(managedSheet);
 
                 string databaseName = managedSheet.DatabaseName;
 
                 // Convert data to datatable with columns with correct datatypes
-                var dataTable = GetDeltaData(targetConnection, ss.SchemaTableName, ss.ComparisonKey, exportDict[ss.SchemaTableName], ss.UpsertOnly);
+                var dataTable = GetDeltaData(targetConnection, tableInfo.SchemaTableName, tableInfo.ComparisonKey, exportDict[tableInfo.SchemaTableName], tableInfo.UpsertOnly);
 
                 // Get primary key information
                 var tableDataProvider = ProviderInstanceCreator.CreateTableDataProvider(managedSheet.Connection, databaseName);
@@ -305,26 +305,26 @@ namespace SyreRo.Controller.DataController
 
             foreach (var schemaTable in exportTableInfo.Keys)
             {
-                var exportTableInfo1 = exportTableInfo[schemaTable];
+                var tableInfo = exportTableInfo[schemaTable];
 
                 // Skip when no action needed
-                if (exportTableInfo1.IsActionNone)
+                if (tableInfo.IsActionNone)
                     continue;
 
                 if (!exportDict.ContainsKey(schemaTable))
                     continue;
 
                 // Remove existing conditional formatting keyed to previous action
-                DeleteConditionalFormattingAction(exportTableInfo1.RowId, false);
+                DeleteConditionalFormattingAction(tableInfo.RowId, false);
 
-                MergeResult exportResult = ExportDataToDisk(exportFolder, exportTableInfo1.SchemaTableName,
-                        exportDict[schemaTable], exportTableInfo1.NrOfRows);
+                MergeResult exportResult = ExportDataToDisk(exportFolder, tableInfo.SchemaTableName,
+                        exportDict[schemaTable], tableInfo.NrOfRows);
 
                 // Add results
                 results.Add(schemaTable, exportResult);
 
                 // Update state cell
-                var stateCell = Sheet.GetRange(exportTableInfo1.RowId, ExportNrOfRowsColumnId, 1, TotalNrOfExportColumns - 3);
+                var stateCell = Sheet.GetRange(tableInfo.RowId, ExportNrOfRowsColumnId, 1, TotalNrOfExportColumns - 3);
                 stateCell.Formula = exportResult.ToExportObjectArray();
                 stateCell.Interior.Color = exportResult.GetStatusColor();
             }
@@ -515,8 +515,8 @@ namespace SyreRo.Controller.DataController
                 var syncDataProvider = ProviderInstanceCreator.CreateSyncDataProvider(connection, true);
                 var uniqueKeyColumnNames = syncDataProvider.GetUniqueKeyColumnNames(uniqueKeyIndexName);
                 var columnInfo = syncDataProvider.GetSyncColumnInfo(tableName);
-                var importStatement = syncDataProvider.BuildDeleteStatement(tableName, columnInfo, uniqueKeyColumnNames);
-                return syncDataProvider.ExecuteDeleteTableQuery(importStatement, json);
+                var deleteStatement = syncDataProvider.BuildDeleteStatement(tableName, columnInfo, uniqueKeyColumnNames);
+                return syncDataProvider.ExecuteDeleteTableQuery(deleteStatement, json);
             }
             catch (Exception e)
             {
@@ -531,8 +531,8 @@ namespace SyreRo.Controller.DataController
                 var syncDataProvider = ProviderInstanceCreator.CreateSyncDataProvider(connection, true);
                 var uniqueKeyColumnNames = syncDataProvider.GetUniqueKeyColumnNames(uniqueKeyIndexName);
                 var columnInfo = syncDataProvider.GetSyncColumnInfo(tableName);
-                var importStatement = syncDataProvider.BuildRowCountStatement(tableName, columnInfo, uniqueKeyColumnNames, upsertOnly);
-                return syncDataProvider.ExecuteImportTableQuery(importStatement, json);
+                var rowCountStatement = syncDataProvider.BuildRowCountStatement(tableName, columnInfo, uniqueKeyColumnNames, upsertOnly);
+                return syncDataProvider.ExecuteImportTableQuery(rowCountStatement, json);
             }
             catch (Exception e)
             {
@@ -661,8 +661,8 @@ namespace SyreRo.Controller.DataController
             }
 
             // Add schema, table array to sheet
-            var schemaTables3 = sheet.GetRange(2, 1, schemaTables.Count, 4);
-            schemaTables3.Formula = schemaTable;
+            var schemaTableCells = sheet.GetRange(2, 1, schemaTables.Count, 4);
+            schemaTableCells.Formula = schemaTable;
 
             // Turn into table
             var tableRange = sheet.GetRange(1, 1, schemaTables.Count + 1, TotalNrOfSyncColumns);
@@ -758,8 +758,8 @@ namespace SyreRo.Controller.DataController
             }
 
             // Add schema, table array to sheet
-            var schemaTables3 = sheet.GetRange(2, 1, exportTableInfo.Count, TotalNrOfExportColumns - 2);
-            schemaTables3.Formula = schemaTable;
+            var schemaTableCells = sheet.GetRange(2, 1, exportTableInfo.Count, TotalNrOfExportColumns - 2);
+            schemaTableCells.Formula = schemaTable;
 
             // Turn into table
             var tableRange = sheet.GetRange(1, 1, exportTableInfo.Count + 1, TotalNrOfExportColumns);
@@ -772,8 +772,8 @@ namespace SyreRo.Controller.DataController
                 headerLine.NumberFormat = ExcelNumberFormats.Text;
 
                 // Add conditional formatting to new column based on value in Action column
-                var emptyNrInserts = sheet.GetRange(2, ExportNrOfRowsColumnId, exportTableInfo.Count, 1);
-                AddConditionalFormatting0AsBlank(emptyNrInserts);
+                var emptyNrOfRows = sheet.GetRange(2, ExportNrOfRowsColumnId, exportTableInfo.Count, 1);
+                AddConditionalFormatting0AsBlank(emptyNrOfRows);
 
                 for (int i = 0; i < exportTableInfo.Count; i++)
                 {
@@ -883,30 +883,30 @@ namespace SyreRo.Controller.DataController
             if (isSync)
             {
                 var rangeUpsert = Sheet.GetRange(rowId, SyncNrOfNewColumnId, 1, 2);
-                foreach (Excel.FormatCondition mfc in rangeUpsert.FormatConditions)
+                foreach (Excel.FormatCondition formatCondition in rangeUpsert.FormatConditions)
                 {
                     // Rules are found by their exact formula text, so it must be built the same
                     // way as when they were added.
-                    if (mfc.Formula1 == GetConditionalFormattingActionFormula(rowId, SyncActionColumnId, "Upsert"))
-                        mfc.Delete();
+                    if (formatCondition.Formula1 == GetConditionalFormattingActionFormula(rowId, SyncActionColumnId, "Upsert"))
+                        formatCondition.Delete();
                 }
 
                 var rangeSync = Sheet.GetRange(rowId, SyncNrOfNewColumnId, 1, 3);
-                foreach (Excel.FormatCondition mfc in rangeSync.FormatConditions)
+                foreach (Excel.FormatCondition formatCondition in rangeSync.FormatConditions)
                 {
 
-                    if (mfc.Formula1 == GetConditionalFormattingActionFormula(rowId, SyncActionColumnId, "Sync"))
-                        mfc.Delete();
+                    if (formatCondition.Formula1 == GetConditionalFormattingActionFormula(rowId, SyncActionColumnId, "Sync"))
+                        formatCondition.Delete();
                 }
             }
             else
             {
                 var rangeSync = Sheet.GetRange(rowId, ExportNrOfRowsColumnId, 1, 1);
-                foreach (Excel.FormatCondition mfc in rangeSync.FormatConditions)
+                foreach (Excel.FormatCondition formatCondition in rangeSync.FormatConditions)
                 {
 
-                    if (mfc.Formula1 == GetConditionalFormattingActionFormula(rowId, ExportActionColumnId, "Export"))
-                        mfc.Delete();
+                    if (formatCondition.Formula1 == GetConditionalFormattingActionFormula(rowId, ExportActionColumnId, "Export"))
+                        formatCondition.Delete();
                 }
             }
         }
@@ -967,7 +967,7 @@ namespace SyreRo.Controller.DataController
             // In single table mode Sync is left out, so a single table cannot be set to delete
             // rows.
             var actions = allowUpsertOnly ? new List<string> { "None", "Upsert" }.ToObjectArray(false) : new List<string> { "None", "Sync", "Upsert" }.ToObjectArray(false);
-            var nameRange2 = $"{nameValidationListSheet.RemoveSpecialCharacters()}_{ActionValidationListName}";
+            var actionNameRange = $"{nameValidationListSheet.RemoveSpecialCharacters()}_{ActionValidationListName}";
             {
                 // Add topic
                 var topicRange = worksheet.GetRange(1, column, 1, 1);
@@ -979,9 +979,9 @@ namespace SyreRo.Controller.DataController
                 var formula = $"={nameValidationListSheet}!{range.Address[Type.Missing, Type.Missing, Excel.XlReferenceStyle.xlA1, Type.Missing, Type.Missing]}";
 
                 // Create named range
-                _nameManager.AddOrReplaceNamedRange(nameRange2, formula, nameValidationListSheet);
+                _nameManager.AddOrReplaceNamedRange(actionNameRange, formula, nameValidationListSheet);
                 // The action list takes the next free column, after all per-table lists.
-                map.Add(ActionValidationListName, nameRange2);
+                map.Add(ActionValidationListName, actionNameRange);
             }
 
             CurrentManagedSheet.ValidationLists = map;
@@ -999,7 +999,7 @@ namespace SyreRo.Controller.DataController
             var column = 1;
             var actions = new List<string> { "None", "Export" }.ToObjectArray(false);
             {
-                var nameRange2 = $"{nameValidationListSheet.RemoveSpecialCharacters()}_{ActionValidationListName}";
+                var actionNameRange = $"{nameValidationListSheet.RemoveSpecialCharacters()}_{ActionValidationListName}";
 
                 // Add topic
                 var topicRange = worksheet.GetRange(1, column, 1, 1);
@@ -1011,8 +1011,8 @@ namespace SyreRo.Controller.DataController
                 var formula = $"={nameValidationListSheet}!{range.Address[Type.Missing, Type.Missing, Excel.XlReferenceStyle.xlA1, Type.Missing, Type.Missing]}";
 
                 // Create named range
-                _nameManager.AddOrReplaceNamedRange(nameRange2, formula, nameValidationListSheet);
-                map.Add(ActionValidationListName, nameRange2);
+                _nameManager.AddOrReplaceNamedRange(actionNameRange, formula, nameValidationListSheet);
+                map.Add(ActionValidationListName, actionNameRange);
             }
 
             CurrentManagedSheet.ValidationLists = map;
