@@ -30,8 +30,7 @@ namespace SyreRo.Controller
 
         public Worksheet CreateValidationListSheet(string sheetName)
         {
-            var inputSheet = CreateSheetIfNotExists(sheetName, XlSheetVisibility.xlSheetVeryHidden);
-            return inputSheet;
+            return CreateSheetIfNotExists(sheetName, XlSheetVisibility.xlSheetVeryHidden);
         }
 
         public static string GetUniqueSheetName(string sheetName, string suffix = "")

@@ -443,8 +443,7 @@ namespace SyreRo.Controller.DataController
                     var selectColumnNames = columns.Split(new string[] { ", " }, StringSplitOptions.None);
 
                     var columnsSelectedByUserAreSelectableInTable = selectUserColumns.All(x => selectColumnNames.Contains(x));
-                    bool allColumnsConfirmedWithSqlObject = columnsSelectedByUserAreSelectableInTable;
-                    if (allColumnsConfirmedWithSqlObject)
+                    if (columnsSelectedByUserAreSelectableInTable)
                         columns = CurrentManagedSheet.SelectClause;
                 }
 

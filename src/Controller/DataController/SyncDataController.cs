@@ -559,8 +559,7 @@ namespace SyreRo.Controller.DataController
         private List<KeyValuePair<string, string>> GetForeignKeyTableReferenceMapping(MdmConnection targetConnection)
         {
             var syncDataProvider = ProviderInstanceCreator.CreateSyncDataProvider(targetConnection);
-            var foreignKeyTableReferenceMappings = syncDataProvider.GetForeignKeyTableReferenceMapping();
-            return foreignKeyTableReferenceMappings;
+            return syncDataProvider.GetForeignKeyTableReferenceMapping();
         }
 
         private List<string> GetForeignKeyDependencyOrderedTableNames(List<string> schemaTables,
