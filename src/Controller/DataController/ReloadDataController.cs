@@ -417,8 +417,8 @@ namespace SyreRo.Controller.DataController
 
             // Hidden auto-increment columns before the freeze column are subtracted from the split
             // position. If the column is not among the headers, IndexOf returns -1.
-            int columnOffset = SchemaInfo.Headers.IndexOf(freezePaneColumn) + ApplicationState.ColumnOffsetForInternalColumns - precedingAutoIncrementColumns;
-            window.SplitColumn = columnOffset;
+            int splitColumn = SchemaInfo.Headers.IndexOf(freezePaneColumn) + ApplicationState.ColumnOffsetForInternalColumns - precedingAutoIncrementColumns;
+            window.SplitColumn = splitColumn;
 
             window.FreezePanes = true;
         }  
@@ -538,10 +538,10 @@ namespace SyreRo.Controller.DataController
             else if (columnFilter.StartsWith("<>"))
             {
                 //https://stackoverflow.com/questions/19696823/setting-a-filter-to-not-display-certain-items-vba-excel
-                var availableVSelectableValues = dt.AsEnumerable().Select(x => x.Field<object>(columnHeader)?.ToString()).Distinct();
+                var availableSelectableValues = dt.AsEnumerable().Select(x => x.Field<object>(columnHeader)?.ToString()).Distinct();
                 // Excel has no "not in list" filter for values, so this lists every distinct
                 // loaded value in the column except the excluded ones.
-                var inverseFilter = availableVSelectableValues.Except(splitFilterValue.Select(x => x.Replace("<>", ""))).ToArray();
+                var inverseFilter = availableSelectableValues.Except(splitFilterValue.Select(x => x.Replace("<>", ""))).ToArray();
                 return inverseFilter;
             }
             else
