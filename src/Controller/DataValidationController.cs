@@ -446,8 +446,8 @@ namespace SyreRo.Controller
                     .Intersect(CurrentManagedSheet.ChangeTracker.RowsWithChanges[rowId])
                     .Any()) continue;
 
-                var maxRowIndex = columnsInSheet.Max();
-                // maxRowIndex is the highest sheet column of the combination, used here as the
+                var maxColumnInSheet = columnsInSheet.Max();
+                // maxColumnInSheet is the highest sheet column of the combination, used here as the
                 // column count, so the read spans from InternalKeyColumnNumber through that
                 // column; data[0, x - 1] lines up with sheet column x only when
                 // InternalKeyColumnNumber is 1.
@@ -455,7 +455,7 @@ namespace SyreRo.Controller
                     rowId,
                     ApplicationState.InternalKeyColumnNumber,
                     1,
-                    maxRowIndex);
+                    maxColumnInSheet);
                 var data = rng.ToObjectArray();
 
                 var dataObjects = columnsInSheet.Select(x => data[0, x - 1]).ToList();
