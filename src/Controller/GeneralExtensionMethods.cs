@@ -238,7 +238,7 @@ namespace SyreRo.Controller
             bool hasTableDeletePermission = CurrentManagedSheet.SchemaInfo != null && CurrentManagedSheet.SchemaInfo.HasTablePermission(Permissions.Delete);
             bool hasTableInsertPermission = CurrentManagedSheet.SchemaInfo != null && CurrentManagedSheet.SchemaInfo.HasTablePermission(Permissions.Insert);
             bool hasTableUpdatePermission = CurrentManagedSheet.SchemaInfo != null && CurrentManagedSheet.SchemaInfo.HasTablePermission(Permissions.Update);                       
-            bool allowed2ChangeData = CurrentManagedSheet.SchemaInfo != null && CurrentManagedSheet.SchemaInfo.IsCrudable && !CurrentManagedSheet.ShowHistory && !CurrentManagedSheet.IsAsOf;
+            bool allowedToChangeData = CurrentManagedSheet.SchemaInfo != null && CurrentManagedSheet.SchemaInfo.IsCrudable && !CurrentManagedSheet.ShowHistory && !CurrentManagedSheet.IsAsOf;
 
             //GROUP SYNC
             cr.btnSyncLoadStatistics.Visible = CurrentManagedSheet.IsSyncSheet || CurrentManagedSheet.IsExportSheet;
@@ -266,9 +266,9 @@ namespace SyreRo.Controller
             cr.btnRefresh.Enabled = enableInterface;
             // Save depends on pending changes and insert or update rights, not on enableInterface,
             // so it can stay enabled while the rest of the interface is disabled.
-            cr.btnSave.Enabled = (hasChanges && (hasTableInsertPermission || hasTableUpdatePermission)) && allowed2ChangeData;
+            cr.btnSave.Enabled = (hasChanges && (hasTableInsertPermission || hasTableUpdatePermission)) && allowedToChangeData;
             cr.btnDataForm.Enabled = enableInterface;
-            cr.btnDelete.Enabled = enableInterface && hasTableDeletePermission && allowed2ChangeData;
+            cr.btnDelete.Enabled = enableInterface && hasTableDeletePermission && allowedToChangeData;
 
             cr.tglDropdownHelper.Checked = enableInterface;
             cr.tglDropdownHelper.Enabled = enableInterface;
