@@ -32,10 +32,10 @@ namespace SyreRo.Controller.DataController
             bool hasIdentity = provider.GetTableHasIdentity(CurrentManagedSheet.TableName);
             // Each entry runs as its own query, so a failure partway leaves earlier entries
             // already restored.
-            foreach (var dict in temporalTableRestoreInfo)
+            foreach (var restoreInfo in temporalTableRestoreInfo)
             {
-                string whereClause = dict.WhereClause;
-                DateTime restoreDateTime = dict.RestoreDateTime;
+                string whereClause = restoreInfo.WhereClause;
+                DateTime restoreDateTime = restoreInfo.RestoreDateTime;
                 string restoreQuery = provider.BuildMergeStatement(CurrentManagedSheet.TableName,whereClause, restoreDateTime, columnInfoList, hasIdentity);
                 provider.ExecuteRestoreTableQuery(restoreQuery);
             }
