@@ -115,13 +115,13 @@ namespace SyreRo.Controller.PostgreSql
             foreach (int nonOffsetedColId in changedColumns)
             {
                 // Get controller to value in Excel sheet (value array isn't offseted so we must remove the offset but at the same time add one since we didn't substract 1 previously)
-                int val = nonOffsetedColId - _columnOffset - 1;
+                int dataColumnNumber = nonOffsetedColId - _columnOffset - 1;
 
                 // Get the header name of the column
-                string header = SchemaInfo.Headers[val];
+                string header = SchemaInfo.Headers[dataColumnNumber];
 
                 // Get the column datatype
-                string type = SchemaInfo.DataTypesName[val];
+                string type = SchemaInfo.DataTypesName[dataColumnNumber];
                 
                 // Add the changed row to already added
                 alreadyAdded.Add(header);
@@ -140,8 +140,8 @@ namespace SyreRo.Controller.PostgreSql
 
 
                 // Get Data (Modify the value so nulls are formated)
-                object data1 = TypeInformation.ConvertIfNeeded(data[0, nonOffsetedColId - 1], type, ApplicationConfig.SaveEmptyValueAsNullWhenPossible, ApplicationConfig.TrimOnSave);
-                buffer.Append($"{PostgreSqlProviderBase.ParseColumn(SchemaInfo.Headers[val])} = {InsertDataOrNull(data1, type, header)}, ");
+                object currentValue = TypeInformation.ConvertIfNeeded(data[0, nonOffsetedColId - 1], type, ApplicationConfig.SaveEmptyValueAsNullWhenPossible, ApplicationConfig.TrimOnSave);
+                buffer.Append($"{PostgreSqlProviderBase.ParseColumn(SchemaInfo.Headers[dataColumnNumber])} = {InsertDataOrNull(currentValue, type, header)}, ");
             }
 
             // Iterate and check default values
