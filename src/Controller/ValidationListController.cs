@@ -54,13 +54,13 @@ namespace SyreRo.Controller
                 if (foreignKeysByConstraintName[targetTable].Count == 1)
                 {
                     // Case single foreign key
-                    var singleforeignKeys = foreignKeysByConstraintName[targetTable][0];
+                    var foreignKey = foreignKeysByConstraintName[targetTable][0];
 
-                    var header = singleforeignKeys.SourceHeader;
+                    var header = foreignKey.SourceHeader;
                     var schema = targetTable.TargetSchema;
                     var table = targetTable.TargetTable;
-                    var column = singleforeignKeys.TargetColumn;
-                    var displayColumn = singleforeignKeys.TargetDisplayColumn;
+                    var column = foreignKey.TargetColumn;
+                    var displayColumn = foreignKey.TargetDisplayColumn;
 
                     var validationList =
                         CurrentManagedSheet.SchemaInfo.GetDataValidationList(CurrentManagedSheet.DatabaseName, table, header, schema, column, displayColumn);
@@ -76,11 +76,11 @@ namespace SyreRo.Controller
                     // The name is built from the helper sheet, schema, table and target column.
                     // Every header that points at the same target column gets the same name, so
                     // that list is written only once.
-                    var templistName = validationListSheetName.RemoveSpecialCharacters() + "_" + schema.RemoveSpecialCharacters() + "_" + table.RemoveSpecialCharacters() + "_" + column.RemoveSpecialCharacters();
+                    var listName = validationListSheetName.RemoveSpecialCharacters() + "_" + schema.RemoveSpecialCharacters() + "_" + table.RemoveSpecialCharacters() + "_" + column.RemoveSpecialCharacters();
 
                     // The list already exists under this name, so reuse it. The header is still
                     // mapped to it further down.
-                    if (!_validationLists.ContainsValue(templistName))
+                    if (!_validationLists.ContainsValue(listName))
                     {
                         // The first call fills one cell with a label naming the list's source. The
                         // second call, starting at 2, fills the values below that label.
@@ -103,13 +103,13 @@ namespace SyreRo.Controller
                         // adding quotes.
                         var address = "=" + validationListSheetName + "!" + range.get_Address(Type.Missing, Type.Missing, XlReferenceStyle.xlA1);
 
-                        _nameManager.AddOrReplaceNamedRange(templistName, address, validationListSheetName);
+                        _nameManager.AddOrReplaceNamedRange(listName, address, validationListSheetName);
                         validationListIndex++;
                     }
 
                     // If a header appears more than once, the first list mapped to it is kept.
                     if (!_validationLists.ContainsKey(header))
-                        _validationLists.Add(header, templistName);
+                        _validationLists.Add(header, listName);
                 }
 
                 else
@@ -138,9 +138,9 @@ namespace SyreRo.Controller
                         // the list array is built.
                         var nullable = CurrentManagedSheet.SchemaInfo.IsNullable(header);
                         var displayColumn = foreignKey.TargetDisplayColumn;
-                        var templistName = validationListSheetName.RemoveSpecialCharacters() + "_" + schema.RemoveSpecialCharacters() + "_" + table.RemoveSpecialCharacters() + "_" + column.RemoveSpecialCharacters();
+                        var listName = validationListSheetName.RemoveSpecialCharacters() + "_" + schema.RemoveSpecialCharacters() + "_" + table.RemoveSpecialCharacters() + "_" + column.RemoveSpecialCharacters();
 
-                        if (!_validationLists.ContainsValue(templistName))
+                        if (!_validationLists.ContainsValue(listName))
                         {
                             var range = validationListSheet.GetRange(1, validationListIndex, 1, 1);
                             range.Value2 = schema + "." + table + "." + column;
@@ -165,12 +165,12 @@ namespace SyreRo.Controller
 
                             var address = "=" + validationListSheetName + "!" + range.get_Address(Type.Missing, Type.Missing, XlReferenceStyle.xlA1);
 
-                            _nameManager.AddOrReplaceNamedRange(templistName, address, validationListSheetName);
+                            _nameManager.AddOrReplaceNamedRange(listName, address, validationListSheetName);
                             validationListIndex++;
                         }
 
                         if (!_validationLists.ContainsKey(header))
-                            _validationLists.Add(header, templistName);
+                            _validationLists.Add(header, listName);
                     }
                 }
             }
@@ -184,9 +184,9 @@ namespace SyreRo.Controller
                 var table = CurrentManagedSheet.SchemaInfo.TableName;
                 var header = listHeader;
                 var data = CurrentManagedSheet.SchemaInfo.GetSimpleValidationListData(listHeader);
-                var templistName = validationListSheetName.RemoveSpecialCharacters() + "_" + schema.RemoveSpecialCharacters() + "_" + table.RemoveSpecialCharacters() + "_" + header.RemoveSpecialCharacters();
+                var listName = validationListSheetName.RemoveSpecialCharacters() + "_" + schema.RemoveSpecialCharacters() + "_" + table.RemoveSpecialCharacters() + "_" + header.RemoveSpecialCharacters();
 
-                if (!_validationLists.ContainsValue(templistName))
+                if (!_validationLists.ContainsValue(listName))
                 {
                     var range = validationListSheet.GetRange(1, validationListIndex, 1, 1);
                     range.Value2 = schema + "." + table + "." + header;
@@ -204,12 +204,12 @@ namespace SyreRo.Controller
 
                     var address = "=" + validationListSheetName + "!" + range.get_Address(Type.Missing, Type.Missing, XlReferenceStyle.xlA1);
 
-                    _nameManager.AddOrReplaceNamedRange(templistName, address, validationListSheetName);
+                    _nameManager.AddOrReplaceNamedRange(listName, address, validationListSheetName);
                     validationListIndex++;
                 }
 
                 if (!_validationLists.ContainsKey(listHeader))
-                    _validationLists.Add(listHeader, templistName);
+                    _validationLists.Add(listHeader, listName);
             }
 
             // Yes/no columns use the same layout and naming as the fixed choice lists.
@@ -219,9 +219,9 @@ namespace SyreRo.Controller
                 var table = CurrentManagedSheet.SchemaInfo.TableName;
                 var header = listHeader;
                 var data = CurrentManagedSheet.SchemaInfo.GetBooleanListData(listHeader);
-                var templistName = validationListSheetName.RemoveSpecialCharacters() + "_" + schema.RemoveSpecialCharacters() + "_" + table.RemoveSpecialCharacters() + "_" + header.RemoveSpecialCharacters();
+                var listName = validationListSheetName.RemoveSpecialCharacters() + "_" + schema.RemoveSpecialCharacters() + "_" + table.RemoveSpecialCharacters() + "_" + header.RemoveSpecialCharacters();
 
-                if (!_validationLists.ContainsValue(templistName))
+                if (!_validationLists.ContainsValue(listName))
                 {
                     var range = validationListSheet.GetRange(1, validationListIndex, 1, 1);
                     range.Value2 = schema + "." + table + "." + header;
@@ -238,12 +238,12 @@ namespace SyreRo.Controller
 
                     var address = "=" + validationListSheetName + "!" + range.get_Address(Type.Missing, Type.Missing, XlReferenceStyle.xlA1);
 
-                    _nameManager.AddOrReplaceNamedRange(templistName, address, validationListSheetName);
+                    _nameManager.AddOrReplaceNamedRange(listName, address, validationListSheetName);
                     validationListIndex++;
                 }
 
                 if (!_validationLists.ContainsKey(listHeader))
-                    _validationLists.Add(listHeader, templistName);
+                    _validationLists.Add(listHeader, listName);
             }
 
             // Replaces the sheet's header-to-list map with the one built in this run.
