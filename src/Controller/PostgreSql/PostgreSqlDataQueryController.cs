@@ -108,7 +108,7 @@ namespace SyreRo.Controller.PostgreSql
             StringBuilder buffer = new StringBuilder();
             List<int> changedColumns = CurrentManagedSheet.ChangeTracker.GetChangedColumnsFor(rowId);
 
-            // We need to keep track of which columns already was added to update query. We need this to handle hidden columns that might has default value but the user has changed but cleared the row. If that isn't handled the debre actually get the default value instead of the empty line.
+            // We need to keep track of which columns already was added to update query. We need this to handle hidden columns that might has default value but the user has changed but cleared the row. If that isn't handled the column actually get the default value instead of the empty line.
             List<string> alreadyAdded = new List<string>();
 
             // Iterate and check the actual new data and create string
@@ -192,7 +192,7 @@ namespace SyreRo.Controller.PostgreSql
                 // Check usupported types (in database level, like data set containing XML in a SQLite database)
                 if (TypeInformation.IsUnSupportedType(type))
                 {
-                    // This debre exist in the internal key but the server doesn't support it so just ignore it since it is a new ignored type
+                    // This column exist in the internal key but the server doesn't support it so just ignore it since it is a new ignored type
                     continue;
                 }
                 

@@ -226,7 +226,7 @@ namespace SyreRo.Controller.Sap
             }
             else if (type == TypeInformation.DataTimeOffsetType)
             {
-                // Detected DataTimeOffset, we need to add an convert
+                // Detected DateTimeOffset, we need to add an convert
                 dataString = (isWhere ? "= " : "") + "CAST('" + strInput + "' AS datetime)";
             }
             else if (type == TypeInformation.DataTypeBoolean)

@@ -218,7 +218,7 @@ namespace SyreRo.Controller.SqlServer
             }
             else if (type == TypeInformation.DataTimeOffsetType)
             {
-                // Detected DataTimeOffset, we need to add an convert
+                // Detected DateTimeOffset, we need to add an convert
                 dataString = (isWhere ? "= " : "") + "CONVERT(datetimeoffset, '" + strInput + "')";
             }
             else
