@@ -35,8 +35,8 @@ namespace SyreRo.Controller.Sap
         {
             var tableName = CurrentManagedSheet.TableName;
 
-            var stringBuilder1 = new StringBuilder();
-            var stringBuilder2 = new StringBuilder();
+            var columnsBuilder = new StringBuilder();
+            var valuesBuilder = new StringBuilder();
 
             for (var i = 0; i < SchemaInfo.Headers.Count; i++)
             {
@@ -57,17 +57,17 @@ namespace SyreRo.Controller.Sap
                         ApplicationConfig.SaveEmptyValueAsNullWhenPossible, ApplicationConfig.TrimOnSave, false);
                 }
 
-                stringBuilder1.Append(SapProviderBase.ParseColumn(SchemaInfo.Headers[i]) + ", ");
-                stringBuilder2.Append(InsertDataOrNull(data[0, i + _columnOffset], dataType, header) + ", ");
+                columnsBuilder.Append(SapProviderBase.ParseColumn(SchemaInfo.Headers[i]) + ", ");
+                valuesBuilder.Append(InsertDataOrNull(data[0, i + _columnOffset], dataType, header) + ", ");
             }
 
-            if (stringBuilder1.Length == 0)
+            if (columnsBuilder.Length == 0)
                 return null;
 
-            var columns = stringBuilder1.ToString();
+            var columns = columnsBuilder.ToString();
             columns = columns.Substring(0, columns.Length - 2);
 
-            var values = stringBuilder2.ToString();
+            var values = valuesBuilder.ToString();
             values = values.Substring(0, values.Length - 2);
             return $"INSERT INTO {SapProviderBase.ParseTable(tableName)} ({columns}) VALUES ({values})";
         }
