@@ -46,7 +46,7 @@ namespace SyreRo.Controller.Databricks
             // SchemaInfo.Headers, offset by _columnOffset into the data array.
             string table = CurrentManagedSheet.TableName;
             var columnInformation = new StringBuilder();
-            var statement = new StringBuilder();
+            var values = new StringBuilder();
 
             // Columns that are read-only, computed, auto-increment or of an unsupported type are
             // left out of both the column list and the value list, so the two lists stay aligned.
@@ -77,7 +77,7 @@ namespace SyreRo.Controller.Databricks
 
                 columnInformation.Append($"{DatabricksProviderBase.ParseColumn(SchemaInfo.Headers[i])}, ");
 
-                statement.Append($"{InsertDataOrNull(data[0, i + _columnOffset], columnType, columnName)}, ");
+                values.Append($"{InsertDataOrNull(data[0, i + _columnOffset], columnType, columnName)}, ");
             }
 
             // If every column was skipped there is nothing to insert, and null is returned instead
@@ -89,10 +89,10 @@ namespace SyreRo.Controller.Databricks
             // Drops the trailing ", " left by the loop; for example "a, b, " becomes "a, b".
             insertColumns = insertColumns.Substring(0, insertColumns.Length - 2);
 
-            string insertStatement = statement.ToString();
-            insertStatement = insertStatement.Substring(0, insertStatement.Length - 2);
+            string insertValues = values.ToString();
+            insertValues = insertValues.Substring(0, insertValues.Length - 2);
 
-            return $"INSERT INTO {DatabricksProviderBase.ParseTable(table)} ({insertColumns}) VALUES ({insertStatement})";
+            return $"INSERT INTO {DatabricksProviderBase.ParseTable(table)} ({insertColumns}) VALUES ({insertValues})";
         }
 
         /// <summary>
