@@ -108,20 +108,20 @@ namespace SyreRo.Controller.PostgreSql
             StringBuilder buffer = new StringBuilder();
             List<int> changedColumns = CurrentManagedSheet.ChangeTracker.GetChangedColumnsFor(rowId);
 
-            // We need to keep track of which columns already was added to update query. We need this to handle hidden columns that might has default value but the user has changed but cleared the row. If that isn't handled the debre actually get the default value instead of the empty line.
+            // We need to keep track of which columns already was added to update query. We need this to handle hidden columns that might has default value but the user has changed but cleared the row. If that isn't handled the column actually get the default value instead of the empty line.
             List<string> alreadyAdded = new List<string>();
 
             // Iterate and check the actual new data and create string
             foreach (int nonOffsetedColId in changedColumns)
             {
                 // Get controller to value in Excel sheet (value array isn't offseted so we must remove the offset but at the same time add one since we didn't substract 1 previously)
-                int val = nonOffsetedColId - _columnOffset - 1;
+                int dataColumnNumber = nonOffsetedColId - _columnOffset - 1;
 
                 // Get the header name of the column
-                string header = SchemaInfo.Headers[val];
+                string header = SchemaInfo.Headers[dataColumnNumber];
 
                 // Get the column datatype
-                string type = SchemaInfo.DataTypesName[val];
+                string type = SchemaInfo.DataTypesName[dataColumnNumber];
                 
                 // Add the changed row to already added
                 alreadyAdded.Add(header);
@@ -140,8 +140,8 @@ namespace SyreRo.Controller.PostgreSql
 
 
                 // Get Data (Modify the value so nulls are formated)
-                object data1 = TypeInformation.ConvertIfNeeded(data[0, nonOffsetedColId - 1], type, ApplicationConfig.SaveEmptyValueAsNullWhenPossible, ApplicationConfig.TrimOnSave);
-                buffer.Append($"{PostgreSqlProviderBase.ParseColumn(SchemaInfo.Headers[val])} = {InsertDataOrNull(data1, type, header)}, ");
+                object currentValue = TypeInformation.ConvertIfNeeded(data[0, nonOffsetedColId - 1], type, ApplicationConfig.SaveEmptyValueAsNullWhenPossible, ApplicationConfig.TrimOnSave);
+                buffer.Append($"{PostgreSqlProviderBase.ParseColumn(SchemaInfo.Headers[dataColumnNumber])} = {InsertDataOrNull(currentValue, type, header)}, ");
             }
 
             // Iterate and check default values
@@ -192,7 +192,7 @@ namespace SyreRo.Controller.PostgreSql
                 // Check usupported types (in database level, like data set containing XML in a SQLite database)
                 if (TypeInformation.IsUnsupportedType(type))
                 {
-                    // This debre exist in the internal key but the server doesn't support it so just ignore it since it is a new ignored type
+                    // This column exist in the internal key but the server doesn't support it so just ignore it since it is a new ignored type
                     continue;
                 }
                 
